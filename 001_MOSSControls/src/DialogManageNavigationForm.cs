@@ -441,7 +441,7 @@ namespace MOSSControls
       if (int.TryParse(e.Node.Name, out id))
       {
         SPNavigationNode navNode = spWeb.Navigation.GetNodeById(id);
-        if (navNode != null)
+        if (navNode != null && e.Label != null)
         {
           navNode.Title = e.Label;
           try
@@ -671,6 +671,7 @@ namespace MOSSControls
               string target = element.HasAttribute("Target") ? element.Attributes["Target"].Value : "";
               string nodeType = element.HasAttribute("NodeType") ? element.Attributes["NodeType"].Value : "";
               AddNavigationNode(nodes, title, url, isExternal, isHeading, nodeType, audience, target);
+              parentNav = nodes[nodes.Count - 1];
             }
           }
         }

@@ -72,6 +72,12 @@ namespace MOSSControls {
                     } else if (tvItems.SelectedNode.Tag is SPFile) {
                         SPFile objToExport = (tvItems.SelectedNode.Tag as SPFile);
                         var saveFolder = SaveFile(objToExport, dialog.SelectedPath);
+                    } else if (tvItems.SelectedNode.Tag is SPListItem) {
+                        // A list item's attachments are saved side by side in the chosen folder.
+                        SPListItem objToExport = (tvItems.SelectedNode.Tag as SPListItem);
+                        foreach (string fileName in objToExport.Attachments) {
+                            SaveFile(objToExport.ParentList.ParentWeb.GetFile(objToExport.Attachments.UrlPrefix + fileName), dialog.SelectedPath);
+                        }
                     }
 
                     // Shown even when individual saves fail, since those failures are swallowed.

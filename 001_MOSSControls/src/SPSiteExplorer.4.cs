@@ -325,6 +325,12 @@ namespace MOSSControls
 						BindList(list, null, node);
 					}
 				}
+				else if(item is SPFolder)
+				{
+					// As a double-click on a folder does.
+					node.Nodes.Clear();
+					BindFolders(node, item as SPFolder);
+				}
 				else if(node.Tag as string == "Taxonomy")
 				{
 					web = node.Parent.Tag as SPWeb;

@@ -346,8 +346,8 @@ namespace MOSSControls
             }
 
                 /// <summary>
-                /// Creates site columns in the web that owns the selected "Columns" or "Web
-                /// Columns" node. With no such node selected, nothing happens. Each Field element
+                /// Creates site columns in the web that owns the selected "Columns", "Web Columns"
+                /// or "Columns Group" node. With no such node selected, nothing happens. Each Field element
                 /// is handled on its own, so one failure is reported and the loop moves on. With
                 /// preview set, existence and type checks run and their messages appear, but
                 /// nothing is created.
@@ -359,11 +359,13 @@ namespace MOSSControls
                     {
                         if (tvItems.SelectedNode != null)
                         {
-                            if (tvItems.SelectedNode.Tag.ToString() == "Columns" || tvItems.SelectedNode.Tag.ToString() == "Web Columns")
+                            if (tvItems.SelectedNode.Tag.ToString() == "Columns" || tvItems.SelectedNode.Tag.ToString() == "Web Columns" || tvItems.SelectedNode.Tag.ToString() == "Columns Group")
                             {
                                 Cursor.Current = Cursors.WaitCursor;
                                 if (tvItems.SelectedNode.Parent.Tag is SPWeb)
                                     web = (SPWeb)tvItems.SelectedNode.Parent.Tag;
+                                else if (tvItems.SelectedNode.Tag.ToString() == "Columns Group")
+                                    web = tvItems.SelectedNode.Parent.Parent.Tag as SPWeb;
 
                                 if (web != null)
                                 {
@@ -474,8 +476,8 @@ namespace MOSSControls
                     }
                 }
                 /// <summary>
-                /// Creates content types in the web that owns the selected "Content Types" or "Web
-                /// Content Types" node. The parent is found by BaseType ID first, then by
+                /// Creates content types in the web that owns the selected "Content Types", "Web
+                /// Content Types" or "CTs Group" node. The parent is found by BaseType ID first, then by
                 /// BaseTypeName. The first child's children are read as field references and linked
                 /// only when a column of that name is already available in the web.
                 /// </summary>
@@ -486,11 +488,13 @@ namespace MOSSControls
                     {
                         if (tvItems.SelectedNode != null)
                         {
-                            if (tvItems.SelectedNode.Tag.ToString() == "Content Types" || tvItems.SelectedNode.Tag.ToString() == "Web Content Types")
+                            if (tvItems.SelectedNode.Tag.ToString() == "Content Types" || tvItems.SelectedNode.Tag.ToString() == "Web Content Types" || tvItems.SelectedNode.Tag.ToString() == "CTs Group")
                             {
                                 Cursor.Current = Cursors.WaitCursor;
                                 if (tvItems.SelectedNode.Parent.Tag is SPWeb)
                                     web = (SPWeb)tvItems.SelectedNode.Parent.Tag;
+                                else if (tvItems.SelectedNode.Tag.ToString() == "CTs Group")
+                                    web = tvItems.SelectedNode.Parent.Parent.Tag as SPWeb;
 
                                 if (web != null)
                                 {

@@ -586,5 +586,60 @@ namespace MOSSControls
         }
 
         #endregion
+
+        private System.Windows.Forms.TreeView tvItems;
+        private System.Windows.Forms.ImageList imageList1;
+        private System.Windows.Forms.TextBox txtURL;
+        private System.Windows.Forms.Button btnRefresh;
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.ToolStrip toolStrip1;
+        private System.Windows.Forms.ToolStripButton btnShowProperties;
+        private System.Windows.Forms.ToolStripButton btnShowSettings;
+        private System.Windows.Forms.ToolStripButton btnShowWebApplications;
+        private System.Windows.Forms.ContextMenuStrip contextMenu1;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuImport;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuExport;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuPreviewExport;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuPreviewImport;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRemove;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuDeleteAllItems;
+        private System.Windows.Forms.ToolStripSeparator btnContextMenuSeperatorGetFunctions;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuGetById;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuExecuteCAMLQuery;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuEditItemById;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuDeleteById;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuBatchCreate;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuBatchUpdate;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuBatchDelete;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuBatchMove;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuBatchCopy;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRevertToDefinition;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuGetContentTypeById;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuGetColumnById;
+        private System.Windows.Forms.ToolStripSeparator btnContextMenuSeperatorRecycleBin;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRecycleBinSendAllTo2ndStage;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRecycleBinDeleteAll;
+        private System.Windows.Forms.ToolStripSeparator btnContextMenuSeperatorJobs;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuAddJobDefinition;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuDeleteJobDefinition;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRunJob;
+        private System.Windows.Forms.ToolStripSeparator btnContextMenuSeperatorEventHandlers;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuAddHandler;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRemoveHandler;
+        private System.Windows.Forms.ToolStripSeparator btnContextMenuSeperatorWorkflowAssociations;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuWorklfowAssociations;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuWorklfowPublishEvent;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuSearchUser;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuUserAccess;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuGroupAccess;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuManageNavigation;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuGetFeatureById;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRemoveFeature;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuGetWeb;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuProperties;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuCalculateFilesSize;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuRefresh;
+        private System.Windows.Forms.ToolStripMenuItem btnContextMenuDownloadFile;
     }
 }

@@ -153,7 +153,8 @@ public class SearchHelper
         // first predicate added carries no connector.
         sb.AppendFormat("Select {0} From Scope() ", _selectProperties);
 
-        // No clause here writes a WHERE keyword; the predicates follow "From Scope()" directly.
+        // The Where keyword is inserted here once a predicate has been written.
+        int where = sb.Length;
         switch (_webScope)
         {
             case WebScopeEnum.AllSites:
@@ -165,9 +166,8 @@ public class SearchHelper
                 addAnd = true;
                 break;
             case WebScopeEnum.SelectedWebSubSites:
-                // The trailing * is placed after the closing quote, so the path literal itself
-                // carries no wildcard.
-                sb.AppendFormat("{0} Path='{1}'*", (addAnd ? " and" : string.Empty), EscapeLiteral(_webUrl));
+                // LIKE with a trailing % matches the web's own path and every path below it.
+                sb.AppendFormat("{0} Path LIKE '{1}%'", (addAnd ? " and" : string.Empty), EscapeLiteral(_webUrl));
                 addAnd = true;
                 break;
             default:
@@ -189,12 +189,11 @@ public class SearchHelper
                 for (int x = 0; x < scopes.Length; x++)
                 {
                     // Names are joined with "or" inside one set of parentheses, for example "A,B"
-                    // gives (scopes='A' or scopes='B'). The second format argument is never placed
-                    // in the output.
+                    // gives ("scope"='A' or "scope"='B').
                     if (x < (scopes.Length - 1))
-                        sb.AppendFormat("scopes='{0}' or ", EscapeLiteral(scopes[x]), DOUBLE_QUOTES);
+                        sb.AppendFormat("{1}scope{1}='{0}' or ", EscapeLiteral(scopes[x]), DOUBLE_QUOTES);
                     else
-                        sb.AppendFormat("scopes='{0}'", EscapeLiteral(scopes[x]), DOUBLE_QUOTES);
+                        sb.AppendFormat("{1}scope{1}='{0}'", EscapeLiteral(scopes[x]), DOUBLE_QUOTES);
                 }
                 sb.Append(")");
                 addAnd = true;
@@ -233,6 +232,9 @@ public class SearchHelper
             sb.AppendFormat("{0} {1}", (addAnd ? " and" : string.Empty), this._extraWhereClause);
             addAnd = true;
         }
+
+        if (addAnd)
+            sb.Insert(where, "Where");
 
         // A value that already begins with "order by" is used as is, so the keyword is never
         // doubled. Otherwise the keyword is added, for example "Rank DESC" gives " Order by Rank

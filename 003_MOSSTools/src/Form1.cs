@@ -125,9 +125,8 @@ namespace MOSSTools
 
                         System.Diagnostics.Debug.WriteLine("  " + itemDoc.Versions[i].Url);
 
-                        // The target URL is built from the target list's title, while CopyFile
-                        // always resolves its folder from the fixed "Versioned Lib2" path; the two
-                        // only agree when that is the target library.
+                        // The target URL is built from the target list's title, and CopyFile
+                        // resolves its folder from that URL.
                         string sUrl = spWeb.Url + "/" + spTargetList.Title + "/" + itemDoc.Versions[i].ListItem.Name;
 
                         SPListItemVersion itemVersion = itemDoc.Versions[i];
@@ -178,7 +177,7 @@ namespace MOSSTools
         /// </summary>
         private SPFile CopyFile(byte[] bytes, string urlOfFile, SPUser CreatedBy, SPUser ModifiedBy, DateTime Created, DateTime Modified)
         {
-            SPFolder folder = spWeb.GetFolder(spWeb.Url + "/Versioned Lib2/");
+            SPFolder folder = spWeb.GetFolder(urlOfFile.Substring(0, urlOfFile.LastIndexOf('/') + 1));
 
             SPFile file = folder.Files.Add(urlOfFile,
                                            bytes,

@@ -43,7 +43,7 @@ namespace MOSSTools
             //
             // Create an instance of the Web service
             //
-            com.synovio.moss.Lists listService = new com.synovio.moss.Lists();
+            MOSSControls.WSLists.Lists listService = new MOSSControls.WSLists.Lists();
             
             //
             // Use default credentials

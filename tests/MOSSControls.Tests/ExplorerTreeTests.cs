@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Taxonomy;
+using Xunit;
+using X = MOSSControls.Tests.ExplorerFixture;
+
+namespace MOSSControls.Tests
+{
+    /// <summary>Double-click expansion of each node kind on the farm (jobs B1-B33).</summary>
+    [Collection("UI")]
+    public class ExplorerTreeTests : IDisposable
+    {
+        private const string Url = X.Url;
+        private readonly X x = new X();
+
+        public ExplorerTreeTests()
+        {
+            x.Connect();
+        }
+
+        public void Dispose() { x.Dispose(); }
+
+        private static string[] Texts(TreeNode node)
+        {
+            return X.Kids(node).Select(n => n.Text).ToArray();
+        }
+
+        private static object[] Tags(TreeNode node)
+        {
+            return X.Kids(node).Select(n => n.Tag).ToArray();
+        }
+
+        private TreeNode Web(string url)
+        {
+            x.Connect(url);
+            return x.Tv.Nodes[0];
+        }
+
+        [Fact] // B1-B7, B10, B11
+        public void WebContainers_ListTheWebsObjects()
+        {
+            TreeNode web = x.Tv.Nodes[0];
+            TreeNode handlers = x.Open(web, "Web Event Handlers");
+            Assert.Equal(new[] { "Synovio.Handlers.WebGuard [WebDeleting - 10000]" }, Texts(handlers));
+            Assert.IsAssignableFrom<SPEventReceiverDefinition>(handlers.Nodes[0].Tag);
+            x.Open(web, "Web Event Handlers");
+            Assert.Single(handlers.Nodes);
+
+            TreeNode cts = x.Open(web, "Web Content Types");
+            Assert.Equal(new[] { "_Hidden", "Document Content Types", "Folder Content Types", "List Content Types", "Synovio Content Types" }, Texts(cts));
+            TreeNode synovio = X.Text(cts, "Synovio");
+            Assert.Equal(new[] { "Project Document", "Project Item" }, Texts(synovio));
+            Assert.Equal("Project Document", ((SPContentType)synovio.Nodes[0].Tag).Name);
+            Assert.Equal(new object[] { "ContentType Columns", "ContentType Workflow Associations" }, Tags(synovio.Nodes[0]));
+
+            TreeNode columns = x.Open(web, "Web Columns");
+            Assert.Equal(new[] { "_Hidden", "Base Columns", "Synovio Columns", "Synovio People" }, Texts(columns));
+            Assert.Equal(new[] { "Owner [Owner]", "Reviewers [Reviewers]" }, Texts(X.Text(columns, "Synovio People")));
+            Assert.Equal(13, X.F<System.Collections.IList>(x.Ex, "fieldsWrapperList").Count);
+
+            Assert.Equal(new[] { @"Administrator [SYNOVIO\administrator - ID: 1]" }, Texts(x.Open(web, "Users")));
+            TreeNode all = x.Open(web, "AllUsers");
+            Assert.Equal(new[] { "Administrator", "Reader", "Test Two", "User One" }, Texts(all).Select(t => t.Substring(0, t.IndexOf(" [")).Trim()));
+            Assert.Equal(4, x.Open(web, "SiteUsers").Nodes.Count);
+            TreeNode user1 = X.Text(all, "User One");
+            Assert.IsAssignableFrom<SPUser>(user1.Tag);
+            Assert.Equal(new[] { "Portal: Customers [List - All - Immediate - On]" }, Texts(x.Open(user1, "User Alerts")));
+            Assert.Equal(2, x.Open(web, "Alerts").Nodes.Count);
+
+            Assert.Equal(new[] { "Portal Members [Count: 2 - ID: 4]", "Portal Owners [Count: 1 - ID: 3]", "Portal Visitors [Count: 1 - ID: 5]" },
+                Texts(x.Open(web, "Groups")));
+
+            // SubSites: filled one level deep at build; a deeper one is fetched on demand, once.
+            TreeNode subSites = X.Tag(web, "SubSites");
+            int count = subSites.Nodes.Count;
+            x.Open(web, "SubSites");
+            Assert.Equal(count, subSites.Nodes.Count);
+            TreeNode directory = subSites.Nodes.Cast<TreeNode>().Single(n => n.Text == "Site Directory");
+            TreeNode deeper = x.Open(directory, "SubSites");
+            Assert.Equal(new[] { "elnoza", "Empty" }, Texts(deeper));
+
+            // The master page gallery comes first; its customized page is red.
+            TreeNode gallery = X.Text(web, "Document Libraries").Nodes[0];
+            Assert.Equal(new[] { Color.Red, Color.Blue }, X.Kids(x.Open(gallery, "Files")).Select(n => n.ForeColor));
+
+            object shown = null;
+            Assert.Empty(x.DoubleClick(X.Tag(web, "Properties"), form: f => { shown = ((DialogObjectPropertiesForm)f).SelectedObject; f.DialogResult = DialogResult.Cancel; }));
+            Assert.Same(web.Tag, shown);
+            Assert.Empty(X.Tag(web, "Properties").Nodes);
+
+            TreeNode taxonomy = x.Open(web, "Taxonomy");
+            Assert.Equal(new[] { "Site Navigation", "Departments" }, Texts(taxonomy));
+            Assert.Null(taxonomy.Nodes[0].Tag);
+            TreeNode home = taxonomy.Nodes[0].Nodes[0];
+            Assert.Equal("Home [Home Page - /Pages/default.aspx]", home.Text);
+            Assert.Equal("Reports [Reports - /Docs/Documents/Reports]", home.Nodes[0].Nodes[0].Text);
+            Assert.IsType<Term>(home.Tag);
+        }
+
+        [Fact] // B8, B9
+        public void FeatureAndJobContainers_ListActivatedAndAvailable()
+        {
+            TreeNode site = x.Tv.Nodes[1];
+            TreeNode features = x.Open(site, "Site Features");
+            Assert.Equal(new[] { "BaseSite", "PublishingSite", "Reporting" }, Texts(features).Select(t => t.Substring(0, t.IndexOf(" - ["))));
+            Assert.IsAssignableFrom<SPFeature>(features.Nodes[0].Tag);
+            Assert.IsAssignableFrom<SPFeatureDefinition>(features.Nodes[2].Tag);
+            Assert.Equal(Color.Green, features.Nodes[2].ForeColor);
+
+            TreeNode webApp = x.Open(site, "Web Application Features");
+            Assert.Equal(new[] { "BaseWebApplication", "SpellChecking" }, Texts(webApp).Select(t => t.Substring(0, t.IndexOf(" - ["))));
+
+            // A feature whose definition is missing is shown by id, in red.
+            TreeNode web = x.Open(x.Tv.Nodes[0], "Features");
+            Assert.Equal("a67edadf-cfef-43d9-8051-a5084028bcc6 - [a67edadf-cfef-43d9-8051-a5084028bcc6]", web.Nodes[0].Text);
+            Assert.Equal(Color.Red, web.Nodes[0].ForeColor);
+            Assert.Equal(new[] { "MobilityRedirect", "PublishingWeb", "TeamCollab", "WikiPageHomePage" }, Texts(web).Skip(1).Select(t => t.Substring(0, t.IndexOf(" - ["))));
+            TreeNode docs = x.Open(X.Text(X.Tag(x.Tv.Nodes[0], "SubSites"), "Docs"), "Features");
+            Assert.Equal(Color.Gray, X.Text(docs, "WikiPageHomePage").ForeColor);
+
+            TreeNode jobs = x.Open(site, "Job Definitions");
+            Assert.Equal(new[] { "Recycle Bin - [job-recycle-bin]", "Usage Analysis - [job-usage-analysis]", "Usage Analysis - [job-usage-analysis-search]", "Workflow - [job-workflow]" }, Texts(jobs));
+            Assert.IsAssignableFrom<SPJobDefinition>(jobs.Nodes[0].Tag);
+        }
+
+        [Fact] // B12-B19, B31
+        public void ListContainers_ListTheListsObjects()
+        {
+            TreeNode web = Web(Url + "/Docs");
+            TreeNode lib = X.Text(X.Text(web, "Document Libraries"), "Documents [");
+            Assert.Equal(new object[] { "Files", "Items", ((SPList)lib.Tag).RootFolder, "Lib Forms", "Lib Event Handlers", "Lib Content Types", "Lib Columns",
+                "Lib Workflow Associations", "Lib Properties" }, Tags(lib));
+            TreeNode list = X.Text(X.Tag(web, "Lists"), "Announcements [");
+
+            Assert.Equal(new[] { "Synovio.Handlers.DocumentHandler [ItemAdded - 10000]" }, Texts(x.Open(lib, "Lib Event Handlers")));
+            Assert.Empty(x.Open(list, "List Event Handlers").Nodes);
+            Assert.Equal(new[] { "Document", "Folder" }, Texts(x.Open(lib, "Lib Content Types")));
+            Assert.Equal(new[] { "Title [Title]", "Project Code [ProjectCode]" }, Texts(x.Open(lib, "Lib Columns")));
+            Assert.Equal(new[] { "Title [Title]" }, Texts(x.Open(list, "List Columns")));
+            TreeNode forms = x.Open(lib, "Lib Forms");
+            Assert.Equal(new[] { "PAGE_DISPLAYFORM [Documents/Forms/DispForm.aspx]", "All Documents [Documents/Forms/AllItems.aspx]" }, Texts(forms));
+            Assert.IsAssignableFrom<SPView>(forms.Nodes[1].Tag);
+            Assert.Equal("Documents/Forms/AllItems.aspx", forms.Nodes[1].ToolTipText);
+            TreeNode workflows = x.Open(lib, "Lib Workflow Associations");
+            Assert.Equal(new[] { "Approval ['Tasks' - 'Workflow History']", "Document Review 2013 ['DocumentReview']" }, Texts(workflows));
+            Assert.Equal(Color.Green, workflows.Nodes[1].ForeColor);
+
+            TreeNode items = x.Open(lib, "Items");
+            TreeNode doc1 = items.Nodes[0];
+            Assert.StartsWith("1 - Doc1 [", doc1.Text);
+            Assert.Equal(new object[] { "Item Fields", "Item Event Handlers", "Item Workflows", "Item Versions" }, Tags(doc1));
+
+            TreeNode files = x.Open(lib, "Files");
+            TreeNode file1 = files.Nodes.Find("1 - Doc1.txt [" + ((SPListItem)doc1.Tag).Url + "]", false).Single();
+            Assert.EndsWith(" [None]", file1.Text);
+            Assert.Equal(Color.Blue, file1.ForeColor);
+            Assert.IsAssignableFrom<SPFile>(file1.Tag);
+
+            // The root folder: its subfolders, and the items of one folder only.
+            TreeNode root = X.Tag(lib, ((SPList)lib.Tag).RootFolder);
+            Assert.Empty(x.DoubleClick(root));
+            TreeNode archive = X.Text(root, "Archive [");
+            Assert.IsAssignableFrom<SPFolder>(archive.Tag);
+            Assert.Empty(x.DoubleClick(archive));
+            Assert.Equal(new object[] { "Items", "Files" }, Tags(archive).Where(t => t is string));
+            Assert.Equal(new[] { "2008" }, X.Kids(archive).Where(n => n.Tag is SPFolder).Select(n => ((SPFolder)n.Tag).Name));
+            Assert.Equal(new[] { "Old", "2008" }, x.Open(archive, "Items").Nodes.Cast<TreeNode>().Select(n => ((SPListItem)n.Tag).Title).OrderByDescending(t => t));
+            Assert.Single(x.Open(archive, "Files").Nodes);
+
+        }
+
+        [Fact] // B20-B27
+        public void ContentTypeItemAndFileContainers_ListTheirObjects()
+        {
+            TreeNode web = x.Tv.Nodes[0];
+            TreeNode cts = x.Open(web, "Web Content Types");
+            TreeNode ct = X.Text(X.Text(cts, "Synovio"), "Project Document");
+            var explored = new List<ContentTypeEventArgs>();
+            x.Ex.onExploreContentType += (s, e) => explored.Add(e);
+            Assert.Empty(x.DoubleClick(ct));
+            Assert.Equal(new object[] { "ContentType Columns", "ContentType Event Handlers", "ContentType Workflow Associations" }, Tags(ct));
+            Assert.Equal("Project Document", Assert.Single(explored).ContentType);
+            Assert.Equal(Url, explored[0].SiteUrl);
+            Assert.Equal(new[] { "Title [Title]", "Project Code [ProjectCode]", "Status [Status]", "Owner [Owner]", "Due Date [DueDate]" }, Texts(x.Open(ct, "ContentType Columns")));
+            Assert.Equal(new[] { "Synovio.Handlers.ProjectDocumentHandler [ItemAdded - 10000]" }, Texts(x.Open(ct, "ContentType Event Handlers")));
+            Assert.Equal(new[] { "Collect Feedback ['Tasks' - 'Workflow History']" }, Texts(x.Open(ct, "ContentType Workflow Associations")));
+
+            TreeNode lib = X.Text(X.Text(Web(Url + "/SiteDirectory/elnoza"), "Document Libraries"), "Versioned Lib2 [");
+            TreeNode plan = X.Text(x.Open(lib, "Items"), "1 - Plan [");
+            TreeNode fields = x.Open(plan, "Item Fields");
+            Assert.Contains("ProjectCode [Type: Text - Value: 'P-100']", Texts(fields));
+            Assert.IsAssignableFrom<SPField>(fields.Nodes[0].Tag);
+            Assert.Empty(x.Open(plan, "Item Event Handlers").Nodes);
+            string[] versions = Texts(x.Open(plan, "Item Versions"));
+            Assert.Equal(3, versions.Length);
+            Assert.Contains("3.0 [VersionId: 1536 - IsCurrentVersion: True - Level: Published]", versions);
+            Assert.Empty(x.Open(plan, "Item Workflows").Nodes);
+
+            TreeNode file = x.Open(lib, "Files").Nodes.Cast<TreeNode>().Single(n => ((SPFile)n.Tag).Name == "Plan.txt");
+            Assert.Equal(versions, Texts(x.Open(file, "File Versions")));
+            Assert.Empty(x.Open(file, "File Event Handlers").Nodes);
+
+            // An item's handlers are its list's.
+            TreeNode docs = X.Text(X.Text(Web(Url + "/Docs"), "Document Libraries"), "Documents [");
+            TreeNode doc1 = x.Open(docs, "Items").Nodes[0];
+            Assert.Equal(new[] { "Synovio.Handlers.DocumentHandler [ItemAdded - 10000]" }, Texts(x.Open(doc1, "Item Event Handlers")));
+
+            // Classic workflows, then 2013 instances in green.
+            TreeNode flows = x.Open(doc1, "Item Workflows");
+            Assert.StartsWith("Approval [Completed: False - Locked: False - InternalState: Running - HasNewEvents: False]", flows.Nodes[0].Text);
+            Assert.StartsWith("6178c5cf-658c-4a23-979c-d880a2b64b9e [Status: Started - UserStatus: Waiting for review", flows.Nodes[1].Text);
+            Assert.IsType<MOSSControls.WrapperClasses.WorkflowInstance>(flows.Nodes[1].Tag);
+            Assert.Equal(Color.Green, flows.Nodes[1].ForeColor);
+            TreeNode doc1File = X.Kids(x.Open(docs, "Files")).Single(n => ((SPFile)n.Tag).Name == "Doc1.txt");
+            Assert.Equal(Texts(flows), Texts(x.Open(doc1File, "File Workflows")));
+        }
+
+        [Fact] // B28-B30, B32, B33
+        public void ObjectNodes_ReRootRebuildOrExpand()
+        {
+            TreeNode web = x.Tv.Nodes[0];
+            TreeNode list = X.Text(X.Tag(web, "Lists"), "Customers [");
+            int kids = list.Nodes.Count;
+            Assert.Empty(x.DoubleClick(list));
+            Assert.Equal(kids, list.Nodes.Count);
+            Assert.Same(web.Tag, x.Tv.Nodes[0].Tag);
+
+            TreeNode group = X.Text(x.Open(web, "Groups"), "Portal Members");
+            Assert.Empty(x.DoubleClick(group));
+            Assert.Equal(new[] { @"Test Two [SYNOVIO\test2 - ID: 8]", @"User One [SYNOVIO\user1 - ID: 7]" }, Texts(group));
+
+            TreeNode home = x.Open(web, "Taxonomy").Nodes[0].Nodes[0];
+            home.Nodes.Clear();
+            Assert.Empty(x.DoubleClick(home));
+            Assert.Equal(new[] { "Documents [All Documents - /Docs]" }, Texts(home));
+            Assert.Equal(new[] { "Reports [Reports - /Docs/Documents/Reports]" }, Texts(home.Nodes[0]));
+
+            // A web node re-roots the tree on that web; the site node on the site collection.
+            Assert.Empty(x.DoubleClick(X.Text(X.Tag(web, "SubSites"), "Docs")));
+            Assert.Equal(Url + "/Docs", ((SPWeb)x.Tv.Nodes[0].Tag).Url);
+            Assert.Equal(Url + "/Docs", x.Ex.URL);
+            Assert.Empty(x.DoubleClick(x.Tv.Nodes[1]));
+            Assert.Equal(Url, ((SPWeb)x.Tv.Nodes[0].Tag).Url);
+        }
+
+        [Fact] // B28, G5
+        public void JobNode_EditsTheSchedule()
+        {
+            SharePointStandIn.Farm.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "farm.xml"));
+            try
+            {
+                x.Connect();
+                TreeNode job = X.Text(x.Open(x.Tv.Nodes[1], "Job Definitions"), "Recycle Bin");
+                HelperContainerJobDefinition shown = null;
+                Assert.Empty(x.DoubleClick(job, form: X.Input<HelperContainerJobDefinition>(h =>
+                {
+                    shown = h;
+                    Assert.Equal(HelperContainerJobDefinition.JobSchedulerTypeEnum.Daily, h.SchedulerType);
+                    h.SchedulerType = HelperContainerJobDefinition.JobSchedulerTypeEnum.Minute;
+                    h.Begin = 5;
+                    h.End = 50;
+                    h.Interval = 10;
+                })));
+                Assert.Equal(2, shown.BeginHour);
+                Assert.Equal(30, shown.EndMinute);
+                var schedule = Assert.IsType<SPMinuteSchedule>(((SPJobDefinition)job.Tag).Schedule);
+                Assert.Equal(10, schedule.Interval);
+                Assert.Equal(50, schedule.EndSecond);
+
+                // Weekly is refused; Cancel changes nothing.
+                Assert.Equal(new[] { "Schedule type is not supported yet." }, x.DoubleClick(job, form: X.Input<HelperContainerJobDefinition>(h => h.SchedulerType = HelperContainerJobDefinition.JobSchedulerTypeEnum.Weekly)));
+                Assert.Empty(x.DoubleClick(job));
+                Assert.IsType<SPMinuteSchedule>(((SPJobDefinition)job.Tag).Schedule);
+            }
+            finally
+            {
+                SharePointStandIn.Farm.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "farm.xml"));
+            }
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.GACManagedAccess;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Xunit;
+
+namespace MOSSControls.Tests
+{
+    public class GacTests
+    {
+        // Mono loads System.Windows.Forms from its global assembly cache.
+        static readonly string Swf = typeof(Form).Assembly.FullName;
+
+        static List<string> Assemblies(string name)
+        {
+            var e = new AssemblyCacheEnum(name);
+            var list = new List<string>();
+            for (string s; (s = e.GetNextAssembly()) != null;) list.Add(s);
+            return list;
+        }
+
+        static List<InstallReference> References(string name)
+        {
+            var e = new AssemblyCacheInstallReferenceEnum(name);
+            var list = new List<InstallReference>();
+            for (InstallReference r; (r = e.GetNextReference()) != null;) list.Add(r);
+            return list;
+        }
+
+        [Fact] // G3
+        public void AssemblyCacheEnum_ListsWholeCacheOrOneName()
+        {
+            var all = Assemblies(null);
+            Assert.Contains(Swf, all);
+            Assert.Contains(all, a => a.StartsWith("System.Xml, Version="));
+            Assert.Equal(new[] { Swf }, Assemblies("System.Windows.Forms"));
+            Assert.Equal(new[] { Swf }, Assemblies(Swf));
+            Assert.Empty(Assemblies("No.Such.Assembly"));
+            Assert.Empty(Assemblies("System.Windows.Forms, Version=1.2.3.4"));
+            Assert.Throws<COMException>(() => new AssemblyCacheEnum(""));
+        }
+
+        [Fact] // G4
+        public void InstallReferenceEnum_ListsPackageLinksUntilNoMoreItems()
+        {
+            var refs = References(Swf);
+            Assert.NotEmpty(refs);
+            foreach (var r in refs)
+            {
+                Assert.Equal(new Guid("b02f9d65-fb77-4f7a-afa5-b391309f11c9"), r.GuidScheme);
+                Assert.Equal("System.Windows.Forms.dll", Path.GetFileName(r.Identifier));
+                Assert.Equal(r.Description, Path.GetFileName(Path.GetDirectoryName(r.Identifier)));
+                Assert.True(File.Exists(r.Identifier));
+            }
+            Assert.Empty(References("No.Such.Assembly"));
+        }
+    }
+}
