@@ -198,7 +198,7 @@ namespace SharePointServer
             XNamespace ns = packet.Name.Namespace;
             FullTextSqlQuery query = new FullTextSqlQuery(site);
             query.QueryText = (string)packet.Descendants(ns + "QueryText").First();
-            query.RowLimit = (int?)packet.Descendants(ns + "Count").FirstOrDefault() ?? 100;
+            query.RowLimit = (int)packet.Descendants(ns + "Count").First();
             ResultTableCollection results = new SearchExecutor().ExecuteQuery(query);
             DataTable relevant = new DataTable("RelevantResults");
             relevant.Load(results[ResultType.RelevantResults], LoadOption.OverwriteChanges);

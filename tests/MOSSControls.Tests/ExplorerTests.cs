@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Taxonomy;
 using Xunit;
 
 namespace MOSSControls.Tests
@@ -192,6 +189,12 @@ namespace MOSSControls.Tests
             Assert.Equal(new object[] { "Lists", null }, ExplorerFixture.Kids(x.Tv.Nodes[0]).Select(n => n.Tag));
             Assert.Equal(Url + "/Docs", x.Ex.URL);
             Assert.Equal("Idle " + Url + "/Docs", statuses.Last());
+
+            // With elevated privileges the site collection is opened inside the elevated block.
+            ExplorerFixture.Set(x.Ex, "_useElevatedPrivileges", true);
+            x.Ex.RefreshTree(Url + "/SiteDirectory");
+            Assert.Equal(Url + "/SiteDirectory", ((SPWeb)x.Tv.Nodes[0].Tag).Url);
+            Assert.Equal(Url, x.Ex.SharepointSite.Url);
         }
 
         [Fact] // A1: a failing refresh

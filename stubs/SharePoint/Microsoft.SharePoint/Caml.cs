@@ -137,7 +137,7 @@ namespace Microsoft.SharePoint
                     return Store.IsUnder(r, path) && r != path && (!folder || scope.Equals("RecursiveAll", StringComparison.OrdinalIgnoreCase));
                 return r.Substring(0, r.LastIndexOf('/')).Equals(path, StringComparison.OrdinalIgnoreCase) && (!folder || !scope.Equals("FilesOnly", StringComparison.OrdinalIgnoreCase));
             });
-            return Query(list, items, query.Query, query.RowLimit);
+            return Query(list, items, query.Query, 0);
         }
 
         internal static IEnumerable<XElement> Query(XElement list, IEnumerable<XElement> items, string caml, uint rowLimit)

@@ -43,7 +43,7 @@ namespace Microsoft.SharePoint
         {
             XElement copy = new XElement(Element);
             copy.Elements("Version").Where(v => v != copy.Elements("Version").Last()).ToList().ForEach(v => v.Remove());
-            Place(copy, strNewUrl);
+            Place(copy, strNewUrl, false);
             copy.SetAttributeValue("UniqueId", Guid.NewGuid());
         }
 
@@ -51,17 +51,18 @@ namespace Microsoft.SharePoint
         public void MoveTo(string strNewUrl)
         {
             XElement moved = new XElement(Element);
-            Place(moved, strNewUrl);
+            Place(moved, strNewUrl, true);
             Element.Remove();
         }
 
-        private void Place(XElement item, string url)
+        /// <summary>Adds the item at the url's folder; a move within its list keeps the item's ID.</summary>
+        private void Place(XElement item, string url, bool move)
         {
-            string path = url.Contains("://") || url.StartsWith("/") ? Store.PathOf(url) : Store.PathOf(Store.Combine(Store.Attr(Store.WebOf(Element), "Url"), url));
+            string path = Store.Resolve(url, Store.Attr(Store.WebOf(Element), "Url"));
             SPFolder folder = Item.Web.GetFolder(path.Substring(0, path.LastIndexOf('/')));
             if (folder.ListElement.Elements("Item").Any(i => Caml.FileRef(i).Equals(path, StringComparison.OrdinalIgnoreCase)))
                 throw new InvalidOperationException("A file with the name " + path + " already exists.");
-            item.SetAttributeValue("ID", Store.NextId(folder.ListElement.Elements("Item"), "ID"));
+            if (!move || folder.ListElement != Store.ListOf(Element)) item.SetAttributeValue("ID", Store.NextId(folder.ListElement.Elements("Item"), "ID"));
             item.SetAttributeValue("FileRef", path);
             folder.ListElement.Add(item);
         }
@@ -141,7 +142,7 @@ namespace Microsoft.SharePoint
         /// <summary>Adds a file to this folder; at the url of an existing file it adds a version (versioned library) or replaces the content.</summary>
         public SPFile Add(string urlOfFile, byte[] file, SPUser createdBy, SPUser modifiedBy, DateTime timeCreated, DateTime timeLastModified)
         {
-            string path = urlOfFile.Contains("://") || urlOfFile.StartsWith("/") ? Store.PathOf(urlOfFile) : Store.PathOf(Store.Combine(folder.ServerRelativeUrl, urlOfFile));
+            string path = Store.Resolve(urlOfFile, folder.ServerRelativeUrl);
             if (!path.Substring(0, path.LastIndexOf('/')).Equals(folder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException("The file " + path + " is not in the folder " + folder.ServerRelativeUrl + ".");
             XElement list = folder.ListElement;

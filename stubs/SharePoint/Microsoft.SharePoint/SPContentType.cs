@@ -50,7 +50,7 @@ namespace Microsoft.SharePoint
         private bool B(string name) { return Store.Bool(Element, name); }
 
         public SPContentTypeId Id { get { return new SPContentTypeId(Store.Attr(Element, "ID")); } }
-        public string Name { get { return Store.Attr(Element, "Name"); } set { Store.Set(Element, "Name", value); } }
+        public string Name { get { return Store.Attr(Element, "Name"); } }
         public string Description { get { return Store.Attr(Element, "Description") ?? ""; } set { Store.Set(Element, "Description", value); } }
         public string Group { get { return Store.Attr(Element, "Group") ?? ""; } set { Store.Set(Element, "Group", value); } }
         public bool Hidden { get { return B("Hidden"); } set { Store.Set(Element, "Hidden", value); } }

@@ -247,9 +247,7 @@ namespace Microsoft.SharePoint
             field.SetAttributeValue("Name", name);
             if (Store.Attr(field, "StaticName") == null) field.SetAttributeValue("StaticName", name);
             if (Store.Attr(field, "DisplayName") == null) field.SetAttributeValue("DisplayName", name);
-            XElement target = contentType != null ? (contentType.ParentList != null ? contentType.ParentList.Element : contentType.ParentWeb.Element) : owner;
-            Store.EnsureSection(target, "Fields").Add(field);
-            if (contentType != null) contentType.FieldLinks.Add(new SPFieldLink(SPField.Of(field)));
+            Store.EnsureSection(owner, "Fields").Add(field);
             return name;
         }
     }

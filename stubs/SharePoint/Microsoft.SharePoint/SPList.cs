@@ -19,12 +19,12 @@ namespace Microsoft.SharePoint
         private bool B(string name) { return Store.Bool(Element, name); }
 
         public Guid ID { get { return Store.Guid(Element, "Id"); } }
-        public string Title { get { return Store.Attr(Element, "Title"); } set { Store.Set(Element, "Title", value); } }
-        public string Description { get { return Store.Attr(Element, "Description") ?? ""; } set { Store.Set(Element, "Description", value); } }
+        public string Title { get { return Store.Attr(Element, "Title"); } }
+        public string Description { get { return Store.Attr(Element, "Description") ?? ""; } }
         public SPBaseType BaseType { get { return (SPBaseType)Store.Int(Element, "BaseType"); } }
         public SPListTemplateType BaseTemplate { get { return (SPListTemplateType)Store.Int(Element, "ServerTemplate"); } }
         public Guid TemplateFeatureId { get { return Store.Guid(Element, "FeatureId"); } }
-        public bool Hidden { get { return B("Hidden"); } set { Store.Set(Element, "Hidden", value); } }
+        public bool Hidden { get { return B("Hidden"); } }
         public bool AllowEveryoneViewItems { get { return B("AllowEveryoneViewItems"); } set { Store.Set(Element, "AllowEveryoneViewItems", value); } }
         public bool ContentTypesEnabled { get { return B("ContentTypesEnabled"); } set { Store.Set(Element, "ContentTypesEnabled", value); } }
         public bool EnableAttachments { get { return B("EnableAttachments"); } set { Store.Set(Element, "EnableAttachments", value); } }
@@ -145,7 +145,7 @@ namespace Microsoft.SharePoint
         public Guid Add(string title, string description, string url, string featureId, int templateType, string docTemplateType)
         {
             Guid id = Guid.NewGuid();
-            string path = Store.PathOf(url.Contains("://") || url.StartsWith("/") ? url : Store.Combine(web.ServerRelativeUrl, url));
+            string path = Store.Resolve(url, web.ServerRelativeUrl);
             if (web.Element.Elements("List").Any(l => Store.Attr(l, "Url").Equals(path, StringComparison.OrdinalIgnoreCase) || string.Equals(Store.Attr(l, "Title"), title, StringComparison.OrdinalIgnoreCase)))
                 throw new InvalidOperationException("A list, survey, discussion board, or document library with the specified title already exists in this Web site.");
             XElement list = new XElement("List", new XAttribute("Id", id.ToString()), new XAttribute("Title", title),
@@ -328,7 +328,6 @@ namespace Microsoft.SharePoint
         public string ViewAttributes { get; set; }
         public string ViewFields { get; set; }
         public SPFolder Folder { get; set; }
-        public uint RowLimit { get; set; }
     }
 
     public partial class SPListItemVersion

@@ -35,7 +35,7 @@ namespace Microsoft.SharePoint
         }
 
         public Guid ID { get { return Store.Guid(Element, "Id"); } }
-        public string ServerRelativeUrl { get { return Store.Attr(Element, "Url"); } }
+        internal string ServerRelativeUrl { get { return Store.Attr(Element, "Url"); } }
         public string Url { get { return Store.FullUrl(ServerRelativeUrl); } }
         public SPWeb RootWeb { get { return Store.Web(Element.Element("Web")); } }
         public SPWebCollection AllWebs { get { return new SPWebCollection(() => Element.Descendants("Web")); } }
@@ -50,7 +50,7 @@ namespace Microsoft.SharePoint
 
         public SPWeb OpenWeb(string strUrl)
         {
-            string p = strUrl.StartsWith("/") || strUrl.Contains("://") ? Store.PathOf(strUrl) : Store.PathOf(Store.Combine(ServerRelativeUrl, strUrl));
+            string p = Store.Resolve(strUrl, ServerRelativeUrl);
             XElement web = Element.Descendants("Web").FirstOrDefault(w => Store.Attr(w, "Url").Equals(p, StringComparison.OrdinalIgnoreCase));
             if (web == null) throw new FileNotFoundException("There is no Web named \"" + p + "\".");
             return Store.Web(web);
@@ -84,7 +84,7 @@ namespace Microsoft.SharePoint
         }
 
         public Guid ID { get { return Store.Guid(Element, "Id"); } }
-        public string Title { get { return Store.Attr(Element, "Title"); } set { Store.Set(Element, "Title", value); } }
+        public string Title { get { return Store.Attr(Element, "Title"); } }
         public string ServerRelativeUrl { get { return Store.Attr(Element, "Url"); } }
         public string Url { get { return Store.FullUrl(ServerRelativeUrl); } }
         public string Name { get { string u = ServerRelativeUrl; return u.Substring(u.LastIndexOf('/') + 1); } }
@@ -150,7 +150,7 @@ namespace Microsoft.SharePoint
         /// <summary>The folder at an absolute, server-relative or web-relative url (a list's root folder or a folder item).</summary>
         public SPFolder GetFolder(string strUrl)
         {
-            string p = strUrl.StartsWith("/") || strUrl.Contains("://") ? Store.PathOf(strUrl) : Store.PathOf(Store.Combine(ServerRelativeUrl, strUrl));
+            string p = Store.Resolve(strUrl, ServerRelativeUrl);
             foreach (XElement list in Store.SiteOf(Element).Descendants("List"))
             {
                 if (Store.Attr(list, "Url").Equals(p, StringComparison.OrdinalIgnoreCase)) return SPFolder.Root(list);
@@ -163,7 +163,7 @@ namespace Microsoft.SharePoint
         /// <summary>The file (or list item attachment) at an absolute, server-relative or web-relative url.</summary>
         public SPFile GetFile(string strUrl)
         {
-            string p = strUrl.StartsWith("/") || strUrl.Contains("://") ? Store.PathOf(strUrl) : Store.PathOf(Store.Combine(ServerRelativeUrl, strUrl));
+            string p = Store.Resolve(strUrl, ServerRelativeUrl);
             foreach (XElement list in Store.SiteOf(Element).Descendants("List"))
             {
                 XElement item = list.Elements("Item").FirstOrDefault(i => Store.Int(i, "FSObjType") != 1 && Caml.FileRef(i).Equals(p, StringComparison.OrdinalIgnoreCase));

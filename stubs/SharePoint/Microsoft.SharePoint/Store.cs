@@ -109,6 +109,12 @@ namespace Microsoft.SharePoint
             return url;
         }
 
+        /// <summary>Server-relative path of an absolute, server-relative or (to basePath) relative url.</summary>
+        internal static string Resolve(string url, string basePath)
+        {
+            return url.StartsWith("/") || url.Contains("://") ? PathOf(url) : PathOf(Combine(basePath, url));
+        }
+
         internal static bool IsUnder(string path, string parent)
         {
             return parent == "/" || path.Equals(parent, StringComparison.OrdinalIgnoreCase)

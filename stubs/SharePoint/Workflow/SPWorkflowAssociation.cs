@@ -41,11 +41,6 @@ namespace Microsoft.SharePoint.Workflow
             return Store.EnsureSection(Farm.Document.Root, "Workflows").Elements(name);
         }
 
-        public Guid Id
-        {
-            get { return Store.Guid(element, "Id"); }
-        }
-
         /// <summary>Saved by SPWorkflowAssociationCollection.Update.</summary>
         public string Name
         {
