@@ -84,8 +84,8 @@ namespace MOSSTools
         {
             if (e.Doc == null || e.Doc.DocumentElement == null) return;
             StringWriter text = new StringWriter();
-            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
-                e.Doc.Save(writer);
+            // The explorer's documents set xmlns as a plain attribute, which only XmlTextWriter writes as it is.
+            e.Doc.Save(new XmlTextWriter(text) { Formatting = Formatting.Indented });
             Form frm = new Form { Text = "XML", Size = new System.Drawing.Size(700, 500) };
             frm.Controls.Add(new TextBox { Multiline = true, ReadOnly = true, WordWrap = false, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill, Text = text.ToString() });
             frm.Show(this);

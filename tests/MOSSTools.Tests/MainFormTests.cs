@@ -53,14 +53,13 @@ namespace MOSSTools.Tests
                 explorer.RefreshTree();
                 Assert.Equal(new[] { "Refreshing ...", "Idle" }, seen);
 
-                // A previewed column opens in an XML window; an exported one asks where to save it.
+                // A previewed list opens in an XML window; an exported one asks where to save it.
                 TreeView tv = Get<TreeView>(explorer, "tvItems");
-                TreeNode columns = tv.Nodes[0].Nodes.Cast<TreeNode>().First(n => "Web Columns".Equals(n.Tag));
-                explorer.GetType().GetMethod("tvItems_NodeMouseDoubleClick", Any).Invoke(explorer, new object[] { tv, new TreeNodeMouseClickEventArgs(columns, MouseButtons.Left, 2, 0, 0) });
-                tv.SelectedNode = columns.Nodes.Cast<TreeNode>().First(n => n.Text == "Synovio Columns").Nodes[0];
+                TreeNode lists = tv.Nodes[0].Nodes.Cast<TreeNode>().First(n => "Lists".Equals(n.Tag));
+                tv.SelectedNode = lists.Nodes.Cast<TreeNode>().First(n => n.Tag is SPList);
                 Get<ToolStripMenuItem>(explorer, "btnContextMenuPreviewExport").PerformClick();
                 using (Form xml = Application.OpenForms.Cast<Form>().Single(f => f.Text == "XML"))
-                    Assert.Contains("<Field ", xml.Controls[0].Text);
+                    Assert.Contains("<List ", xml.Controls[0].Text);
                 Assert.Equal("Idle", status.Text);
 
                 Assert.Equal(new[] { "Save As" }, Cancelling(() => Get<ToolStripMenuItem>(explorer, "btnContextMenuExport").PerformClick()));

@@ -20,6 +20,8 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get { return Store.Guid(Element, "Id"); } }
         public string Title { get { return Store.Attr(Element, "Title"); } }
+        // The forms show lists in combo boxes without a DisplayMember.
+        public override string ToString() { return Title; }
         public string Description { get { return Store.Attr(Element, "Description") ?? ""; } }
         public SPBaseType BaseType { get { return (SPBaseType)Store.Int(Element, "BaseType"); } }
         public SPListTemplateType BaseTemplate { get { return (SPListTemplateType)Store.Int(Element, "ServerTemplate"); } }
