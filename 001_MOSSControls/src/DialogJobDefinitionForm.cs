@@ -101,16 +101,6 @@ namespace MOSSControls
             }
         }
 
-        private void btnOK_Click(object sender, EventArgs e)
-        {
-            if (string.IsNullOrEmpty(JobTitle) || SelectedClassType == null || CI == null)
-            {
-                MessageBox.Show("Enter a title and choose a class and a constructor.");
-                return;
-            }
-            this.DialogResult = DialogResult.OK;
-        }
-
         private void InitializeComponent()
         {
             this.lblTitle = new System.Windows.Forms.Label();
@@ -176,12 +166,12 @@ namespace MOSSControls
             // 
             // btnOK
             // 
+            this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnOK.Location = new System.Drawing.Point(154, 170);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(75, 23);
             this.btnOK.TabIndex = 5;
             this.btnOK.Text = "OK";
-            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
             // 
             // btnCancel
             // 

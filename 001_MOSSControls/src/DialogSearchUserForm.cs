@@ -24,7 +24,6 @@ namespace MOSSControls
 
         public SPWeb Web
         {
-            get { return _web; }
             set { _web = value; }
         }
 
@@ -40,7 +39,6 @@ namespace MOSSControls
                     ListViewItem item = lvUsers.Items.Add(user.ID.ToString());
                     item.SubItems.Add(user.Name);
                     item.SubItems.Add(user.LoginName);
-                    item.Tag = user;
                 }
             }
         }

@@ -103,13 +103,11 @@ namespace MOSSControls
 
         public bool AllowUpdate
         {
-            get { return _allowUpdate; }
             set { _allowUpdate = value; }
         }
 
         public bool AllowCallUpdateMethod
         {
-            get { return _allowCallUpdateMethod; }
             set { _allowCallUpdateMethod = value; }
         }
 

@@ -30,7 +30,6 @@ namespace MOSSControls
                     ListViewItem item = lvAssociations.Items.Add(wa.Name);
                     item.SubItems.Add(wa.TaskListTitle);
                     item.SubItems.Add(wa.HistoryListTitle);
-                    item.Tag = wa;
                 }
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Net;
 using System.Windows.Forms;
 using Microsoft.SharePoint;
@@ -54,7 +53,7 @@ namespace MOSSControls
         public event TreeNodeMouseClickEventHandler tvItemsAfterSelect;
 
         // Short names some partials use for the events above: status, result documents to show,
-        // and the start and end of a tree rebuild.
+        // and the start and end of a tree rebuild (RefreshTree raises no status; its callers do).
         private EventHandler<StatusChangedEventArgs> q { get { return this.onStatusChanged; } }
         private EventHandler<ImportExportEventArgs> o { get { return this.onPreviewExported; } }
         private EventHandler<SiteExplorerEventArgs> h { get { return this.onRefreshing; } }
@@ -67,14 +66,12 @@ namespace MOSSControls
         }
 
         #region Properties
-        [DefaultValue(MOSSObjectsEnum.All)]
         public MOSSObjectsEnum MOSSObjects
         {
             get { return _mossObjects; }
             set { _mossObjects = value; }
         }
 
-        [DefaultValue("")]
         public string OpenSaveFilePath
         {
             get { return _openSaveFilePath; }
@@ -96,14 +93,12 @@ namespace MOSSControls
             get { return _exportListUseSchemaXML; }
         }
 
-        [DefaultValue(false)]
         public bool EnableApplicationDoEvents
         {
             get { return _enableApplicationDoEvents; }
             set { _enableApplicationDoEvents = value; }
         }
 
-        [DefaultValue(true)]
         public bool ShowAddressBar
         {
             get { return _showAddressBar; }
@@ -116,13 +111,11 @@ namespace MOSSControls
             set { this.txtURL.Text = value; }
         }
 
-        [Browsable(false)]
         public TreeNode SelectedNode
         {
             get { return this.tvItems.SelectedNode; }
         }
 
-        [Browsable(false)]
         public SPSite SharepointSite
         {
             get { return this.site; }
@@ -143,71 +136,60 @@ namespace MOSSControls
         {
             if (this.h != null)
                 this.h(this, new SiteExplorerEventArgs(url));
-            if (q != null)
-                q(this, new StatusChangedEventArgs(url, "Refreshing ..."));
-            try
+
+            this.txtURL.Text = url;
+            this.DisposeObjects();
+            this.tvItems.Nodes.Clear();
+            this.checkedNodes.Clear();
+            if (this.site != null)
+                this.site.Dispose();
+            this.site = null;
+
+            // AddWebs and AddWebsWS add under a parent node; the nodes are moved to the tree's
+            // root afterwards.
+            TreeNode root = new TreeNode();
+            if (this._useWebServices)
             {
-                this.txtURL.Text = url;
-                this.DisposeObjects();
-                this.tvItems.Nodes.Clear();
-                this.checkedNodes.Clear();
-                if (this.site != null)
-                    this.site.Dispose();
-                this.site = null;
+                this.AddWebsWS(root, url, 0);
+                // Remote nodes cannot be expanded later, so content types (Nodes[3]) and
+                // columns (Nodes[4]) are bound now.
+                this.BindContentTypesWS(url, root.Nodes[0].Nodes[3], true);
+                this.BindColumnsWS(url, root.Nodes[0].Nodes[4]);
+            }
+            else
+            {
+                this.site = new SPSite(url);
 
-                // AddWebs and AddWebsWS add under a parent node; the nodes are moved to the tree's
-                // root afterwards.
-                TreeNode root = new TreeNode();
-                if (this._useWebServices)
+                if ((this.MOSSObjects & MOSSObjectsEnum.Webs) == MOSSObjectsEnum.Webs)
+                    this.AddWebs(root, this.site.OpenWeb(), 0);
+
+                if ((this.MOSSObjects & MOSSObjectsEnum.SiteCollections) == MOSSObjectsEnum.SiteCollections)
                 {
-                    this.AddWebsWS(root, url, 0);
-                    // Remote nodes cannot be expanded later, so content types (Nodes[3]) and
-                    // columns (Nodes[4]) are bound now.
-                    this.BindContentTypesWS(url, root.Nodes[0].Nodes[3], true);
-                    this.BindColumnsWS(url, root.Nodes[0].Nodes[4]);
-                }
-                else
-                {
-                    if (this._useElevatedPrivileges)
-                        SPSecurity.RunWithElevatedPrivileges(delegate() { this.site = new SPSite(url); });
-                    else
-                        this.site = new SPSite(url);
+                    TreeNode siteNode = root.Nodes.Add(this.site.Url);
+                    siteNode.Tag = this.site;
+                    siteNode.ImageIndex = 19;
+                    siteNode.SelectedImageIndex = 19;
 
-                    if ((this.MOSSObjects & MOSSObjectsEnum.Webs) == MOSSObjectsEnum.Webs)
-                        this.AddWebs(root, this.site.OpenWeb(), 0);
-
-                    if ((this.MOSSObjects & MOSSObjectsEnum.SiteCollections) == MOSSObjectsEnum.SiteCollections)
+                    if ((this.MOSSObjects & MOSSObjectsEnum.ContentTypes) == MOSSObjectsEnum.ContentTypes)
+                        this.AddContainerNode(siteNode, "Content Types", 32);
+                    if ((this.MOSSObjects & MOSSObjectsEnum.Columns) == MOSSObjectsEnum.Columns)
+                        this.AddContainerNode(siteNode, "Columns", 31);
+                    if ((this.MOSSObjects & MOSSObjectsEnum.Features) == MOSSObjectsEnum.Features)
                     {
-                        TreeNode siteNode = root.Nodes.Add(this.site.Url);
-                        siteNode.Tag = this.site;
-                        siteNode.ImageIndex = 19;
-                        siteNode.SelectedImageIndex = 19;
-
-                        if ((this.MOSSObjects & MOSSObjectsEnum.ContentTypes) == MOSSObjectsEnum.ContentTypes)
-                            this.AddContainerNode(siteNode, "Content Types", 32);
-                        if ((this.MOSSObjects & MOSSObjectsEnum.Columns) == MOSSObjectsEnum.Columns)
-                            this.AddContainerNode(siteNode, "Columns", 31);
-                        if ((this.MOSSObjects & MOSSObjectsEnum.Features) == MOSSObjectsEnum.Features)
-                        {
-                            this.AddContainerNode(siteNode, "Site Features", 23);
-                            this.AddContainerNode(siteNode, "Web Application Features", 23);
-                        }
-                        this.AddContainerNode(siteNode, "Job Definitions", 27);
+                        this.AddContainerNode(siteNode, "Site Features", 23);
+                        this.AddContainerNode(siteNode, "Web Application Features", 23);
                     }
+                    this.AddContainerNode(siteNode, "Job Definitions", 27);
                 }
+            }
 
-                TreeNode[] nodes = new TreeNode[root.Nodes.Count];
-                root.Nodes.CopyTo(nodes, 0);
-                root.Nodes.Clear();
-                this.tvItems.Nodes.AddRange(nodes);
-            }
-            finally
-            {
-                if (this.i != null)
-                    this.i(this, new SiteExplorerEventArgs(url));
-                if (q != null)
-                    q(this, new StatusChangedEventArgs(url, "Idle"));
-            }
+            TreeNode[] nodes = new TreeNode[root.Nodes.Count];
+            root.Nodes.CopyTo(nodes, 0);
+            root.Nodes.Clear();
+            this.tvItems.Nodes.AddRange(nodes);
+
+            if (this.i != null)
+                this.i(this, new SiteExplorerEventArgs(url));
         }
 
         private void AddContainerNode(TreeNode parent, string tag, int imageIndex)

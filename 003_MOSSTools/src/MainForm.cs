@@ -16,7 +16,6 @@ namespace MOSSTools
         private ToolStripButton btnListsWebService;
         private StatusStrip statusStrip1;
         private ToolStripStatusLabel lblStatus;
-        private Panel panelExplorer;
         private SPSiteExplorer spSiteExplorer1;
 
         public MainForm()
@@ -31,7 +30,6 @@ namespace MOSSTools
             this.btnListsWebService = new ToolStripButton();
             this.statusStrip1 = new StatusStrip();
             this.lblStatus = new ToolStripStatusLabel();
-            this.panelExplorer = new Panel();
             this.spSiteExplorer1 = new SPSiteExplorer();
 
             this.btnForm1.Name = "btnForm1";
@@ -46,10 +44,6 @@ namespace MOSSTools
             this.lblStatus.Text = "Idle";
             this.statusStrip1.Items.Add(this.lblStatus);
 
-            this.panelExplorer.Dock = DockStyle.Fill;
-            this.panelExplorer.Name = "panelExplorer";
-            this.panelExplorer.Controls.Add(this.spSiteExplorer1);
-
             this.spSiteExplorer1.Dock = DockStyle.Fill;
             this.spSiteExplorer1.Name = "spSiteExplorer1";
             this.spSiteExplorer1.onStatusChanged += new EventHandler<StatusChangedEventArgs>(this.spSiteExplorer1_onStatusChanged);
@@ -59,7 +53,7 @@ namespace MOSSTools
             this.spSiteExplorer1.onImported += new EventHandler<ImportExportEventArgs>(this.spSiteExplorer1_ShowXml);
 
             this.ClientSize = new System.Drawing.Size(900, 650);
-            this.Controls.Add(this.panelExplorer);
+            this.Controls.Add(this.spSiteExplorer1);
             this.Controls.Add(this.toolStrip1);
             this.Controls.Add(this.statusStrip1);
             this.Name = "MainForm";

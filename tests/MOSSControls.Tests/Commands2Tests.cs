@@ -175,7 +175,7 @@ namespace MOSSControls.Tests
         {
             Click(Open("site:", "Job Definitions"), "btnContextMenuAddJobDefinition", NewJob("C24 job"),
                 Input<HelperContainerJobDefinition>(h => { h.SchedulerType = HelperContainerJobDefinition.JobSchedulerTypeEnum.Hourly; h.Begin = 5; h.End = 10; }));
-            SPJobDefinition job = Jobs.Cast<SPJobDefinition>().Single(j => j.Name == "C24 job");
+            SPJobDefinition job = (SPJobDefinition)Open("site:", "Job Definitions").Nodes.Cast<TreeNode>().Single(n => n.Text == "C24 job - [C24 job]").Tag;
             Assert.IsType<SharePointStandIn.RecordingJobDefinition>(job);
             Assert.Equal(5, ((SPHourlySchedule)job.Schedule).BeginMinute);
             Click(Open("site:", "Job Definitions"), "btnContextMenuAddJobDefinition", NewJob("C24 job"), Box());
@@ -344,6 +344,15 @@ namespace MOSSControls.Tests
             });
         }
 
+        /// <summary>Opens the toolbar's Properties on node, edits one property and presses OK.</summary>
+        void EditProperty(TreeNode node, string name, object value, params Action<Form>[] answers)
+        {
+            tv.SelectedNode = node;
+            Get<ToolStripButton>(ex, "btnShowProperties").PerformClick();
+            Assert.True(SetProperty(Last<DialogShowItemPropertiesForm>(), name, value));
+            Run(() => Get<Button>(Last<DialogShowItemPropertiesForm>(), "btnOK").PerformClick(), answers);
+        }
+
         [Fact]
         public void A5_Properties_ReadOnlyByDefault_WritesBackWhenAllowed()
         {
@@ -354,11 +363,26 @@ namespace MOSSControls.Tests
             Last<DialogShowItemPropertiesForm>().Close();
 
             Settings(s => s.AllowUpdateProperties = true, "btnOK");
-            Get<ToolStripButton>(ex, "btnShowProperties").PerformClick();
-            Assert.True(SetProperty(Last<DialogShowItemPropertiesForm>(), "Title", "Changed"));
-            Run(() => Get<Button>(Last<DialogShowItemPropertiesForm>(), "btnOK").PerformClick(), Box(DialogResult.No));
+            EditProperty(field, "Title", "Changed", Box(DialogResult.No));
             Assert.Equal("Update fields in lists?", boxes.Single());
             Assert.Equal("Changed", (string)Farm.Descendants("Field").First(e => (string)e.Attribute("Name") == "ProjectCode").Attribute("DisplayName"));
+        }
+
+        [Fact]
+        public void A5_Properties_WritesBackAssociationsContentTypesAndTerms()
+        {
+            Settings(s => s.AllowUpdateProperties = true, "btnOK");
+            TreeNode ct = Open("Content Types", "Synovio Content Types", "Project Document");
+            EditProperty(Open("Content Types", "Synovio Content Types", "Project Document", "Workflow Associations").FirstNode, "Name", "A5 flow", Box(DialogResult.No));
+            EditProperty(ct, "Description", "A5 type", Box(DialogResult.No));
+            EditProperty(Open("Taxonomy", "Departments", "Sales"), "Name", "A5 term");
+            // A changed form url drops the forms document that would take precedence over it.
+            TreeNode item = Open("Content Types", "Synovio Content Types", "Project Item");
+            EditProperty(item, "DispFormUrl", "_layouts/A5.aspx", Box(DialogResult.No));
+            Assert.Null(((SPContentType)item.Tag).XmlDocuments["http://schemas.microsoft.com/sharepoint/v3/contenttype/forms/url"]);
+            Assert.Equal(new[] { "Update children associations?", "Update children content types?", "Update children content types?" }, boxes);
+            Assert.Contains(Farm.Descendants("Association"), a => (string)a.Attribute("Name") == "A5 flow");
+            Assert.Contains(Farm.Descendants("Term"), t => (string)t.Attribute("Name") == "A5 term");
         }
 
         [Fact]

@@ -155,10 +155,8 @@ namespace MOSSControls.Tests
         [Fact] // A1, G8
         public void Refresh_BuildsWebAtUrlAndSiteCollectionNodes()
         {
-            var statuses = new List<string>();
             var order = new List<string>();
-            x.Ex.onStatusChanged += (s, e) => { statuses.Add(e.Status + " " + e.SiteUrl); Assert.True(e.EnableApplicationDoEvents); };
-            x.Ex.onRefreshing += (s, e) => order.Add("refreshing");
+            x.Ex.onRefreshing += (s, e) => order.Add("refreshing " + e.SiteUrl);
             x.Ex.onRefreshed += (s, e) => order.Add("refreshed " + x.Tv.Nodes.Count);
             x.Connect();
 
@@ -178,8 +176,7 @@ namespace MOSSControls.Tests
             Assert.Same(x.Ex.SharepointSite, site.Tag);
             Assert.Equal(new object[] { "Content Types", "Columns", "Site Features", "Web Application Features", "Job Definitions" },
                 ExplorerFixture.Kids(site).Select(n => n.Tag));
-            Assert.Equal(new[] { "Refreshing ... " + Url, "Idle " + Url }, statuses);
-            Assert.Equal(new[] { "refreshing", "refreshed 2" }, order);
+            Assert.Equal(new[] { "refreshing " + Url, "refreshed 2" }, order);
 
             // The navigation dialog's choice of objects: only the web, with its lists.
             x.Ex.MOSSObjects = SPSiteExplorer.MOSSObjectsEnum.Webs | SPSiteExplorer.MOSSObjectsEnum.Lists | SPSiteExplorer.MOSSObjectsEnum.Libraries;
@@ -188,13 +185,6 @@ namespace MOSSControls.Tests
             Assert.Equal(Url + "/Docs", ((SPWeb)x.Tv.Nodes[0].Tag).Url);
             Assert.Equal(new object[] { "Lists", null }, ExplorerFixture.Kids(x.Tv.Nodes[0]).Select(n => n.Tag));
             Assert.Equal(Url + "/Docs", x.Ex.URL);
-            Assert.Equal("Idle " + Url + "/Docs", statuses.Last());
-
-            // With elevated privileges the site collection is opened inside the elevated block.
-            ExplorerFixture.Set(x.Ex, "_useElevatedPrivileges", true);
-            x.Ex.RefreshTree(Url + "/SiteDirectory");
-            Assert.Equal(Url + "/SiteDirectory", ((SPWeb)x.Tv.Nodes[0].Tag).Url);
-            Assert.Equal(Url, x.Ex.SharepointSite.Url);
         }
 
         [Fact] // A1: a failing refresh

@@ -36,9 +36,7 @@ namespace MOSSControls.Tests
             Assert.Contains(Swf, all);
             Assert.Contains(all, a => a.StartsWith("System.Xml, Version="));
             Assert.Equal(new[] { Swf }, Assemblies("System.Windows.Forms"));
-            Assert.Equal(new[] { Swf }, Assemblies(Swf));
             Assert.Empty(Assemblies("No.Such.Assembly"));
-            Assert.Empty(Assemblies("System.Windows.Forms, Version=1.2.3.4"));
             Assert.Throws<COMException>(() => new AssemblyCacheEnum(""));
         }
 

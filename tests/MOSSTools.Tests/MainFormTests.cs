@@ -38,20 +38,22 @@ namespace MOSSTools.Tests
         }
 
         [Fact]
-        public void MainWindow_HostsTheExplorerShowsStatusAndResults()
+        public void MainWindow_OpensToolFormsHostsTheExplorerShowsStatusAndResults()
         {
             SharePointStandIn.Farm.Load(Path.Combine(Path.GetDirectoryName(new Uri(typeof(SPSite).Assembly.CodeBase).LocalPath), "farm.xml"));
             using (var main = new MainForm())
             {
                 main.Show();
+                Get<ToolStripButton>(main, "btnForm1").PerformClick();
+                Get<ToolStripButton>(main, "btnListsWebService").PerformClick();
+                Assert.Equal(new[] { typeof(Form1), typeof(ListsWebService) }, main.OwnedForms.Select(f => f.GetType()));
+                Assert.All(main.OwnedForms, f => { Assert.True(f.Visible); f.Dispose(); });
                 var explorer = Get<SPSiteExplorer>(main, "spSiteExplorer1");
-                Assert.Same(Get<Panel>(main, "panelExplorer"), explorer.Parent);
                 var status = Get<ToolStripStatusLabel>(main, "lblStatus");
-                var seen = new List<string>();
-                explorer.onStatusChanged += (s, e) => seen.Add(status.Text);
                 explorer.URL = "http://localhost:8088";
                 explorer.RefreshTree();
-                Assert.Equal(new[] { "Refreshing ...", "Idle" }, seen);
+                var seen = new List<string>();
+                explorer.onStatusChanged += (s, e) => seen.Add(status.Text);
 
                 // A previewed list opens in an XML window; an exported one asks where to save it.
                 TreeView tv = Get<TreeView>(explorer, "tvItems");
@@ -60,9 +62,14 @@ namespace MOSSTools.Tests
                 Get<ToolStripMenuItem>(explorer, "btnContextMenuPreviewExport").PerformClick();
                 using (Form xml = Application.OpenForms.Cast<Form>().Single(f => f.Text == "XML"))
                     Assert.Contains("<List ", xml.Controls[0].Text);
-                Assert.Equal("Idle", status.Text);
-
+                Assert.Equal(new[] { "Exporting ...", "Idle" }, seen);
                 Assert.Equal(new[] { "Save As" }, Cancelling(() => Get<ToolStripMenuItem>(explorer, "btnContextMenuExport").PerformClick()));
+
+                // Declined "Delete all items?" still rebuilds the tree, which adds no status of its own.
+                seen.Clear();
+                Assert.Equal(new[] { "" }, Cancelling(() => Get<ToolStripMenuItem>(explorer, "btnContextMenuDeleteAllItems").PerformClick()));
+                Assert.Equal(new[] { "Deleting ...", "Idle", "Idle" }, seen);
+                Assert.Equal(2, tv.Nodes.Count);
             }
         }
     }

@@ -53,6 +53,9 @@ namespace Microsoft.SharePoint
         public string Name { get { return Store.Attr(Element, "Name"); } }
         public string Description { get { return Store.Attr(Element, "Description") ?? ""; } set { Store.Set(Element, "Description", value); } }
         public string Group { get { return Store.Attr(Element, "Group") ?? ""; } set { Store.Set(Element, "Group", value); } }
+        public string DispFormUrl { get { return Store.Attr(Element, "DispFormUrl") ?? ""; } set { Store.Set(Element, "DispFormUrl", value); } }
+        public string EditFormUrl { get { return Store.Attr(Element, "EditFormUrl") ?? ""; } set { Store.Set(Element, "EditFormUrl", value); } }
+        public string NewFormUrl { get { return Store.Attr(Element, "NewFormUrl") ?? ""; } set { Store.Set(Element, "NewFormUrl", value); } }
         public bool Hidden { get { return B("Hidden"); } set { Store.Set(Element, "Hidden", value); } }
         public bool ReadOnly { get { return B("ReadOnly"); } set { Store.Set(Element, "ReadOnly", value); } }
         public bool Sealed { get { return B("Sealed"); } set { Store.Set(Element, "Sealed", value); } }
