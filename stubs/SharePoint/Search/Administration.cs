@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.Office.Server.Search.Administration: the search settings (managed properties, scopes, content sources) of the farm file's <Search> section.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -71,12 +70,11 @@ namespace Microsoft.Office.Server.Search.Administration
         internal Type DataType { get; private set; }
     }
 
-    public class ManagedPropertyCollection : IEnumerable<ManagedProperty>
+    public class ManagedPropertyCollection : SPBaseCollection<ManagedProperty>
     {
         private readonly IEnumerable<ManagedProperty> items;
         internal ManagedPropertyCollection(IEnumerable<ManagedProperty> items) { this.items = items; }
-        public IEnumerator<ManagedProperty> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal override IEnumerable<ManagedProperty> All { get { return items; } }
     }
 
     public class Scopes
@@ -107,12 +105,11 @@ namespace Microsoft.Office.Server.Search.Administration
         internal string Url { get; private set; }
     }
 
-    public class ScopeCollection : IEnumerable<Scope>
+    public class ScopeCollection : SPBaseCollection<Scope>
     {
         private readonly IEnumerable<Scope> items;
         internal ScopeCollection(IEnumerable<Scope> items) { this.items = items; }
-        public IEnumerator<Scope> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal override IEnumerable<Scope> All { get { return items; } }
     }
 
     public class Content
@@ -140,11 +137,10 @@ namespace Microsoft.Office.Server.Search.Administration
         public string Name { get; private set; }
     }
 
-    public class ContentSourceCollection : IEnumerable<ContentSource>
+    public class ContentSourceCollection : SPBaseCollection<ContentSource>
     {
         private readonly IEnumerable<ContentSource> items;
         internal ContentSourceCollection(IEnumerable<ContentSource> items) { this.items = items; }
-        public IEnumerator<ContentSource> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        internal override IEnumerable<ContentSource> All { get { return items; } }
     }
 }
