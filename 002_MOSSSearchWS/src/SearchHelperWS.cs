@@ -127,7 +127,7 @@ public class SearchHelperWS : SearchHelper
         sb.Append("<Context>");
         // The query language is fixed to en-US here, and CultureName, EnableStemming and
         // TrimDuplicates are not sent.
-        sb.Append("<QueryText language='en-US' type='STRING'>");
+        sb.Append("<QueryText language='en-US' type='MSSQLFT'>");
         // The sql is XML-escaped so characters like < and & do not break the packet.
         sb.AppendFormat("{0}</QueryText>", System.Security.SecurityElement.Escape(sql));
         sb.Append("</Context>");

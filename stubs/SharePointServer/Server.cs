@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
@@ -197,7 +198,14 @@ namespace SharePointServer
             XElement packet = XElement.Load(XmlReader.Create(new StringReader(queryXml), null, new XmlParserContext(null, namespaces, null, XmlSpace.None)));
             XNamespace ns = packet.Name.Namespace;
             FullTextSqlQuery query = new FullTextSqlQuery(site);
-            query.QueryText = (string)packet.Descendants(ns + "QueryText").First();
+            XElement text = packet.Descendants(ns + "QueryText").First();
+            query.QueryText = (string)text;
+            if ((string)text.Attribute("type") == "STRING")
+            {
+                // A keyword query: an item must contain each of its words.
+                query.QueryText = "SELECT Title, Path, Author, Write, Rank FROM Scope() WHERE CONTAINS('"
+                    + string.Join(" ", Regex.Matches(query.QueryText, @"\w+").Cast<Match>().Select(m => "\"" + m.Value + "\"")) + "')";
+            }
             query.RowLimit = (int)packet.Descendants(ns + "Count").First();
             ResultTableCollection results = new SearchExecutor().ExecuteQuery(query);
             DataTable relevant = new DataTable("RelevantResults");

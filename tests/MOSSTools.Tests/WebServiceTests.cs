@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
@@ -44,22 +45,27 @@ namespace MOSSTools.Tests
         }
 
         [Fact]
-        public void H12_SearchThroughTheServiceReturnsMatchingRowsUpToRowLimit()
+        public void SearchThroughTheServiceReturnsTheRowsOfTheObjectModel()
         {
             SearchHelper helper = new SearchHelper();
             helper.WebUrl = url;
+            helper.Scopes = "All Sites";
             helper.SelectProperties = "Title, Path";
-            helper.SearchTerms = "CONTAINS(Title, 'Plan')";
-            DataTable table = SearchHelperWS.Search(helper, CredentialCache.DefaultCredentials);
-            Assert.NotEmpty(table.Rows);
-            foreach (DataRow row in table.Rows)
-            {
-                Assert.Contains("Plan", (string)row["Title"]);
-            }
+            helper.SearchTerms = SearchHelper.AddWildCards("doc", "(Title, FileName");
+            helper.OrderBy = "Path";
+            helper.RowLimit = 2;
+            AssertSameRows(helper, null, 2);
 
-            // RowLimit is sent as the packet's Count; characters like < travel escaped.
-            helper.RowLimit = 1;
-            Assert.Single(SearchHelperWS.Search(helper, "Select Title From Scope() Where Title <> 'Plan'", CredentialCache.DefaultCredentials).Rows);
+            // An explicit statement; characters like < travel escaped.
+            AssertSameRows(helper, "Select Title From Scope() Where Title <> 'Plan' Order By Title", 2);
+        }
+
+        private static void AssertSameRows(SearchHelper helper, string sql, int count)
+        {
+            DataTable expected = SearchHelper.GetDataTableFromResultTable(SearchHelper.Search(helper, sql)[Microsoft.Office.Server.Search.Query.ResultType.RelevantResults]);
+            DataTable table = SearchHelperWS.Search(helper, sql, CredentialCache.DefaultCredentials);
+            Assert.Equal(count, expected.Rows.Count);
+            Assert.Equal(expected.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)), table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
         }
 
         [Fact]
