@@ -34,20 +34,6 @@ namespace MOSSControls.Tests
 
         static T Last<T>() where T : Form { return Application.OpenForms.OfType<T>().Last(); }
 
-        /// <summary>From the root web (or, after "site:", the site collection node) double-clicks down
-        /// the nodes whose text contains each part of the path, and returns the last.</summary>
-        TreeNode Open(params string[] path)
-        {
-            TreeNode node = path[0] == "site:" ? tv.Nodes[1] : tv.Nodes[0];
-            foreach (string text in path.Where(t => t != "site:"))
-            {
-                node = node.Nodes.Cast<TreeNode>().First(n => n.Text.Contains(text));
-                if (node.Nodes.Count == 0)
-                    Expand(node);
-            }
-            return node;
-        }
-
         /// <summary>Picks a folder in the FolderBrowserDialog the download asks with.</summary>
         static Action<Form> Folder(string path)
         {
@@ -98,6 +84,11 @@ namespace MOSSControls.Tests
             string attachments = Directory.CreateDirectory(Path.Combine(dir, "att")).FullName;
             Click(Open(Contoso), "btnContextMenuDownloadFile", Folder(attachments), Box());
             Assert.Equal(new[] { "contract.pdf", "logo.png" }, Directory.GetFiles(attachments).Select(Path.GetFileName).OrderBy(n => n));
+
+            // A list's attachments lie in its Attachments folder, a folder for each item.
+            string list = Directory.CreateDirectory(Path.Combine(dir, "list")).FullName;
+            Click(Open("Lists", "Customers"), "btnContextMenuDownloadFile", Folder(list), Box());
+            Assert.Equal("Contoso contract", File.ReadAllText(Path.Combine(list, "Attachments", "1", "contract.pdf")));
             Directory.Delete(dir, true);
         }
 

@@ -64,6 +64,20 @@ namespace MOSSControls.Tests
 
         protected static List<int> Ids(SPList list) { return list.Items.Cast<SPListItem>().Select(i => i.ID).ToList(); }
 
+        /// <summary>From the root web (or, after "site:", the site collection node) double-clicks down
+        /// the nodes whose text contains each part of the path, and returns the last.</summary>
+        protected TreeNode Open(params string[] path)
+        {
+            TreeNode node = path[0] == "site:" ? tv.Nodes[1] : tv.Nodes[0];
+            foreach (string text in path.Where(t => t != "site:"))
+            {
+                node = node.Nodes.Cast<TreeNode>().First(n => n.Text.Contains(text));
+                if (node.Nodes.Count == 0)
+                    Expand(node);
+            }
+            return node;
+        }
+
         /// <summary>Double-click: expands the node's children.</summary>
         protected void Expand(TreeNode node) { Call("tvItems_NodeMouseDoubleClick", tv, new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 2, 0, 0)); }
 
@@ -278,6 +292,14 @@ namespace MOSSControls.Tests
             Click(node, "btnContextMenuRemove", Box(DialogResult.Yes));
             Assert.DoesNotContain(web.Lists.Cast<SPList>(), l => l.ID == list.ID);
             Assert.StartsWith("Do you want to delete " + node.Text, boxes[0]);
+
+            // A folder goes with what it holds, and the tree is built again.
+            TreeNode folder = Open("SubSites", "Docs", "Document Libraries", "Documents", "Folders [RootFolder]", "Archive");
+            SPFolder root = (SPFolder)folder.Parent.Tag;
+            Click(folder, "btnContextMenuRemove", Box(DialogResult.Yes));
+            Assert.Equal(3, boxes.Count);
+            Assert.DoesNotContain("Archive", root.SubFolders.Cast<SPFolder>().Select(f => f.Name));
+            Assert.Null(folder.TreeView);
         }
 
         [Fact] // D4: Remove on an "Items" node (API only) deletes every item under it

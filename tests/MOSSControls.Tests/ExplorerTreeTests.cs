@@ -73,8 +73,8 @@ namespace MOSSControls.Tests
             Assert.Equal(new[] { "Portal: Customers [List - All - Immediate - On]" }, Texts(x.Open(user1, "User Alerts")));
             Assert.Equal(2, x.Open(web, "Alerts").Nodes.Count);
 
-            Assert.Equal(new[] { "Portal Members [Count: 2 - ID: 4]", "Portal Owners [Count: 1 - ID: 3]", "Portal Visitors [Count: 1 - ID: 5]" },
-                Texts(x.Open(web, "Groups")));
+            string[] groups = { "Portal Members [Count: 2 - ID: 4]", "Portal Owners [Count: 1 - ID: 3]", "Portal Visitors [Count: 1 - ID: 5]" };
+            Assert.Equal(groups, Texts(x.Open(web, "Groups")));
 
             // SubSites: filled one level deep at build; a deeper one is fetched on demand, once.
             TreeNode subSites = X.Tag(web, "SubSites");
@@ -101,6 +101,11 @@ namespace MOSSControls.Tests
             Assert.Equal("Home [Home Page - /Pages/default.aspx]", home.Text);
             Assert.Equal("Reports [Reports - /Docs/Documents/Reports]", home.Nodes[0].Nodes[0].Text);
             Assert.IsType<Term>(home.Tag);
+
+            // A subweb that inherits its permissions shows its parent's users and groups.
+            TreeNode docs = Web(Url + "/Docs");
+            Assert.Equal(new[] { @"Administrator [SYNOVIO\administrator - ID: 1]" }, Texts(x.Open(docs, "Users")));
+            Assert.Equal(groups, Texts(x.Open(docs, "Groups")));
         }
 
         [Fact] // B8, B9

@@ -136,7 +136,11 @@ namespace Microsoft.SharePoint
 
         internal override IEnumerable<SPFile> All
         {
-            get { return folder.Children(0).Select(i => Store.Item(i).File).Where(f => f != null); }
+            get
+            {
+                if (folder.IsAttachments) return folder.Element.Elements("Attachment").Select(a => Store.Get(a, x => new SPFile(x)));
+                return folder.Children(0).Select(i => Store.Item(i).File).Where(f => f != null);
+            }
         }
 
         /// <summary>Adds a file to this folder; at the url of an existing file it adds a version (versioned library) or replaces the content.</summary>
@@ -168,21 +172,33 @@ namespace Microsoft.SharePoint
     {
         internal readonly XElement Element;
 
-        private SPFolder(XElement element)
+        /// <summary>A list's Attachments folder (on the list element) or an item's folder in it (on the item element).</summary>
+        internal readonly bool IsAttachments;
+
+        private SPFolder(XElement element, bool isAttachments = false)
         {
             Element = element;
+            IsAttachments = isAttachments;
         }
 
         internal static SPFolder Root(XElement list) { return Store.Get(list, x => new SPFolder(x)); }
         internal static SPFolder Of(XElement item) { return Store.Get(item, x => new SPFolder(x)); }
+        internal static SPFolder AttachmentsOf(XElement element) { return new SPFolder(element, true); }
 
         internal bool IsRoot { get { return Element.Name == "List"; } }
         internal XElement ListElement { get { return Store.ListOf(Element); } }
 
-        public string ServerRelativeUrl { get { return IsRoot ? Store.Attr(Element, "Url") : Caml.FileRef(Element); } }
+        public string ServerRelativeUrl
+        {
+            get
+            {
+                if (IsAttachments) return Store.Attr(ListElement, "Url") + "/Attachments" + (IsRoot ? "" : "/" + Store.Attr(Element, "ID"));
+                return IsRoot ? Store.Attr(Element, "Url") : Caml.FileRef(Element);
+            }
+        }
         public string Name { get { string u = ServerRelativeUrl; return u.Substring(u.LastIndexOf('/') + 1); } }
         public string Url { get { return Caml.WebRelative(Element, ServerRelativeUrl); } }
-        public SPListItem Item { get { return IsRoot ? null : Store.Item(Element); } }
+        public SPListItem Item { get { return IsRoot || IsAttachments ? null : Store.Item(Element); } }
         public SPDocumentLibrary DocumentLibrary { get { return Store.List(ListElement) as SPDocumentLibrary; } }
         public Guid ParentListId { get { return Store.Guid(ListElement, "Id"); } }
         public SPWeb ParentWeb { get { return Store.Web(Store.WebOf(Element)); } }
@@ -217,7 +233,8 @@ namespace Microsoft.SharePoint
 
         public void Delete()
         {
-            if (IsRoot) Element.Remove();
+            if (IsAttachments) (IsRoot ? Element.Elements("Item").Elements("Attachment") : Element.Elements("Attachment")).Remove();
+            else if (IsRoot) Element.Remove();
             else Item.Delete();
         }
     }
@@ -231,7 +248,17 @@ namespace Microsoft.SharePoint
             this.folder = folder;
         }
 
-        internal override IEnumerable<SPFolder> All { get { return folder.Children(1).Select(SPFolder.Of); } }
+        /// <summary>A list's root folder also holds Attachments, with a folder for each item that has attachments.</summary>
+        internal override IEnumerable<SPFolder> All
+        {
+            get
+            {
+                if (folder.IsAttachments)
+                    return folder.IsRoot ? folder.Element.Elements("Item").Where(i => i.Elements("Attachment").Any()).Select(SPFolder.AttachmentsOf) : Enumerable.Empty<SPFolder>();
+                IEnumerable<SPFolder> folders = folder.Children(1).Select(SPFolder.Of);
+                return folder.IsRoot && Store.List(folder.Element).BaseType != SPBaseType.DocumentLibrary ? folders.Concat(new[] { SPFolder.AttachmentsOf(folder.Element) }) : folders;
+            }
+        }
     }
 
     /// <summary>Stand-in helper: versions are Version elements of an item (Id = 512 * major + minor, Created, Author, Text or base64 Data).</summary>

@@ -280,7 +280,7 @@ namespace Microsoft.SharePoint
         {
             string path = FileRef;
             if (IsFolder)
-                foreach (XElement i in ListElement.Elements("Item").Where(i => Store.IsUnder(Caml.FileRef(i), path)).ToList()) i.Remove();
+                foreach (XElement i in ListElement.Elements("Item").Where(i => i != Element && Store.IsUnder(Caml.FileRef(i), path)).ToList()) i.Remove();
             Element.Remove();
         }
     }

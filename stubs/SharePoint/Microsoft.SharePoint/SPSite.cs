@@ -108,26 +108,36 @@ namespace Microsoft.SharePoint
         public SPUserCollection SiteUsers { get { return Site.SiteUsers; } }
         public SPUserCollection AllUsers { get { return Site.SiteUsers; } }
 
-        /// <summary>Users given rights on this web directly.</summary>
+        /// <summary>The role assignments that apply to this web: its own, or those it inherits.</summary>
+        private IEnumerable<XElement> Assignments
+        {
+            get
+            {
+                XElement section = RoleAssignments.Section;
+                return section == null ? Enumerable.Empty<XElement>() : section.Elements("RoleAssignment");
+            }
+        }
+
+        /// <summary>Users given rights on this web.</summary>
         public SPUserCollection Users
         {
             get
             {
                 XElement site = Store.SiteOf(Element);
                 return new SPUserCollection(site, () => Store.Section(site, "Users", "User")
-                    .Where(u => Store.Section(Element, "RoleAssignments", "RoleAssignment").Any(r => Store.Attr(r, "Principal") == Store.Attr(u, "ID"))));
+                    .Where(u => Assignments.Any(r => Store.Attr(r, "Principal") == Store.Attr(u, "ID"))));
             }
         }
 
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(Store.SiteOf(Element), () => Site.GroupElements); } }
 
-        /// <summary>Groups given rights on this web directly.</summary>
+        /// <summary>Groups given rights on this web.</summary>
         public SPGroupCollection Groups
         {
             get
             {
                 return new SPGroupCollection(Store.SiteOf(Element), () => Site.GroupElements
-                    .Where(g => Store.Section(Element, "RoleAssignments", "RoleAssignment").Any(r => Store.Attr(r, "Principal") == Store.Attr(g, "ID"))));
+                    .Where(g => Assignments.Any(r => Store.Attr(r, "Principal") == Store.Attr(g, "ID"))));
             }
         }
 

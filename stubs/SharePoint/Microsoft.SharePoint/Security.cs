@@ -119,7 +119,7 @@ namespace Microsoft.SharePoint
             this.securable = securable;
         }
 
-        private XElement Section
+        internal XElement Section
         {
             get { return securable.AncestorsAndSelf().Select(e => e.Element("RoleAssignments")).FirstOrDefault(s => s != null); }
         }
