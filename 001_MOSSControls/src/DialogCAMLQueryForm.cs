@@ -17,14 +17,16 @@ namespace MOSSControls
     {
         public enum QueryTypeEnum { SPQuery, SPSiteDataQuery }
 
-        private TextBox txtQuery;
-        private TextBox txtViewFields;
-        private ListBox lstFields;
-        private CheckBox chkRecursive;
-        private Button btnOK;
-        private Button btnCancel;
-        private DataGridView grdResults;
-        private Label lblStatus;
+        private System.Windows.Forms.Label lblQuery;
+        private System.Windows.Forms.TextBox txtQuery;
+        private System.Windows.Forms.Label lblViewFields;
+        private System.Windows.Forms.TextBox txtViewFields;
+        private System.Windows.Forms.ListBox lstFields;
+        private System.Windows.Forms.CheckBox chkRecursive;
+        private System.Windows.Forms.Button btnOK;
+        private System.Windows.Forms.Button btnCancel;
+        private System.Windows.Forms.DataGridView grdResults;
+        private System.Windows.Forms.Label lblStatus;
         private bool _executeQuery;
         private List<SPList> _spLists = new List<SPList>();
         private List<SPWeb> _spWebs = new List<SPWeb>();
@@ -172,70 +174,127 @@ namespace MOSSControls
 
         private void InitializeComponent()
         {
-            Label lblQuery = new Label();
-            Label lblViewFields = new Label();
-            this.txtQuery = new TextBox();
-            this.txtViewFields = new TextBox();
-            this.lstFields = new ListBox();
-            this.chkRecursive = new CheckBox();
-            this.btnOK = new Button();
-            this.btnCancel = new Button();
-            this.grdResults = new DataGridView();
-            this.lblStatus = new Label();
+            this.lblQuery = new System.Windows.Forms.Label();
+            this.lblViewFields = new System.Windows.Forms.Label();
+            this.txtQuery = new System.Windows.Forms.TextBox();
+            this.txtViewFields = new System.Windows.Forms.TextBox();
+            this.lstFields = new System.Windows.Forms.ListBox();
+            this.chkRecursive = new System.Windows.Forms.CheckBox();
+            this.btnOK = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
+            this.grdResults = new System.Windows.Forms.DataGridView();
+            this.lblStatus = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.grdResults)).BeginInit();
             this.SuspendLayout();
-            lblQuery.Location = new System.Drawing.Point(4, 4);
-            lblQuery.Size = new System.Drawing.Size(400, 16);
-            lblQuery.Text = "Query (<Where>...</Where><OrderBy>...</OrderBy>):";
+            // 
+            // lblQuery
+            // 
+            this.lblQuery.Location = new System.Drawing.Point(4, 4);
+            this.lblQuery.Name = "lblQuery";
+            this.lblQuery.Size = new System.Drawing.Size(400, 16);
+            this.lblQuery.TabIndex = 0;
+            this.lblQuery.Text = "Query (<Where>...</Where><OrderBy>...</OrderBy>):";
+            // 
+            // txtQuery
+            // 
             this.txtQuery.Location = new System.Drawing.Point(4, 22);
             this.txtQuery.Multiline = true;
             this.txtQuery.Name = "txtQuery";
-            this.txtQuery.ScrollBars = ScrollBars.Both;
+            this.txtQuery.ScrollBars = System.Windows.Forms.ScrollBars.Both;
             this.txtQuery.Size = new System.Drawing.Size(420, 110);
-            lblViewFields.Location = new System.Drawing.Point(4, 136);
-            lblViewFields.Size = new System.Drawing.Size(400, 16);
-            lblViewFields.Text = "View fields (<FieldRef Name='...'/>):";
+            this.txtQuery.TabIndex = 1;
+            // 
+            // lblViewFields
+            // 
+            this.lblViewFields.Location = new System.Drawing.Point(4, 136);
+            this.lblViewFields.Name = "lblViewFields";
+            this.lblViewFields.Size = new System.Drawing.Size(400, 16);
+            this.lblViewFields.TabIndex = 2;
+            this.lblViewFields.Text = "View fields (<FieldRef Name='...'/>):";
+            // 
+            // txtViewFields
+            // 
             this.txtViewFields.Location = new System.Drawing.Point(4, 154);
             this.txtViewFields.Multiline = true;
             this.txtViewFields.Name = "txtViewFields";
-            this.txtViewFields.ScrollBars = ScrollBars.Both;
+            this.txtViewFields.ScrollBars = System.Windows.Forms.ScrollBars.Both;
             this.txtViewFields.Size = new System.Drawing.Size(420, 60);
+            this.txtViewFields.TabIndex = 3;
+            // 
+            // lstFields
+            // 
             this.lstFields.Location = new System.Drawing.Point(430, 22);
             this.lstFields.Name = "lstFields";
             this.lstFields.Size = new System.Drawing.Size(190, 192);
-            this.lstFields.DoubleClick += new EventHandler(this.lstFields_DoubleClick);
+            this.lstFields.TabIndex = 4;
+            this.lstFields.DoubleClick += new System.EventHandler(this.lstFields_DoubleClick);
+            // 
+            // chkRecursive
+            // 
             this.chkRecursive.Location = new System.Drawing.Point(4, 220);
             this.chkRecursive.Name = "chkRecursive";
             this.chkRecursive.Size = new System.Drawing.Size(200, 20);
+            this.chkRecursive.TabIndex = 5;
             this.chkRecursive.Text = "Recursive";
+            // 
+            // btnOK
+            // 
             this.btnOK.Location = new System.Drawing.Point(430, 220);
             this.btnOK.Name = "btnOK";
+            this.btnOK.TabIndex = 6;
             this.btnOK.Text = "OK";
-            this.btnOK.Click += new EventHandler(this.btnOK_Click);
-            this.btnCancel.DialogResult = DialogResult.Cancel;
+            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(520, 220);
             this.btnCancel.Name = "btnCancel";
+            this.btnCancel.TabIndex = 7;
             this.btnCancel.Text = "Close";
-            this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
-            this.grdResults.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
+            // 
+            // grdResults
+            // 
+            this.grdResults.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.grdResults.Location = new System.Drawing.Point(4, 250);
             this.grdResults.Name = "grdResults";
             this.grdResults.ReadOnly = true;
             this.grdResults.Size = new System.Drawing.Size(616, 220);
-            this.lblStatus.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.grdResults.TabIndex = 8;
+            // 
+            // lblStatus
+            // 
+            this.lblStatus.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
             this.lblStatus.Location = new System.Drawing.Point(4, 474);
             this.lblStatus.Name = "lblStatus";
             this.lblStatus.Size = new System.Drawing.Size(400, 16);
+            this.lblStatus.TabIndex = 9;
+            // 
+            // DialogCAMLQueryForm
+            // 
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;
             this.ClientSize = new System.Drawing.Size(624, 494);
-            this.Controls.AddRange(new Control[] { lblQuery, this.txtQuery, lblViewFields, this.txtViewFields, this.lstFields, this.chkRecursive, this.btnOK, this.btnCancel, this.grdResults, this.lblStatus });
+            this.Controls.Add(this.lblQuery);
+            this.Controls.Add(this.txtQuery);
+            this.Controls.Add(this.lblViewFields);
+            this.Controls.Add(this.txtViewFields);
+            this.Controls.Add(this.lstFields);
+            this.Controls.Add(this.chkRecursive);
+            this.Controls.Add(this.btnOK);
+            this.Controls.Add(this.btnCancel);
+            this.Controls.Add(this.grdResults);
+            this.Controls.Add(this.lblStatus);
             this.Name = "DialogCAMLQueryForm";
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "CAML Query";
-            this.Load += new EventHandler(this.DialogCAMLQueryForm_Load);
+            this.Load += new System.EventHandler(this.DialogCAMLQueryForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.grdResults)).EndInit();
             this.ResumeLayout(false);
+            this.PerformLayout();
         }
     }
 }

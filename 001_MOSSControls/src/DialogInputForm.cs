@@ -8,9 +8,9 @@ namespace MOSSControls
     /// </summary>
     public class DialogInputForm : Form
     {
-        private PropertyGrid pgInput;
-        private Button btnOK;
-        private Button btnCancel;
+        private System.Windows.Forms.PropertyGrid pgInput;
+        private System.Windows.Forms.Button btnOK;
+        private System.Windows.Forms.Button btnCancel;
 
         public object SelectedObject
         {
@@ -25,25 +25,42 @@ namespace MOSSControls
 
         private void InitializeComponent()
         {
-            this.pgInput = new PropertyGrid();
-            this.btnOK = new Button();
-            this.btnCancel = new Button();
+            this.pgInput = new System.Windows.Forms.PropertyGrid();
+            this.btnOK = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
-            this.pgInput.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            // 
+            // pgInput
+            // 
+            this.pgInput.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.pgInput.Location = new System.Drawing.Point(0, 0);
             this.pgInput.Name = "pgInput";
             this.pgInput.Size = new System.Drawing.Size(384, 230);
+            this.pgInput.TabIndex = 0;
             this.pgInput.ToolbarVisible = false;
-            this.btnOK.Anchor = AnchorStyles.Bottom;
-            this.btnOK.DialogResult = DialogResult.OK;
+            // 
+            // btnOK
+            // 
+            this.btnOK.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
+            this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnOK.Location = new System.Drawing.Point(110, 236);
             this.btnOK.Name = "btnOK";
+            this.btnOK.TabIndex = 1;
             this.btnOK.Text = "OK";
-            this.btnCancel.Anchor = AnchorStyles.Bottom;
-            this.btnCancel.DialogResult = DialogResult.Cancel;
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(200, 236);
             this.btnCancel.Name = "btnCancel";
+            this.btnCancel.TabIndex = 2;
             this.btnCancel.Text = "Cancel";
+            // 
+            // DialogInputForm
+            // 
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;
             this.ClientSize = new System.Drawing.Size(384, 265);
@@ -51,7 +68,7 @@ namespace MOSSControls
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
             this.Name = "DialogInputForm";
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Input";
             this.ResumeLayout(false);
         }

@@ -13,10 +13,10 @@ namespace MOSSControls
     /// </summary>
     public class DialogMoveItemsForm : Form
     {
-        private CheckedListBox clbItems;
-        private ComboBox cboTarget;
-        private Button btnOK;
-        private Button btnCancel;
+        private System.Windows.Forms.CheckedListBox clbItems;
+        private System.Windows.Forms.ComboBox cboTarget;
+        private System.Windows.Forms.Button btnOK;
+        private System.Windows.Forms.Button btnCancel;
         private SPList _list;
         private SPFolder _folder;
         private bool _isBatchUpdate;
@@ -142,36 +142,61 @@ namespace MOSSControls
 
         private void InitializeComponent()
         {
-            this.clbItems = new CheckedListBox();
-            this.cboTarget = new ComboBox();
-            this.btnOK = new Button();
-            this.btnCancel = new Button();
+            this.clbItems = new System.Windows.Forms.CheckedListBox();
+            this.cboTarget = new System.Windows.Forms.ComboBox();
+            this.btnOK = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
-            this.clbItems.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            // 
+            // clbItems
+            // 
+            this.clbItems.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.clbItems.CheckOnClick = true;
             this.clbItems.Location = new System.Drawing.Point(0, 0);
             this.clbItems.Name = "clbItems";
             this.clbItems.Size = new System.Drawing.Size(384, 210);
-            this.cboTarget.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            this.cboTarget.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.clbItems.TabIndex = 0;
+            // 
+            // cboTarget
+            // 
+            this.cboTarget.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
+            this.cboTarget.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cboTarget.Location = new System.Drawing.Point(4, 214);
             this.cboTarget.Name = "cboTarget";
             this.cboTarget.Size = new System.Drawing.Size(376, 21);
-            this.btnOK.Anchor = AnchorStyles.Bottom;
+            this.cboTarget.TabIndex = 1;
+            // 
+            // btnOK
+            // 
+            this.btnOK.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
             this.btnOK.Location = new System.Drawing.Point(110, 240);
             this.btnOK.Name = "btnOK";
-            this.btnOK.Click += new EventHandler(this.btnOK_Click);
-            this.btnCancel.Anchor = AnchorStyles.Bottom;
-            this.btnCancel.DialogResult = DialogResult.Cancel;
+            this.btnOK.TabIndex = 2;
+            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(200, 240);
             this.btnCancel.Name = "btnCancel";
+            this.btnCancel.TabIndex = 3;
             this.btnCancel.Text = "Cancel";
+            // 
+            // DialogMoveItemsForm
+            // 
             this.CancelButton = this.btnCancel;
             this.ClientSize = new System.Drawing.Size(384, 269);
-            this.Controls.AddRange(new Control[] { this.clbItems, this.cboTarget, this.btnOK, this.btnCancel });
+            this.Controls.Add(this.clbItems);
+            this.Controls.Add(this.cboTarget);
+            this.Controls.Add(this.btnOK);
+            this.Controls.Add(this.btnCancel);
             this.Name = "DialogMoveItemsForm";
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Load += new EventHandler(this.DialogMoveItemsForm_Load);
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.Load += new System.EventHandler(this.DialogMoveItemsForm_Load);
             this.ResumeLayout(false);
         }
     }

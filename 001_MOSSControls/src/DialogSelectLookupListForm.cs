@@ -9,9 +9,9 @@ namespace MOSSControls
     /// </summary>
     public class DialogSelectLookupListForm : Form
     {
-        private ListBox lstLists;
-        private Button btnOK;
-        private Button btnCancel;
+        private System.Windows.Forms.ListBox lstLists;
+        private System.Windows.Forms.Button btnOK;
+        private System.Windows.Forms.Button btnCancel;
         private SPWeb _web;
 
         public SPWeb Web
@@ -47,25 +47,42 @@ namespace MOSSControls
 
         private void InitializeComponent()
         {
-            this.lstLists = new ListBox();
-            this.btnOK = new Button();
-            this.btnCancel = new Button();
+            this.lstLists = new System.Windows.Forms.ListBox();
+            this.btnOK = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
-            this.lstLists.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            // 
+            // lstLists
+            // 
+            this.lstLists.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.lstLists.DisplayMember = "Title";
             this.lstLists.Location = new System.Drawing.Point(0, 0);
             this.lstLists.Name = "lstLists";
             this.lstLists.Size = new System.Drawing.Size(384, 225);
-            this.btnOK.Anchor = AnchorStyles.Bottom;
-            this.btnOK.DialogResult = DialogResult.OK;
+            this.lstLists.TabIndex = 0;
+            // 
+            // btnOK
+            // 
+            this.btnOK.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
+            this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnOK.Location = new System.Drawing.Point(110, 236);
             this.btnOK.Name = "btnOK";
+            this.btnOK.TabIndex = 1;
             this.btnOK.Text = "OK";
-            this.btnCancel.Anchor = AnchorStyles.Bottom;
-            this.btnCancel.DialogResult = DialogResult.Cancel;
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(200, 236);
             this.btnCancel.Name = "btnCancel";
+            this.btnCancel.TabIndex = 2;
             this.btnCancel.Text = "Cancel";
+            // 
+            // DialogSelectLookupListForm
+            // 
             this.AcceptButton = this.btnOK;
             this.CancelButton = this.btnCancel;
             this.ClientSize = new System.Drawing.Size(384, 265);
@@ -73,9 +90,9 @@ namespace MOSSControls
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
             this.Name = "DialogSelectLookupListForm";
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Select lookup list";
-            this.Load += new EventHandler(this.DialogSelectLookupListForm_Load);
+            this.Load += new System.EventHandler(this.DialogSelectLookupListForm_Load);
             this.ResumeLayout(false);
         }
     }

@@ -11,53 +11,9 @@ namespace MOSSTools
     /// </summary>
     public partial class MainForm : Form
     {
-        private ToolStrip toolStrip1;
-        private ToolStripButton btnForm1;
-        private ToolStripButton btnListsWebService;
-        private StatusStrip statusStrip1;
-        private ToolStripStatusLabel lblStatus;
-        private SPSiteExplorer spSiteExplorer1;
-
         public MainForm()
         {
             InitializeComponent();
-        }
-
-        private void InitializeComponent()
-        {
-            this.toolStrip1 = new ToolStrip();
-            this.btnForm1 = new ToolStripButton();
-            this.btnListsWebService = new ToolStripButton();
-            this.statusStrip1 = new StatusStrip();
-            this.lblStatus = new ToolStripStatusLabel();
-            this.spSiteExplorer1 = new SPSiteExplorer();
-
-            this.btnForm1.Name = "btnForm1";
-            this.btnForm1.Text = "Copy Documents (SPQuery)";
-            this.btnForm1.Click += new EventHandler(this.btnForm1_Click);
-            this.btnListsWebService.Name = "btnListsWebService";
-            this.btnListsWebService.Text = "Lists Web Service";
-            this.btnListsWebService.Click += new EventHandler(this.btnListsWebService_Click);
-            this.toolStrip1.Items.AddRange(new ToolStripItem[] { this.btnForm1, this.btnListsWebService });
-
-            this.lblStatus.Name = "lblStatus";
-            this.lblStatus.Text = "Idle";
-            this.statusStrip1.Items.Add(this.lblStatus);
-
-            this.spSiteExplorer1.Dock = DockStyle.Fill;
-            this.spSiteExplorer1.Name = "spSiteExplorer1";
-            this.spSiteExplorer1.onStatusChanged += new EventHandler<StatusChangedEventArgs>(this.spSiteExplorer1_onStatusChanged);
-            this.spSiteExplorer1.onExported += new EventHandler<ImportExportEventArgs>(this.spSiteExplorer1_onExported);
-            this.spSiteExplorer1.onPreviewExported += new EventHandler<ImportExportEventArgs>(this.spSiteExplorer1_ShowXml);
-            this.spSiteExplorer1.onPreviewImported += new EventHandler<ImportExportEventArgs>(this.spSiteExplorer1_ShowXml);
-            this.spSiteExplorer1.onImported += new EventHandler<ImportExportEventArgs>(this.spSiteExplorer1_ShowXml);
-
-            this.ClientSize = new System.Drawing.Size(900, 650);
-            this.Controls.Add(this.spSiteExplorer1);
-            this.Controls.Add(this.toolStrip1);
-            this.Controls.Add(this.statusStrip1);
-            this.Name = "MainForm";
-            this.Text = "MOSSTools";
         }
 
         private void spSiteExplorer1_onStatusChanged(object sender, StatusChangedEventArgs e)
