@@ -20,7 +20,6 @@ namespace MOSSControls
         /// </summary>
         public object DataSource
         {
-            get { return grdResults.DataSource; }
             set
             {
                 // The grid's window is made before binding, so showing the form later does not

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Microsoft.SharePoint.WorkflowServices;
 
 namespace MOSSControls.WrapperClasses
@@ -18,41 +17,14 @@ namespace MOSSControls.WrapperClasses
             _instanceService = service;
         }
 
-        [Browsable(false)]
         public Microsoft.SharePoint.WorkflowServices.WorkflowInstance Instance
         {
             get { return _instance; }
         }
 
-        [Browsable(false)]
         public WorkflowInstanceService InstanceService
         {
             get { return _instanceService; }
-        }
-
-        public Guid Id
-        {
-            get { return _instance.Id; }
-        }
-
-        public WorkflowStatus Status
-        {
-            get { return _instance.Status; }
-        }
-
-        public string UserStatus
-        {
-            get { return _instance.UserStatus; }
-        }
-
-        public DateTime LastUpdated
-        {
-            get { return _instance.LastUpdated; }
-        }
-
-        public string FaultInfo
-        {
-            get { return _instance.FaultInfo; }
         }
     }
 

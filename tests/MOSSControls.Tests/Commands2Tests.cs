@@ -104,7 +104,7 @@ namespace MOSSControls.Tests
         [Fact]
         public void C19_GetColumnById_FindsByIdOrName()
         {
-            const string shown = "Project Code [ProjectCode - Synovio Columns]";
+            const string shown = "Project Code [ProjectCode - Project Columns]";
             TreeNode node = Open("site:", "Columns");
             Click(node, "btnContextMenuGetColumnById", Input<HelperContainerBase>(h => h.UniqueId = new Guid("c0a80001-0000-4000-8000-000000000011")), Box());
             Click(node, "btnContextMenuGetColumnById", Input<HelperContainerBase>(h => h.Title = "ProjectCode"), Box());
@@ -222,7 +222,7 @@ namespace MOSSControls.Tests
         [Fact]
         public void C29_WorkflowAssociations_ListsTheContentTypeAssociations()
         {
-            TreeNode ct = Open("Content Types", "Synovio Content Types", "Project Document");
+            TreeNode ct = Open("Content Types", "Project Content Types", "Project Document");
             List<string> shown = null;
             Click(ct, "btnContextMenuWorklfowAssociations", f =>
             {
@@ -237,7 +237,7 @@ namespace MOSSControls.Tests
         public void C30_WorkflowPublishEvent_PublishesToTheStartedInstance()
         {
             TreeNode instance = Open(Documents.Concat(new[] { "Files", "Doc1.txt", "Workflows" }).ToArray()).Nodes.Cast<TreeNode>().First(n => n.Tag is WrapperClasses.WorkflowInstance
-                && ((WrapperClasses.WorkflowInstance)n.Tag).Status == Microsoft.SharePoint.WorkflowServices.WorkflowStatus.Started);
+                && ((WrapperClasses.WorkflowInstance)n.Tag).Instance.Status == Microsoft.SharePoint.WorkflowServices.WorkflowStatus.Started);
             Click(instance, "btnContextMenuWorklfowPublishEvent", Input<WrapperClasses.WorkflowInstancePublishEvent>(p => { p.EventName = "Approve"; p.Data = "yes"; }));
             Assert.Contains(Farm.Descendants("Event"), e => (string)e.Attribute("Name") == "Approve" && (string)e.Attribute("Data") == "yes");
         }
@@ -347,7 +347,7 @@ namespace MOSSControls.Tests
         [Fact]
         public void A5_Properties_ReadOnlyByDefault_WritesBackWhenAllowed()
         {
-            TreeNode field = Open("Columns", "Synovio Columns", "Project Code");
+            TreeNode field = Open("Columns", "Project Columns", "Project Code");
             tv.SelectedNode = field;
             Get<ToolStripButton>(ex, "btnShowProperties").PerformClick();
             Assert.False(SetProperty(Last<DialogShowItemPropertiesForm>(), "Title", "Changed"));
@@ -363,12 +363,12 @@ namespace MOSSControls.Tests
         public void A5_Properties_WritesBackAssociationsContentTypesAndTerms()
         {
             Settings(s => s.AllowUpdateProperties = true, "btnOK");
-            TreeNode ct = Open("Content Types", "Synovio Content Types", "Project Document");
-            EditProperty(Open("Content Types", "Synovio Content Types", "Project Document", "Workflow Associations").FirstNode, "Name", "A5 flow", Box(DialogResult.No));
+            TreeNode ct = Open("Content Types", "Project Content Types", "Project Document");
+            EditProperty(Open("Content Types", "Project Content Types", "Project Document", "Workflow Associations").FirstNode, "Name", "A5 flow", Box(DialogResult.No));
             EditProperty(ct, "Description", "A5 type", Box(DialogResult.No));
             EditProperty(Open("Taxonomy", "Departments", "Sales"), "Name", "A5 term");
             // A changed form url drops the forms document that would take precedence over it.
-            TreeNode item = Open("Content Types", "Synovio Content Types", "Project Item");
+            TreeNode item = Open("Content Types", "Project Content Types", "Project Item");
             EditProperty(item, "DispFormUrl", "_layouts/A5.aspx", Box(DialogResult.No));
             Assert.Null(((SPContentType)item.Tag).XmlDocuments["http://schemas.microsoft.com/sharepoint/v3/contenttype/forms/url"]);
             Assert.Equal(new[] { "Update children associations?", "Update children content types?", "Update children content types?" }, boxes);

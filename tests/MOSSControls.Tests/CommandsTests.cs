@@ -183,23 +183,23 @@ namespace MOSSControls.Tests
             return doc;
         }
 
-        [Fact] // C1, C2: a column file imports on a "Columns Group" node; preview only checks
-        public void C1_C2_ImportColumnOnGroup_PreviewChecksOnly()
+        [Fact] // A column file imports on a "Columns Group" node; preview only checks
+        public void ImportColumnOnGroup_PreviewChecksOnly()
         {
-            string path = TempXml("<Elements xmlns=\"" + Ns + "\"><Field ID=\"{" + Guid.NewGuid() + "}\" Name=\"C1Col\" StaticName=\"C1Col\" DisplayName=\"C1 Col\" Type=\"Text\" Group=\"C1\" /></Elements>");
+            string path = TempXml("<Elements xmlns=\"" + Ns + "\"><Field ID=\"{" + Guid.NewGuid() + "}\" Name=\"ImportedCol\" StaticName=\"ImportedCol\" DisplayName=\"Imported Col\" Type=\"Text\" Group=\"Imported\" /></Elements>");
             TreeNode group = Group("Web Columns", "Columns Group");
             Click(group, "btnContextMenuPreviewImport", OpenFile(path));
-            Assert.False(RootWeb.Fields.ContainsField("C1Col"));
+            Assert.False(RootWeb.Fields.ContainsField("ImportedCol"));
             Click(Group("Web Columns", "Columns Group"), "btnContextMenuImport", OpenFile(path));
-            Assert.True(RootWeb.Fields.ContainsField("C1Col"));
+            Assert.True(RootWeb.Fields.ContainsField("ImportedCol"));
             Click(Group("Web Columns", "Columns Group"), "btnContextMenuPreviewImport", OpenFile(path), Box());
             Assert.StartsWith("Field already exists:", boxes.Single());
         }
 
-        [Fact] // C1: an imported lookup column points at the list picked in the lookup dialog
-        public void C1_ImportLookupColumn_PicksTargetList()
+        [Fact] // An imported lookup column points at the list picked in the lookup dialog
+        public void ImportLookupColumn_PicksTargetList()
         {
-            string path = TempXml("<Elements xmlns=\"" + Ns + "\"><Field ID=\"{" + Guid.NewGuid() + "}\" Name=\"C1Lookup\" StaticName=\"C1Lookup\" DisplayName=\"C1 Lookup\" Type=\"Lookup\" List=\"{" + Guid.Empty + "}\" WebId=\"\" ShowField=\"Title\" Group=\"C1\" /></Elements>");
+            string path = TempXml("<Elements xmlns=\"" + Ns + "\"><Field ID=\"{" + Guid.NewGuid() + "}\" Name=\"ImportedLookup\" StaticName=\"ImportedLookup\" DisplayName=\"Imported Lookup\" Type=\"Lookup\" List=\"{" + Guid.Empty + "}\" WebId=\"\" ShowField=\"Title\" Group=\"Imported\" /></Elements>");
             string caption = null;
             Click(Group("Web Columns", "Columns Group"), "btnContextMenuImport", OpenFile(path), f =>
             {
@@ -208,27 +208,27 @@ namespace MOSSControls.Tests
                 lists.SelectedItem = lists.Items.Cast<SPList>().First(l => l.Title == "Tasks");
                 Find<Button>(f, "btnOK").PerformClick();
             });
-            Assert.EndsWith(" - C1 Lookup [C1Lookup]", caption);
-            string list = System.Xml.Linq.XElement.Parse(RootWeb.Fields.GetField("C1Lookup").SchemaXml).Attribute("List").Value;
+            Assert.EndsWith(" - Imported Lookup [ImportedLookup]", caption);
+            string list = System.Xml.Linq.XElement.Parse(RootWeb.Fields.GetField("ImportedLookup").SchemaXml).Attribute("List").Value;
             Assert.Equal(RootWeb.Lists["Tasks"].ID, new Guid(list));
         }
 
-        [Fact] // C1, C3, D2: an exported content type, saved by the host, imports again on a "CTs Group" node
-        public void C1_C3_ContentTypeExportSaveImportOnGroup()
+        [Fact] // An exported content type, saved by the host, imports again on a "CTs Group" node
+        public void ContentTypeExportSaveImportOnGroup()
         {
             Expand(Child(tv.Nodes[0], "Web Content Types"));
             TreeNode ctNode = All(tv.Nodes[0].Nodes).First(n => n.Tag is SPContentType && ((SPContentType)n.Tag).Name == "Project Item");
             XmlDocument doc = ExportDoc(ctNode);
             XmlElement ct = (XmlElement)doc.DocumentElement.ChildNodes[0];
-            ct.SetAttribute("Name", "C3 Copy");
+            ct.SetAttribute("Name", "Copied Type");
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
             ex.SaveExportFile(path, doc);
             Click(Group("Web Content Types", "CTs Group"), "btnContextMenuImport", OpenFile(path));
-            Assert.Contains(RootWeb.ContentTypes.Cast<SPContentType>(), c => c.Name == "C3 Copy");
+            Assert.Contains(RootWeb.ContentTypes.Cast<SPContentType>(), c => c.Name == "Copied Type");
         }
 
-        [Fact] // C1, C3, D3: an exported column and an exported list import again (list template mapped by GetListTemplate)
-        public void C1_C3_ColumnAndListRoundTrip()
+        [Fact] // An exported column and an exported list import again (list template mapped by GetListTemplate)
+        public void ColumnAndListRoundTrip()
         {
             TreeNode fieldNode = Group("Web Columns", "Columns Group").Nodes[0];
             XmlDocument doc = ExportDoc(fieldNode);
@@ -243,21 +243,21 @@ namespace MOSSControls.Tests
             doc = ExportDoc(listNode);
             Click(Child(tv.Nodes[0], "Lists"), "btnContextMenuImport", OpenFile(TempXml(doc.OuterXml)), Box());
             Assert.StartsWith("List already exists:", boxes.Single());
-            ((XmlElement)doc.DocumentElement.ChildNodes[0]).SetAttribute("Title", "C3 List");
+            ((XmlElement)doc.DocumentElement.ChildNodes[0]).SetAttribute("Title", "Copied List");
             ((XmlElement)doc.DocumentElement.ChildNodes[0]).SetAttribute("Url", "/Lists/C3List");
             Click(Child(tv.Nodes[0], "Lists"), "btnContextMenuImport", OpenFile(TempXml(doc.OuterXml)));
-            Assert.Equal(((SPList)listNode.Tag).BaseTemplate, RootWeb.Lists["C3 List"].BaseTemplate);
+            Assert.Equal(((SPList)listNode.Tag).BaseTemplate, RootWeb.Lists["Copied List"].BaseTemplate);
         }
 
-        [Fact] // C3: "Lists" cannot be exported
-        public void C3_ExportOnLists_InvalidNodeType()
+        [Fact] // "Lists" cannot be exported
+        public void ExportOnLists_InvalidNodeType()
         {
             Click(Child(tv.Nodes[0], "Lists"), "btnContextMenuExport", Box());
             Assert.Equal("Invalid selected node type 'Lists'.", boxes.Single());
         }
 
-        [Fact] // D1: ticked nodes export into one Elements; with nothing selected the user is told
-        public void D1_ExportTickedNodes_OrAsksForSelection()
+        [Fact] // Ticked nodes export into one Elements; with nothing selected the user is told
+        public void ExportTickedNodes_OrAsksForSelection()
         {
             TreeNode group = Group("Web Columns", "Columns Group");
             group.Nodes[0].Checked = true;
@@ -270,8 +270,8 @@ namespace MOSSControls.Tests
             Assert.Equal("Please select a node in tree view.", boxes.Single());
         }
 
-        [Fact] // C4: preview export of a list item
-        public void C4_PreviewExportItem()
+        [Fact] // Preview export of a list item
+        public void PreviewExportItem()
         {
             TreeNode items = Child(GenericList(), "Items");
             Expand(items);
@@ -281,8 +281,8 @@ namespace MOSSControls.Tests
             Assert.Contains(item.Title, doc.OuterXml);
         }
 
-        [Fact] // C5, D4: Remove asks first; "No" keeps the list, "Yes" deletes it
-        public void C5_RemoveList_AsksFirst()
+        [Fact] // Remove asks first; "No" keeps the list, "Yes" deletes it, a folder with what it holds
+        public void Remove_AsksFirstThenDeletesListOrFolder()
         {
             TreeNode node = GenericList();
             SPList list = (SPList)node.Tag;
@@ -302,8 +302,8 @@ namespace MOSSControls.Tests
             Assert.Null(folder.TreeView);
         }
 
-        [Fact] // D4: Remove on an "Items" node (API only) deletes every item under it
-        public void D4_RemoveItemsNode()
+        [Fact] // Remove on an "Items" node (API only) deletes every item under it
+        public void RemoveItemsNode()
         {
             TreeNode items = Child(GenericList(), "Items");
             Expand(items);
@@ -313,8 +313,8 @@ namespace MOSSControls.Tests
             Assert.Empty(Ids(list));
         }
 
-        [Fact] // C6
-        public void C6_DeleteAllItems()
+        [Fact]
+        public void DeleteAllItems()
         {
             SPList list = (SPList)GenericList().Tag;
             Click(GenericList(), "btnContextMenuDeleteAllItems", Box(DialogResult.No));
@@ -323,8 +323,8 @@ namespace MOSSControls.Tests
             Assert.Empty(Ids(list));
         }
 
-        [Fact] // C7: an item by id is previewed; a missing id shows the error and raises a null document
-        public void C7_GetItemById()
+        [Fact] // An item by id is previewed; a missing id shows the error and raises a null document
+        public void GetItemById()
         {
             TreeNode node = GenericList();
             SPListItem item = ((SPList)node.Tag).Items[1];
@@ -337,8 +337,8 @@ namespace MOSSControls.Tests
             Assert.Single(boxes);
         }
 
-        [Fact] // C8: on a list the CAML dialog runs the query itself and lists the rows
-        public void C8_CamlOnList_ShowsRows()
+        [Fact] // On a list the CAML dialog runs the query itself and lists the rows
+        public void CamlOnList_ShowsRows()
         {
             TreeNode node = GenericList();
             SPListItem item = ((SPList)node.Tag).Items[0];
@@ -352,8 +352,8 @@ namespace MOSSControls.Tests
             f.Close();
         }
 
-        [Fact] // C8: on "Items" the query's result replaces the item nodes; a bad query leaves them
-        public void C8_CamlOnItems_ReplacesNodes()
+        [Fact] // On "Items" the query's result replaces the item nodes; a bad query leaves them
+        public void CamlOnItems_ReplacesNodes()
         {
             TreeNode items = Child(GenericList(), "Items");
             Expand(items);
@@ -369,8 +369,8 @@ namespace MOSSControls.Tests
             Assert.Equal(new[] { item.ID }, items.Nodes.Cast<TreeNode>().Select(n => ((SPListItem)n.Tag).ID).Distinct());
         }
 
-        [Fact] // C8: on a web the query runs over its lists (SPSiteDataQuery) with the web's columns offered
-        public void C8_CamlOnWeb_SiteData()
+        [Fact] // On a web the query runs over its lists (SPSiteDataQuery) with the web's columns offered
+        public void CamlOnWeb_SiteData()
         {
             SPList list = (SPList)GenericList().Tag;
             SPListItem item = list.Items[0];
@@ -389,23 +389,23 @@ namespace MOSSControls.Tests
             f.Close();
         }
 
-        [Fact] // C9: edit one item's value
-        public void C9_EditItemById()
+        [Fact] // Edit one item's value
+        public void EditItemById()
         {
             TreeNode node = GenericList();
             SPListItem item = ((SPList)node.Tag).Items[0];
             Click(node, "btnContextMenuEditItemById", Input<HelperContainerBase>(h => h.Id = item.ID), f =>
             {
                 DataGridView grid = Find<DataGridView>(f, "grdFields");
-                grid.Rows.Cast<DataGridViewRow>().Single(r => "Title".Equals(r.Tag)).Cells[1].Value = "C9 edited";
+                grid.Rows.Cast<DataGridViewRow>().Single(r => "Title".Equals(r.Tag)).Cells[1].Value = "Edited";
                 Find<Button>(f, "btnOK").PerformClick();
             }, Box());
-            Assert.Equal("C9 edited", ((SPList)node.Tag).GetItemById(item.ID).Title);
+            Assert.Equal("Edited", ((SPList)node.Tag).GetItemById(item.ID).Title);
             Assert.StartsWith("Items saved [1 of 1]", boxes.Single());
         }
 
-        [Fact] // C10: delete by id without a prompt; a missing id shows the error
-        public void C10_DeleteItemById()
+        [Fact] // Delete by id without a prompt; a missing id shows the error
+        public void DeleteItemById()
         {
             TreeNode node = GenericList();
             SPList list = (SPList)node.Tag;
@@ -417,8 +417,8 @@ namespace MOSSControls.Tests
             Assert.NotEqual("Deleted", boxes[1]);
         }
 
-        [Fact] // C11: create several items with the entered values
-        public void C11_BatchCreate()
+        [Fact] // Create several items with the entered values
+        public void BatchCreate()
         {
             TreeNode node = GenericList();
             SPList list = (SPList)node.Tag;
@@ -426,11 +426,11 @@ namespace MOSSControls.Tests
             Click(node, "btnContextMenuBatchCreate", f =>
             {
                 Find<NumericUpDown>(f, "numCount").Value = 3;
-                Find<DataGridView>(f, "grdFields").Rows.Cast<DataGridViewRow>().Single(r => "Title".Equals(r.Tag)).Cells[1].Value = "C11 new";
+                Find<DataGridView>(f, "grdFields").Rows.Cast<DataGridViewRow>().Single(r => "Title".Equals(r.Tag)).Cells[1].Value = "Created";
                 Find<Button>(f, "btnOK").PerformClick();
             }, Box());
             Assert.Equal(before + 3, Ids(list).Count);
-            Assert.Equal(3, list.Items.Cast<SPListItem>().Count(i => i.Title == "C11 new"));
+            Assert.Equal(3, list.Items.Cast<SPListItem>().Count(i => i.Title == "Created"));
         }
 
         static Action<Form> SetTitle(string title)
@@ -442,27 +442,27 @@ namespace MOSSControls.Tests
             };
         }
 
-        [Fact] // C12: update by ids (comma or new line), the delimiter check, and update by CAML
-        public void C12_BatchUpdate()
+        [Fact] // Update by ids (comma or new line), the delimiter check, and update by CAML
+        public void BatchUpdate()
         {
             TreeNode node = GenericList();
             SPList list = (SPList)node.Tag;
             List<int> ids = Ids(list);
-            Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[0] + "," + ids[1]), SetTitle("C12 a"), Box());
-            Assert.Equal(new[] { ids[0], ids[1] }, list.Items.Cast<SPListItem>().Where(i => i.Title == "C12 a").Select(i => i.ID));
+            Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[0] + "," + ids[1]), SetTitle("Updated a"), Box());
+            Assert.Equal(new[] { ids[0], ids[1] }, list.Items.Cast<SPListItem>().Where(i => i.Title == "Updated a").Select(i => i.ID));
             Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[2].ToString()), Box());
             Assert.Equal("Invalid delimiter, use comma / new line.", boxes[3]);
             Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.No), f =>
             {
-                Find<TextBox>(f, "txtQuery").Text = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>C12 a</Value></Eq></Where>";
-                SetTitle("C12 b")(f);
+                Find<TextBox>(f, "txtQuery").Text = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>Updated a</Value></Eq></Where>";
+                SetTitle("Updated b")(f);
             }, Box());
-            Assert.Equal(2, list.Items.Cast<SPListItem>().Count(i => i.Title == "C12 b"));
+            Assert.Equal(2, list.Items.Cast<SPListItem>().Count(i => i.Title == "Updated b"));
             Assert.StartsWith("Items saved [2 of 2]", boxes[5]);
         }
 
-        [Fact] // C13: delete by new-line ids, and by a CAML query
-        public void C13_BatchDelete()
+        [Fact] // Delete by new-line ids, and by a CAML query
+        public void BatchDelete()
         {
             TreeNode node = GenericList();
             SPList list = (SPList)node.Tag;
@@ -480,8 +480,8 @@ namespace MOSSControls.Tests
             Assert.DoesNotContain(ids[2], Ids(list));
         }
 
-        [Fact] // C14: the files of a library move to the folder picked
-        public void C14_BatchMoveFiles()
+        [Fact] // The files of a library move to the folder picked
+        public void BatchMoveFiles()
         {
             TreeNode node = ListNode(l => l is SPDocumentLibrary && !l.Hidden && l.RootFolder.Files.Count > 0 && l.ParentWeb.Lists.Cast<SPList>().Count(o => o.BaseType == SPBaseType.DocumentLibrary && !o.Hidden) > 1);
             SPList list = (SPList)node.Tag;
@@ -500,8 +500,8 @@ namespace MOSSControls.Tests
             Assert.Contains(name, list.ParentWeb.GetFolder(target).Files.Cast<SPFile>().Select(x => x.Name));
         }
 
-        [Fact] // C15: the items of a list are copied to the list picked; the source keeps them
-        public void C15_BatchCopyItems()
+        [Fact] // The items of a list are copied to the list picked; the source keeps them
+        public void BatchCopyItems()
         {
             TreeNode node = GenericList();
             SPList list = (SPList)node.Tag;

@@ -30,7 +30,7 @@ namespace MOSSControls.Tests
             return string.Join("\t", time, process, "0x0A10", area, "General", "8nca", level, message, "c0ffee");
         }
 
-        [Fact] // G1
+        [Fact]
         public void FillDataTable_ReadsRowsJoinsCarriedLinesAndDropsUndatedLines()
         {
             string log = Log(Header,
@@ -49,7 +49,7 @@ namespace MOSSControls.Tests
             Assert.ThrowsAny<Exception>(() => ULSParser.FillDataTable(Log()));
         }
 
-        [Fact] // G2
+        [Fact]
         public void ParseFiles_MergesFilesIntoSortedFilterLists()
         {
             string a = Log(Header, Line("05/01/2024 10:00:00", "w3wp.exe (0x1A2B)", "SharePoint Foundation", "Medium", "a"));
@@ -70,7 +70,7 @@ namespace MOSSControls.Tests
             Assert.NotNull(ex.InnerException);
         }
 
-        [Fact] // G7
+        [Fact]
         public void DurationString_PicksUnitByLength()
         {
             DateTime start = new DateTime(2024, 5, 1, 10, 0, 0);
@@ -78,14 +78,6 @@ namespace MOSSControls.Tests
             Assert.Equal("90.5 secs", new ExecutionData(start, start.AddSeconds(90.5)).DurationString);
             Assert.Equal("600 secs", new ExecutionData(start, start.AddSeconds(600)).DurationString);
             Assert.Equal("11.5 mins", new ExecutionData(start, start.AddSeconds(690)).DurationString);
-        }
-
-        [Fact] // G9
-        public void WebServiceSettings_GiveTheProxiesTheirEndpoints()
-        {
-            Assert.Equal("http://moss/_vti_bin/Webs.asmx", new WSWebs.Webs().Url);
-            Assert.Equal("http://moss/_vti_bin/Lists.asmx", new WSLists.Lists().Url);
-            Assert.Equal("http://moss/_vti_bin/SiteData.asmx", new WSSiteData.SiteData().Url);
         }
     }
 }

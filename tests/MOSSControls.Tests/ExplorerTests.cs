@@ -152,7 +152,7 @@ namespace MOSSControls.Tests
 
         public void Dispose() { x.Dispose(); }
 
-        [Fact] // A1, G8
+        [Fact]
         public void Refresh_BuildsWebAtUrlAndSiteCollectionNodes()
         {
             var order = new List<string>();
@@ -187,7 +187,7 @@ namespace MOSSControls.Tests
             Assert.Equal(Url + "/Docs", x.Ex.URL);
         }
 
-        [Fact] // A1: a failing refresh
+        [Fact] // A failing refresh
         public void Refresh_ShowsTheErrorAndEnablesTheButtonAgain()
         {
             ExplorerFixture.Set(x.Ex, "_useWebServices", true);
@@ -199,7 +199,7 @@ namespace MOSSControls.Tests
             Assert.True(refresh.Enabled);
         }
 
-        [Fact] // A3
+        [Fact]
         public void EnterInUrlBox_RefreshesOtherKeysDoNot()
         {
             TextBox url = ExplorerFixture.F<TextBox>(x.Ex, "txtURL");
@@ -210,7 +210,7 @@ namespace MOSSControls.Tests
             Assert.Equal(Url + "/Docs", ((SPWeb)x.Tv.Nodes[0].Tag).Url);
         }
 
-        [Fact] // A4
+        [Fact]
         public void Load_SetsHostUrlAndShowsOrHidesBars()
         {
             Assert.Equal("http://" + Dns.GetHostName(), x.Ex.URL);
@@ -225,7 +225,7 @@ namespace MOSSControls.Tests
             }
         }
 
-        [Fact] // A8
+        [Fact]
         public void CtrlC_CopiesSelectedNodeText()
         {
             x.Connect();
@@ -234,7 +234,7 @@ namespace MOSSControls.Tests
             Assert.Equal(x.Tv.Nodes[1].Text, Clipboard.GetText());
         }
 
-        [Fact] // A9
+        [Fact]
         public void Ticking_KeepsOneKindOfObject()
         {
             x.Connect();
@@ -254,7 +254,7 @@ namespace MOSSControls.Tests
             Assert.Empty(checkedNodes);
         }
 
-        [Fact] // A10, G8
+        [Fact]
         public void SelectingWeb_RaisesWebSelected()
         {
             x.Connect(Url + "/Docs");
@@ -270,7 +270,7 @@ namespace MOSSControls.Tests
             Assert.Same(x.Tv.Nodes[0], x.Ex.SelectedNode);
         }
 
-        [Fact] // A11, G8
+        [Fact]
         public void NodeClick_HostHookRunsFirstAndCanTakeOver()
         {
             x.Connect();
@@ -297,7 +297,7 @@ namespace MOSSControls.Tests
             Assert.Null(x.Tv.ContextMenuStrip);
         }
 
-        [Fact] // A12
+        [Fact]
         public void DoubleClick_RaisesAfterSelectAndShowsErrors()
         {
             x.Connect();
@@ -313,7 +313,7 @@ namespace MOSSControls.Tests
             Assert.Equal(Cursors.Default, x.Ex.Cursor);
         }
 
-        [Fact] // G6
+        [Fact]
         public void PrincipalScanOptions_WidenTheUserAccessScan()
         {
             x.Connect();
@@ -323,7 +323,7 @@ namespace MOSSControls.Tests
                 x.Tv.SelectedNode = user;
                 Assert.Empty(ExplorerFixture.Modal(() => ExplorerFixture.Call(x.Ex, "btnContextMenuUserAccess_Click", null, EventArgs.Empty), form: ExplorerFixture.Input(options)));
                 using (GridForm grid = Application.OpenForms.OfType<GridForm>().Single())
-                    return ((DataView)grid.DataSource).Cast<DataRowView>().Select(r => r["ObjectType"] + " " + r["Object"] + " " + r["GroupMembership"]).ToArray();
+                    return ((DataView)grid.Grid.DataSource).Cast<DataRowView>().Select(r => r["ObjectType"] + " " + r["Object"] + " " + r["GroupMembership"]).ToArray();
             };
             string[] web = scan(p => { });
             Assert.Contains("Web  Portal Members", web);

@@ -13,9 +13,9 @@ using static MOSSControls.Tests.ExplorerFixture;
 namespace MOSSControls.Tests
 {
     /// <summary>
-    /// Manage Navigation (jobs E1-E14), opened from the explorer's context menu on the farm's root
+    /// Manage Navigation, opened from the explorer's context menu on the farm's root
     /// web (quick launch: heading "Documents" with two children, "Site Directory", "Recycle Bin";
-    /// top bar: "Home" with two children, "Synovio").
+    /// top bar: "Home" with two children, "Partner").
     /// </summary>
     public class NavigationDialogTests : IDisposable
     {
@@ -62,7 +62,7 @@ namespace MOSSControls.Tests
             Call(dlg, "tvNavigation_NodeMouseClick", nav, new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0));
         }
 
-        [Fact] // E1
+        [Fact]
         public void Load_BindsExplorerMenusAndTaxonomy()
         {
             SPSiteExplorer ex = F<SPSiteExplorer>(dlg, "spSiteExplorer1");
@@ -73,7 +73,7 @@ namespace MOSSControls.Tests
             Assert.Equal(new[] { "Documents", "Site Directory", "Recycle Bin" }, Texts(nav.Nodes[0]));
             Assert.Equal(QL.Select(n => n.Id.ToString()), nav.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Name));
             Assert.Equal(new[] { "Docs", "elnoza" }, Texts(Node(QL[0])));
-            Assert.Equal(new[] { "Home", "Synovio" }, Texts(nav.Nodes[1]));
+            Assert.Equal(new[] { "Home", "Partner" }, Texts(nav.Nodes[1]));
             Assert.Equal(new[] { "Docs", "Site Directory" }, Texts(Node(Top[0])));
             TreeNode terms = nav.Nodes[2];
             Assert.Equal(new[] { "Site Navigation", "Departments" }, Texts(terms));
@@ -89,7 +89,7 @@ namespace MOSSControls.Tests
             empty.Close();
         }
 
-        [Fact] // E2
+        [Fact]
         public void AddButton_LinksExplorerSelectionAtEndOfMenu()
         {
             TreeView tree = F<TreeView>(F<SPSiteExplorer>(dlg, "spSiteExplorer1"), "tvItems");
@@ -101,7 +101,7 @@ namespace MOSSControls.Tests
             Assert.Empty(Press("btnAdd", Input(w => { title = w.Title; url = w.Url; })));
             Assert.Equal(customers.Text, title);
             Assert.Equal(((SPList)customers.Tag).RootFolder.Url, url);
-            Assert.Equal(new[] { "Home", "Synovio", title }, Titles(Top));
+            Assert.Equal(new[] { "Home", "Partner", title }, Titles(Top));
             SPNavigationNode added = Top[2];
             Assert.Equal(url, added.Url);
             Assert.Equal("AuthoredLinkPlain", added.Properties["NodeType"]);
@@ -124,7 +124,7 @@ namespace MOSSControls.Tests
             Assert.Equal(3, QL.Count);
         }
 
-        [Fact] // E3, E9
+        [Fact]
         public void Remove_DeletesLeafOnlyWithoutAsking()
         {
             SPNavigationNode heading = QL[0];
@@ -144,7 +144,7 @@ namespace MOSSControls.Tests
             Assert.Equal(new[] { "Documents", "Site Directory" }, Texts(nav.Nodes[0]));
         }
 
-        [Fact] // E4, E5
+        [Fact]
         public void UpDown_MoveAmongSiblingsAndKeepSelection()
         {
             nav.SelectedNode = Node(QL[2]);
@@ -163,7 +163,7 @@ namespace MOSSControls.Tests
             Assert.Equal(new[] { "Documents", "Recycle Bin", "Site Directory" }, Titles(QL));
         }
 
-        [Fact] // E6, E8
+        [Fact]
         public void Edit_WritesTitleUrlAudienceTargetHeading()
         {
             SPNavigationNode node = QL[2];
@@ -203,7 +203,7 @@ namespace MOSSControls.Tests
             Assert.Equal("Bin", node.Title);
         }
 
-        [Fact] // E7
+        [Fact]
         public void ContextAddNew_AddsUnderSelectedNode()
         {
             // Under the taxonomy root the dialog opens and nothing is added.
@@ -229,7 +229,7 @@ namespace MOSSControls.Tests
             Assert.Null(QL[3].Properties["BlankUrl"]);
         }
 
-        [Fact] // E10, E12
+        [Fact]
         public void Export_WritesMenusToNavigationXml()
         {
             RightClick(Node(QL[0]));
@@ -251,13 +251,13 @@ namespace MOSSControls.Tests
             Assert.Equal(new[] { "Navigation saved to file : " + exportPath }, Press("btnExport"));
             root = XElement.Load(exportPath);
             Assert.Equal(new[] { "QuickLaunch", "TopNavigationBar" }, root.Elements().Select(e => e.Name.LocalName));
-            XElement synovio = root.Elements().Last().Elements().Last();
-            Assert.Equal("True", (string)synovio.Attribute("IsExternal"));
-            Assert.Equal("_blank", (string)synovio.Attribute("Target"));
+            XElement partner = root.Elements().Last().Elements().Last();
+            Assert.Equal("True", (string)partner.Attribute("IsExternal"));
+            Assert.Equal("_blank", (string)partner.Attribute("Target"));
             Assert.False(dlg.IsDisposed);
         }
 
-        [Fact] // E11
+        [Fact]
         public void Import_ReusesTitlesAndAddsTheRest()
         {
             string file = Path.GetTempFileName();
@@ -278,7 +278,7 @@ namespace MOSSControls.Tests
                 Assert.Equal(new[] { "Documents", "Site Directory", "Recycle Bin", "Projects" }, Titles(QL));
                 Assert.Equal(new[] { "Docs", "elnoza", "Imported" }, Titles(QL[0].Children));
                 Assert.Equal(new[] { "Plan" }, Titles(QL[3].Children));
-                Assert.Equal(new[] { "Home", "Synovio", "Example", "Flat" }, Titles(Top));
+                Assert.Equal(new[] { "Home", "Partner", "Example", "Flat" }, Titles(Top));
             }
             SPNavigationNode projects = QL[3];
             Assert.Equal("Heading", projects.Properties["NodeType"]);
@@ -290,7 +290,7 @@ namespace MOSSControls.Tests
             File.Delete(file);
         }
 
-        [Fact] // E13
+        [Fact]
         public void LabelEdit_RenamesNodeOrOpensAddDialog()
         {
             // Typing a label into the tree's edit box and leaving it (EndEdit) raises AfterLabelEdit.
@@ -318,7 +318,7 @@ namespace MOSSControls.Tests
             Assert.Equal(3, QL.Count);
         }
 
-        [Fact] // E14
+        [Fact]
         public void OkAndCancel_CloseWithChangesAlreadySaved()
         {
             nav.SelectedNode = nav.Nodes[0];

@@ -12,7 +12,7 @@ using static MOSSControls.Tests.ExplorerFixture;
 namespace MOSSControls.Tests
 {
     /// <summary>
-    /// Property Bag (jobs F1-F6), opened from the explorer's context menu on a web, a list and a
+    /// Property Bag, opened from the explorer's context menu on a web, a list and a
     /// folder of the farm; the dialog's grid is edited as the user edits it.
     /// </summary>
     public class PropertyBagDialogTests : IDisposable
@@ -65,7 +65,7 @@ namespace MOSSControls.Tests
             return fx.Tv.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Document Libraries").Nodes.Cast<TreeNode>().First(n => n.Text.StartsWith("Documents"));
         }
 
-        [Fact] // F1, F6
+        [Fact]
         public void Web_ShowsSortedBagAndCancelWritesNothing()
         {
             fx.Connect();
@@ -82,7 +82,7 @@ namespace MOSSControls.Tests
             Assert.Equal("Administrator", web.AllProperties["portal_owner"]);
         }
 
-        [Fact] // F2, F5
+        [Fact]
         public void Web_EditedValueIsWrittenWithItsType()
         {
             fx.Connect();
@@ -100,7 +100,7 @@ namespace MOSSControls.Tests
             Assert.Equal("Administrator", web.AllProperties["portal_owner"]);
         }
 
-        [Fact] // F3, F5
+        [Fact]
         public void List_AddedRowGoesToRootFolder()
         {
             TreeNode lib = Documents();
@@ -119,7 +119,7 @@ namespace MOSSControls.Tests
             Assert.Equal("Documents", list.RootFolder.Properties["vti_listtitle"]);
         }
 
-        [Fact] // F4, F5
+        [Fact]
         public void Folder_DeleteAsksThenRemovesOnOk()
         {
             TreeNode root = Documents().Nodes.Cast<TreeNode>().First(n => n.Tag is SPFolder);

@@ -8,7 +8,7 @@ using X = MOSSControls.Tests.ExplorerFixture;
 
 namespace MOSSControls.Tests
 {
-    /// <summary>Job A2: with Settings' UseWebServices on, Refresh builds the tree through the web-service stand-in.</summary>
+    /// <summary>With Settings' UseWebServices on, Refresh builds the tree through the web-service stand-in.</summary>
     [Collection("UI")]
     public class WebServiceModeTests : IDisposable
     {
@@ -32,7 +32,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void A2_Refresh_ShowsTitleListsLibrariesContentTypesAndColumns()
+        public void Refresh_ShowsTitleListsLibrariesContentTypesAndColumns()
         {
             X.Modal(() => X.F<ToolStripButton>(x.Ex, "btnShowSettings").PerformClick(), form: f =>
             {
@@ -47,10 +47,10 @@ namespace MOSSControls.Tests
             Assert.Equal(new[] { "Customers [3]", "Tasks [1]", "Workflow History [1] - Hidden" }, Texts(web.Nodes[0]));
             Assert.Equal(Color.Gray, web.Nodes[0].Nodes[2].ForeColor);
             Assert.Equal(new[] { "Master Page Gallery [2]", "Pages [1]" }, Texts(web.Nodes[1]));
-            Assert.Equal(new[] { "_Hidden", "Document Content Types", "Folder Content Types", "List Content Types", "Synovio Content Types" }, Texts(web.Nodes[3]));
-            Assert.Equal(new[] { "Project Document", "Project Item" }, Texts(X.Text(web.Nodes[3], "Synovio")));
-            Assert.Equal(new[] { "_Hidden", "Base Columns", "Synovio Columns", "Synovio People" }, Texts(web.Nodes[4]));
-            Assert.Equal(new[] { "Owner", "Reviewers" }, Texts(X.Text(web.Nodes[4], "Synovio People")));
+            Assert.Equal(new[] { "_Hidden", "Document Content Types", "Folder Content Types", "List Content Types", "Project Content Types" }, Texts(web.Nodes[3]));
+            Assert.Equal(new[] { "Project Document", "Project Item" }, Texts(X.Text(web.Nodes[3], "Project Content")));
+            Assert.Equal(new[] { "_Hidden", "Base Columns", "Project Columns", "Project People" }, Texts(web.Nodes[4]));
+            Assert.Equal(new[] { "Owner", "Reviewers" }, Texts(X.Text(web.Nodes[4], "Project People")));
         }
     }
 }

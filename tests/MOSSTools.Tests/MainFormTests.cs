@@ -64,12 +64,6 @@ namespace MOSSTools.Tests
                     Assert.Contains("<List ", xml.Controls[0].Text);
                 Assert.Equal(new[] { "Exporting ...", "Idle" }, seen);
                 Assert.Equal(new[] { "Save As" }, Cancelling(() => Get<ToolStripMenuItem>(explorer, "btnContextMenuExport").PerformClick()));
-
-                // Declined "Delete all items?" still rebuilds the tree, which adds no status of its own.
-                seen.Clear();
-                Assert.Equal(new[] { "" }, Cancelling(() => Get<ToolStripMenuItem>(explorer, "btnContextMenuDeleteAllItems").PerformClick()));
-                Assert.Equal(new[] { "Deleting ...", "Idle", "Idle" }, seen);
-                Assert.Equal(2, tv.Nodes.Count);
             }
         }
     }

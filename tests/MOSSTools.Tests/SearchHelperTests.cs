@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MOSSTools.Tests
 {
-    /// <summary>Search library (002), object model: H1-H9.</summary>
+    /// <summary>Search library (002), through the object model.</summary>
     public class SearchHelperTests
     {
         private const string Url = "http://localhost:8088";

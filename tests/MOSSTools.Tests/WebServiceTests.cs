@@ -35,7 +35,7 @@ namespace MOSSTools.Tests
         }
 
         [Fact]
-        public void H10_H11_MetadataThroughTheServiceMatchesTheFarm()
+        public void MetadataThroughTheServiceMatchesTheFarm()
         {
             // One trailing slash is trimmed before the service path is added.
             string[] properties = SearchHelperWS.GetManagedProperties(url + "/", CredentialCache.DefaultCredentials);
@@ -69,7 +69,7 @@ namespace MOSSTools.Tests
         }
 
         [Fact]
-        public void I6_GetListItemsFillsTheGridAndShowsFaults()
+        public void GetListItemsFillsTheGridAndShowsFaults()
         {
             ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(MOSSControls.WSLists.Lists).Assembly
                 .GetType("MOSSControls.Properties.Settings").GetProperty("Default").GetValue(null);

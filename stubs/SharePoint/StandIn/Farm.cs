@@ -15,7 +15,7 @@ namespace SharePointStandIn
         /// <summary>Raised after another farm file was loaded: each part drops what it built from the old one.</summary>
         public static event EventHandler Reset;
 
-        /// <summary>The farm file: the setting "SharePointFarmFile" (or the variable SHAREPOINT_FARM_FILE), else farm.xml beside this assembly.</summary>
+        /// <summary>The farm file: the variable SHAREPOINT_FARM_FILE, else the setting "SharePointFarmFile", else farm.xml beside this assembly.</summary>
         public static string FilePath
         {
             get

@@ -15,21 +15,6 @@ namespace System.GACManagedAccess
 			this.description = description;
 		}
 
-		public Guid GuidScheme
-		{
-			get { return guidScheme; }
-		}
-
-		public string Identifier
-		{
-			get { return identifier; }
-		}
-
-		public string Description
-		{
-			get { return description; }
-		}
-
 		int cbSize;
 		int flags;
 		Guid guidScheme;
