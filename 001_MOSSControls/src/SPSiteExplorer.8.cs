@@ -395,12 +395,12 @@ namespace MOSSControls
                             break;
                     }
                 }
-            }
-            else
-            {
-                // A right-click on an empty area, or on a node without a tag, clears the menu so
-                // no stale entries appear.
-                this.tvItems.ContextMenuStrip = null;
+                else
+                {
+                    // A right-click on a node without a tag, or with no node selected, clears the
+                    // menu so no stale entries appear.
+                    this.tvItems.ContextMenuStrip = null;
+                }
             }
         }
         #endregion

@@ -165,6 +165,7 @@ namespace MOSSControls.Tests
             return f =>
             {
                 Get<TextBox>(f, "txtTitle").Text = title;
+                Get<ComboBox>(f, "cboAssembly").SelectedItem = typeof(SharePointStandIn.RecordingJobDefinition).Assembly;
                 Get<ComboBox>(f, "cboClass").SelectedItem = typeof(SharePointStandIn.RecordingJobDefinition);
                 Get<Button>(f, "btnOK").PerformClick();
             };
@@ -218,6 +219,43 @@ namespace MOSSControls.Tests
             Assert.Equal(SPEventReceiverType.ItemAdded, added.Type);
             Assert.Equal(typeof(Commands2Receiver).Assembly.FullName, added.Assembly);
             Assert.Equal(10000, added.SequenceNumber);
+        }
+
+        [Fact]
+        public void C27_AddHandler_RegistersAClassOfAnUnloadedGacAssemblyOnTheWebAndTheContentType()
+        {
+            // System.Json is in Mono's global assembly cache, and nothing in this process loads it.
+            Assert.DoesNotContain(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == "System.Json");
+            string gac = null;
+            Action<Form> pick(string eventType) => f =>
+            {
+                Get<ComboBox>(f, "cboEventType").SelectedItem = eventType;
+                ComboBox assemblies = Get<ComboBox>(f, "cboAssembly"), classes = Get<ComboBox>(f, "cboClass");
+                // First a GAC entry (a display name); once loaded, the loaded assembly.
+                assemblies.SelectedItem = assemblies.Items.Cast<object>().FirstOrDefault(i => i.ToString().StartsWith("System.Json,"));
+                gac = gac ?? assemblies.SelectedItem as string;
+                classes.SelectedItem = classes.Items.OfType<Type>().FirstOrDefault(t => t.FullName == "System.Json.JsonArray");
+                Get<Button>(f, classes.SelectedItem != null ? "btnOK" : "btnCancel").PerformClick();
+            };
+            Click(Open("Event Handlers"), "btnContextMenuAddHandler", pick("WebDeleting"), Box());
+            TreeNode ct = Open("Content Types", "Synovio Content Types", "Project Document");
+            Expand(ct);
+            Click(ct.Nodes.Cast<TreeNode>().Single(n => n.Text == "Event Handlers"), "btnContextMenuAddHandler", pick("ItemAdded"), Box(DialogResult.No), Box());
+            Assert.Equal(new[] { "Event handler registered.", "Update children content types?", "Event handler registered." }, boxes);
+            foreach (SPEventReceiverDefinitionCollection receivers in new[] { RootWeb.EventReceivers, ((SPContentType)ct.Tag).EventReceivers })
+                Assert.Single(receivers.Cast<SPEventReceiverDefinition>(), d => d.Class == "System.Json.JsonArray" && d.Assembly == gac);
+        }
+
+        [Fact]
+        public void RightClick_OnANodeWithoutTag_ClearsTheMenu()
+        {
+            Action<TreeNode> rightClick = n => Call("tvItems_NodeMouseClick", tv, new TreeNodeMouseClickEventArgs(n, MouseButtons.Right, 1, 0, 0));
+            rightClick(Open("Event Handlers"));
+            Assert.NotNull(tv.ContextMenuStrip);
+            TreeNode libraries = tv.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Document Libraries");
+            rightClick(libraries);
+            Assert.Same(libraries, tv.SelectedNode);
+            Assert.Null(tv.ContextMenuStrip);
         }
 
         [Fact]

@@ -294,7 +294,7 @@ namespace MOSSControls.Tests
             Assert.True(ExplorerFixture.F<ToolStripMenuItem>(x.Ex, "btnContextMenuExport").Enabled);
             Assert.False(ExplorerFixture.F<ToolStripMenuItem>(x.Ex, "btnContextMenuImport").Enabled);
             click(list, MouseButtons.Left);
-            Assert.Null(x.Tv.ContextMenuStrip);
+            Assert.Same(hostMenu, x.Tv.ContextMenuStrip);
         }
 
         [Fact] // A12
