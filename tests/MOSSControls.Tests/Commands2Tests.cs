@@ -11,12 +11,12 @@ using Xunit;
 
 namespace MOSSControls.Tests
 {
-    /// <summary>Event receiver class offered in the Add Handler dialog (C27).</summary>
+    /// <summary>Event receiver class offered in the Add Handler dialog.</summary>
     public class Commands2Receiver
     {
     }
 
-    /// <summary>Explorer commands of issue 8 (jobs C16-C38, A5-A7), run as the user runs them.</summary>
+    /// <summary>Explorer commands on files, look-ups, the recycle bin, timer jobs, event handlers, workflows, users and properties, run as the user runs them.</summary>
     [Collection("UI")]
     public class Commands2Tests : ExplorerTestBase
     {
@@ -60,7 +60,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C16_RevertToDefinition_RevertsACustomizedPage()
+        public void RevertToDefinition_RevertsACustomizedPage()
         {
             TreeNode file = Open("Document Libraries", "Master Page Gallery", "Files", "default.master");
             Click(file, "btnContextMenuRevertToDefinition", Box());
@@ -70,7 +70,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C17_Download_SavesLibraryFilesAndItemAttachments()
+        public void Download_SavesLibraryFilesAndItemAttachments()
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs", "explorer")))
@@ -93,7 +93,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C18_GetContentTypeById_ShowsNameAndGroupOrNotFound()
+        public void GetContentTypeById_ShowsNameAndGroupOrNotFound()
         {
             TreeNode node = Open("site:", "Content Types");
             Click(node, "btnContextMenuGetContentTypeById", Input<HelperContainerBase>(h => h.Title = "0x0101"), Box());
@@ -102,7 +102,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C19_GetColumnById_FindsByIdOrName()
+        public void GetColumnById_FindsByIdOrName()
         {
             const string shown = "Project Code [ProjectCode - Project Columns]";
             TreeNode node = Open("site:", "Columns");
@@ -113,7 +113,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C20_GetFeatureById_ShowsNameAndDependants()
+        public void GetFeatureById_ShowsNameAndDependants()
         {
             SPFeature feature = RootWeb.Features.Cast<SPFeature>().First();
             Click(Open("Features"), "btnContextMenuGetFeatureById", Input<HelperContainerBase>(h => h.UniqueId = feature.DefinitionId), Box());
@@ -123,7 +123,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C21_GetWeb_AddsTheSubsiteByTitle()
+        public void GetWeb_AddsTheSubsiteByTitle()
         {
             TreeNode subSites = Open("SubSites");
             int before = subSites.Nodes.Count;
@@ -133,7 +133,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C22_RecycleBinSendAllTo2ndStage_MovesTheWebBin()
+        public void RecycleBinSendAllTo2ndStage_MovesTheWebBin()
         {
             int first = BinItems("1"), second = BinItems("2");
             Click(tv.Nodes[0], "btnContextMenuRecycleBinSendAllTo2ndStage", Box(DialogResult.Yes), Box(DialogResult.No));
@@ -142,7 +142,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C23_RecycleBinDeleteAll_EmptiesWebThenSiteBin()
+        public void RecycleBinDeleteAll_EmptiesWebThenSiteBin()
         {
             int all = BinItems("1") + BinItems("2");
             Click(tv.Nodes[0], "btnContextMenuRecycleBinDeleteAll", Box(DialogResult.No));
@@ -163,19 +163,19 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C24_AddJobDefinition_CreatesTheJobWithItsSchedule()
+        public void AddJobDefinition_CreatesTheJobWithItsSchedule()
         {
-            Click(Open("site:", "Job Definitions"), "btnContextMenuAddJobDefinition", NewJob("C24 job"),
+            Click(Open("site:", "Job Definitions"), "btnContextMenuAddJobDefinition", NewJob("New job"),
                 Input<HelperContainerJobDefinition>(h => { h.SchedulerType = HelperContainerJobDefinition.JobSchedulerTypeEnum.Hourly; h.Begin = 5; h.End = 10; }));
-            SPJobDefinition job = (SPJobDefinition)Open("site:", "Job Definitions").Nodes.Cast<TreeNode>().Single(n => n.Text == "C24 job - [C24 job]").Tag;
+            SPJobDefinition job = (SPJobDefinition)Open("site:", "Job Definitions").Nodes.Cast<TreeNode>().Single(n => n.Text == "New job - [New job]").Tag;
             Assert.IsType<SharePointStandIn.RecordingJobDefinition>(job);
             Assert.Equal(5, ((SPHourlySchedule)job.Schedule).BeginMinute);
-            Click(Open("site:", "Job Definitions"), "btnContextMenuAddJobDefinition", NewJob("C24 job"), Box());
+            Click(Open("site:", "Job Definitions"), "btnContextMenuAddJobDefinition", NewJob("New job"), Box());
             Assert.Equal("Job already exists.", boxes.Single());
         }
 
         [Fact]
-        public void C25_DeleteJobDefinition_RemovesTheJob()
+        public void DeleteJobDefinition_RemovesTheJob()
         {
             TreeNode job = Open("site:", "Job Definitions").FirstNode;
             Guid id = ((SPJobDefinition)job.Tag).Id;
@@ -185,7 +185,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C26_RunJob_ExecutesTheJobInProcess()
+        public void RunJob_ExecutesTheJobInProcess()
         {
             TreeNode job = Open("site:", "Job Definitions").FirstNode;
             DateTime before = ((SPJobDefinition)job.Tag).LastRunTime;
@@ -194,7 +194,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C27_AddHandler_RegistersAReceiverOnTheList()
+        public void AddHandler_RegistersAReceiverOnTheList()
         {
             TreeNode handlers = Open("Lists", "Customers", "Event Handlers");
             Click(handlers, "btnContextMenuAddHandler", f =>
@@ -213,7 +213,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C27_AddHandler_RegistersAClassOfAnUnloadedGacAssemblyOnTheWebAndTheContentType()
+        public void AddHandler_RegistersAClassOfAnUnloadedGacAssemblyOnTheWebAndTheContentType()
         {
             // System.Json is in Mono's global assembly cache, and nothing in this process loads it.
             Assert.DoesNotContain(AppDomain.CurrentDomain.GetAssemblies(), a => a.GetName().Name == "System.Json");
@@ -229,7 +229,7 @@ namespace MOSSControls.Tests
                 Get<Button>(f, classes.SelectedItem != null ? "btnOK" : "btnCancel").PerformClick();
             };
             Click(Open("Event Handlers"), "btnContextMenuAddHandler", pick("WebDeleting"), Box());
-            TreeNode ct = Open("Content Types", "Synovio Content Types", "Project Document");
+            TreeNode ct = Open("Content Types", "Project Content Types", "Project Document");
             Expand(ct);
             Click(ct.Nodes.Cast<TreeNode>().Single(n => n.Text == "Event Handlers"), "btnContextMenuAddHandler", pick("ItemAdded"), Box(DialogResult.No), Box());
             Assert.Equal(new[] { "Event handler registered.", "Update children content types?", "Event handler registered." }, boxes);
@@ -250,7 +250,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C28_RemoveHandler_UnregistersTheWebReceiver()
+        public void RemoveHandler_UnregistersTheWebReceiver()
         {
             Click(Open("Event Handlers").FirstNode, "btnContextMenuRemoveHandler", Box(DialogResult.Yes), Box());
             Assert.Equal("Event handler unregistered.", boxes.Last());
@@ -258,7 +258,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C29_WorkflowAssociations_ListsTheContentTypeAssociations()
+        public void WorkflowAssociations_ListsTheContentTypeAssociations()
         {
             TreeNode ct = Open("Content Types", "Project Content Types", "Project Document");
             List<string> shown = null;
@@ -272,7 +272,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C30_WorkflowPublishEvent_PublishesToTheStartedInstance()
+        public void WorkflowPublishEvent_PublishesToTheStartedInstance()
         {
             TreeNode instance = Open(Documents.Concat(new[] { "Files", "Doc1.txt", "Workflows" }).ToArray()).Nodes.Cast<TreeNode>().First(n => n.Tag is WrapperClasses.WorkflowInstance
                 && ((WrapperClasses.WorkflowInstance)n.Tag).Instance.Status == Microsoft.SharePoint.WorkflowServices.WorkflowStatus.Started);
@@ -281,7 +281,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C31_SearchUser_FindsUsersByNameOrLogin()
+        public void SearchUser_FindsUsersByNameOrLogin()
         {
             Click(tv.Nodes[0], "btnContextMenuSearchUser");
             using (DialogSearchUserForm form = Last<DialogSearchUserForm>())
@@ -293,7 +293,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C32_UserAccess_ShowsTheUserPermissions()
+        public void UserAccess_ShowsTheUserPermissions()
         {
             TreeNode user = Open("All Users").Nodes.Cast<TreeNode>().First(n => ((SPUser)n.Tag).LoginName == @"SYNOVIO\user1");
             Click(user, "btnContextMenuUserAccess", Input<HelperContainerPrincipalScan>(p => { }));
@@ -305,7 +305,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C33_GroupAccess_ShowsTheGroupPermissions()
+        public void GroupAccess_ShowsTheGroupPermissions()
         {
             TreeNode group = Open("Groups").Nodes.Cast<TreeNode>().First(n => ((SPGroup)n.Tag).Name == "Portal Members");
             Click(group, "btnContextMenuGroupAccess", Input<HelperContainerPrincipalScan>(p => { }));
@@ -314,7 +314,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C34_ManageNavigation_OpensTheNavigationDialogOnTheWeb()
+        public void ManageNavigation_OpensTheNavigationDialogOnTheWeb()
         {
             Click(tv.Nodes[0], "btnContextMenuManageNavigation");
             using (DialogManageNavigationForm form = Last<DialogManageNavigationForm>())
@@ -322,7 +322,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C35_RemoveFeature_DeactivatesTheWebFeature()
+        public void RemoveFeature_DeactivatesTheWebFeature()
         {
             TreeNode feature = Open("Features").Nodes.Cast<TreeNode>().First(n => n.Tag is SPFeature);
             Guid id = ((SPFeature)feature.Tag).DefinitionId;
@@ -331,7 +331,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C36_PropertyBag_OpensTheWebPropertiesEditor()
+        public void PropertyBag_OpensTheWebPropertiesEditor()
         {
             List<string> keys = null;
             Click(tv.Nodes[0], "btnContextMenuProperties", f =>
@@ -343,7 +343,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C37_CalculateFilesSize_ShowsSizesPerList()
+        public void CalculateFilesSize_ShowsSizesPerList()
         {
             Click(tv.Nodes[0], "btnContextMenuCalculateFilesSize");
             using (GridForm grid = Last<GridForm>())
@@ -354,7 +354,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void C38_Refresh_RebindsAFolder()
+        public void Refresh_RebindsAFolder()
         {
             TreeNode folder = Open(Documents.Concat(new[] { "Folders [RootFolder]" }).ToArray());
             folder.Nodes.Clear();
@@ -383,7 +383,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void A5_Properties_ReadOnlyByDefault_WritesBackWhenAllowed()
+        public void Properties_ReadOnlyByDefault_WritesBackWhenAllowed()
         {
             TreeNode field = Open("Columns", "Project Columns", "Project Code");
             tv.SelectedNode = field;
@@ -398,24 +398,24 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void A5_Properties_WritesBackAssociationsContentTypesAndTerms()
+        public void Properties_WritesBackAssociationsContentTypesAndTerms()
         {
             Settings(s => s.AllowUpdateProperties = true, "btnOK");
             TreeNode ct = Open("Content Types", "Project Content Types", "Project Document");
-            EditProperty(Open("Content Types", "Project Content Types", "Project Document", "Workflow Associations").FirstNode, "Name", "A5 flow", Box(DialogResult.No));
-            EditProperty(ct, "Description", "A5 type", Box(DialogResult.No));
-            EditProperty(Open("Taxonomy", "Departments", "Sales"), "Name", "A5 term");
+            EditProperty(Open("Content Types", "Project Content Types", "Project Document", "Workflow Associations").FirstNode, "Name", "Renamed flow", Box(DialogResult.No));
+            EditProperty(ct, "Description", "Described type", Box(DialogResult.No));
+            EditProperty(Open("Taxonomy", "Departments", "Sales"), "Name", "Renamed term");
             // A changed form url drops the forms document that would take precedence over it.
             TreeNode item = Open("Content Types", "Project Content Types", "Project Item");
-            EditProperty(item, "DispFormUrl", "_layouts/A5.aspx", Box(DialogResult.No));
+            EditProperty(item, "DispFormUrl", "_layouts/Display.aspx", Box(DialogResult.No));
             Assert.Null(((SPContentType)item.Tag).XmlDocuments["http://schemas.microsoft.com/sharepoint/v3/contenttype/forms/url"]);
             Assert.Equal(new[] { "Update children associations?", "Update children content types?", "Update children content types?" }, boxes);
-            Assert.Contains(Farm.Descendants("Association"), a => (string)a.Attribute("Name") == "A5 flow");
-            Assert.Contains(Farm.Descendants("Term"), t => (string)t.Attribute("Name") == "A5 term");
+            Assert.Contains(Farm.Descendants("Association"), a => (string)a.Attribute("Name") == "Renamed flow");
+            Assert.Contains(Farm.Descendants("Term"), t => (string)t.Attribute("Name") == "Renamed term");
         }
 
         [Fact]
-        public void A6_Settings_OkKeepsAndCancelDropsChanges()
+        public void Settings_OkKeepsAndCancelDropsChanges()
         {
             Settings(s => s.MaxSubSiteLevelAutoRetrieve = 3, "btnCancel");
             Assert.Equal(1, Get<int>(ex, "_maxSubSiteLevelAutoRetrieve"));
@@ -424,7 +424,7 @@ namespace MOSSControls.Tests
         }
 
         [Fact]
-        public void A7_WebApplications_ListsApplicationsAndTheirSites()
+        public void WebApplications_ListsApplicationsAndTheirSites()
         {
             Get<ToolStripButton>(ex, "btnShowWebApplications").PerformClick();
             Assert.IsType<SPWebApplication>(tv.Nodes[0].Tag);
