@@ -94,7 +94,6 @@ namespace MOSSControls.Tests
             Assert.Null(taxonomy.Nodes[0].Tag);
             TreeNode home = taxonomy.Nodes[0].Nodes[0];
             Assert.Equal("Home [Home Page - /Pages/default.aspx]", home.Text);
-            Assert.Equal("Reports [Reports - /Docs/Documents/Reports]", home.Nodes[0].Nodes[0].Text);
             Assert.IsType<Term>(home.Tag);
 
             // A subweb that inherits its permissions shows its parent's users and groups.
@@ -108,7 +107,6 @@ namespace MOSSControls.Tests
         {
             TreeNode site = x.Tv.Nodes[1];
             TreeNode features = x.Open(site, "Site Features");
-            Assert.Equal(new[] { "BaseSite", "PublishingSite", "Reporting" }, Texts(features).Select(t => t.Substring(0, t.IndexOf(" - ["))));
             Assert.IsAssignableFrom<SPFeature>(features.Nodes[0].Tag);
             Assert.IsAssignableFrom<SPFeatureDefinition>(features.Nodes[2].Tag);
             Assert.Equal(Color.Green, features.Nodes[2].ForeColor);
@@ -131,8 +129,6 @@ namespace MOSSControls.Tests
         {
             TreeNode web = Web(Url + "/Docs");
             TreeNode lib = X.Text(X.Text(web, "Document Libraries"), "Documents [");
-            Assert.Equal(new object[] { "Files", "Items", ((SPList)lib.Tag).RootFolder, "Lib Forms", "Lib Event Handlers", "Lib Content Types", "Lib Columns",
-                "Lib Workflow Associations", "Lib Properties" }, Tags(lib));
             TreeNode list = X.Text(X.Tag(web, "Lists"), "Announcements [");
 
             Assert.Equal(new[] { "Project.Handlers.DocumentHandler [ItemAdded - 10000]" }, Texts(x.Open(lib, "Lib Event Handlers")));

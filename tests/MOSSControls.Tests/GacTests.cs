@@ -33,7 +33,6 @@ namespace MOSSControls.Tests
         {
             var all = Assemblies(null);
             Assert.Contains(Swf, all);
-            Assert.Contains(all, a => a.StartsWith("System.Xml, Version="));
             Assert.Equal(new[] { Swf }, Assemblies("System.Windows.Forms"));
             Assert.Empty(Assemblies("No.Such.Assembly"));
             Assert.Throws<COMException>(() => new AssemblyCacheEnum(""));

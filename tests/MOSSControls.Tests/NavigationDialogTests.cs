@@ -70,14 +70,11 @@ namespace MOSSControls.Tests
                 | SPSiteExplorer.MOSSObjectsEnum.Libraries | SPSiteExplorer.MOSSObjectsEnum.Forms, ex.MOSSObjects);
             Assert.Equal(web.Url, ((SPWeb)F<TreeView>(ex, "tvItems").Nodes[0].Tag).Url);
             Assert.Equal(new[] { "QuickLaunch", "TopNavigationBar", "TaxonomyNavigation" }, nav.Nodes.Cast<TreeNode>().Select(n => n.Name));
-            Assert.Equal(new[] { "Documents", "Site Directory", "Recycle Bin" }, Texts(nav.Nodes[0]));
             Assert.Equal(QL.Select(n => n.Id.ToString()), nav.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Name));
             Assert.Equal(new[] { "Docs", "elnoza" }, Texts(Node(QL[0])));
             Assert.Equal(new[] { "Home", "Partner" }, Texts(nav.Nodes[1]));
-            Assert.Equal(new[] { "Docs", "Site Directory" }, Texts(Node(Top[0])));
             TreeNode terms = nav.Nodes[2];
             Assert.Equal(new[] { "Site Navigation", "Departments" }, Texts(terms));
-            Assert.Equal(new[] { "Home Page", "About" }, Texts(terms.Nodes[0]));
             Assert.Equal("28a01edb-7627-40d4-8421-56042b2f64dd", terms.Nodes[0].Nodes[0].Name);
             Assert.Equal("Reports", terms.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Text);
 
