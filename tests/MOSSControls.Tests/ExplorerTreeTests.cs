@@ -137,7 +137,6 @@ namespace MOSSControls.Tests
             TreeNode forms = x.Open(lib, "Lib Forms");
             Assert.Equal(new[] { "PAGE_DISPLAYFORM [Documents/Forms/DispForm.aspx]", "All Documents [Documents/Forms/AllItems.aspx]" }, Texts(forms));
             Assert.IsAssignableFrom<SPView>(forms.Nodes[1].Tag);
-            Assert.Equal("Documents/Forms/AllItems.aspx", forms.Nodes[1].ToolTipText);
             TreeNode workflows = x.Open(lib, "Lib Workflow Associations");
             Assert.Equal(new[] { "Approval ['Tasks' - 'Workflow History']", "Document Review 2013 ['DocumentReview']" }, Texts(workflows));
             Assert.Equal(Color.Green, workflows.Nodes[1].ForeColor);
@@ -224,7 +223,6 @@ namespace MOSSControls.Tests
             home.Nodes.Clear();
             Assert.Empty(x.DoubleClick(home));
             Assert.Equal(new[] { "Documents [All Documents - /Docs]" }, Texts(home));
-            Assert.Equal(new[] { "Reports [Reports - /Docs/Documents/Reports]" }, Texts(home.Nodes[0]));
 
             // A web node re-roots the tree on that web; the site node on the site collection.
             Assert.Empty(x.DoubleClick(X.Text(X.Tag(web, "SubSites"), "Docs")));

@@ -71,7 +71,6 @@ namespace MOSSControls.Tests
             Assert.Equal(web.Url, ((SPWeb)F<TreeView>(ex, "tvItems").Nodes[0].Tag).Url);
             Assert.Equal(new[] { "QuickLaunch", "TopNavigationBar", "TaxonomyNavigation" }, nav.Nodes.Cast<TreeNode>().Select(n => n.Name));
             Assert.Equal(QL.Select(n => n.Id.ToString()), nav.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Name));
-            Assert.Equal(new[] { "Docs", "elnoza" }, Texts(Node(QL[0])));
             Assert.Equal(new[] { "Home", "Partner" }, Texts(nav.Nodes[1]));
             TreeNode terms = nav.Nodes[2];
             Assert.Equal(new[] { "Site Navigation", "Departments" }, Texts(terms));

@@ -54,17 +54,17 @@ namespace MOSSTools.Tests
             helper.SearchTerms = SearchHelper.AddWildCards("doc", "(Title, FileName");
             helper.OrderBy = "Path";
             helper.RowLimit = 2;
-            AssertSameRows(helper, null, 2);
+            AssertSameRows(helper, null);
 
             // An explicit statement; characters like < travel escaped.
-            AssertSameRows(helper, "Select Title From Scope() Where Title <> 'Plan' Order By Title", 2);
+            AssertSameRows(helper, "Select Title From Scope() Where Title <> 'Plan' Order By Title");
         }
 
-        private static void AssertSameRows(SearchHelper helper, string sql, int count)
+        private static void AssertSameRows(SearchHelper helper, string sql)
         {
             DataTable expected = SearchHelper.GetDataTableFromResultTable(SearchHelper.Search(helper, sql)[Microsoft.Office.Server.Search.Query.ResultType.RelevantResults]);
             DataTable table = SearchHelperWS.Search(helper, sql, CredentialCache.DefaultCredentials);
-            Assert.Equal(count, expected.Rows.Count);
+            Assert.Equal(helper.RowLimit, expected.Rows.Count);
             Assert.Equal(expected.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)), table.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
         }
 
