@@ -108,14 +108,11 @@ namespace Microsoft.SharePoint
         public SPUserCollection SiteUsers { get { return Site.SiteUsers; } }
         public SPUserCollection AllUsers { get { return Site.SiteUsers; } }
 
-        /// <summary>The role assignments that apply to this web: its own, or those it inherits.</summary>
-        private IEnumerable<XElement> Assignments
+        /// <summary>Whether a role assignment that applies to this web (its own, or one it inherits) names the principal.</summary>
+        private bool HasRights(XElement principal)
         {
-            get
-            {
-                XElement section = RoleAssignments.Section;
-                return section == null ? Enumerable.Empty<XElement>() : section.Elements("RoleAssignment");
-            }
+            XElement section = RoleAssignments.Section;
+            return section != null && section.Elements("RoleAssignment").Any(r => Store.Attr(r, "Principal") == Store.Attr(principal, "ID"));
         }
 
         /// <summary>Users given rights on this web.</summary>
@@ -124,8 +121,7 @@ namespace Microsoft.SharePoint
             get
             {
                 XElement site = Store.SiteOf(Element);
-                return new SPUserCollection(site, () => Store.Section(site, "Users", "User")
-                    .Where(u => Assignments.Any(r => Store.Attr(r, "Principal") == Store.Attr(u, "ID"))));
+                return new SPUserCollection(site, () => Store.Section(site, "Users", "User").Where(HasRights));
             }
         }
 
@@ -136,8 +132,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                return new SPGroupCollection(Store.SiteOf(Element), () => Site.GroupElements
-                    .Where(g => Assignments.Any(r => Store.Attr(r, "Principal") == Store.Attr(g, "ID"))));
+                return new SPGroupCollection(Store.SiteOf(Element), () => Site.GroupElements.Where(HasRights));
             }
         }
 
