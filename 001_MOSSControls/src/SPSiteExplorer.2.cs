@@ -134,10 +134,11 @@ namespace MOSSControls
         {
             SPListItem result = null;
             // A new SPSite and SPWeb are opened by ID so the item is read through objects owned by
-            // this method rather than the shared ones.
-            using (SPSite mSite = new SPSite(spSelectedList.ParentWeb.Site.ID))
+            // this method rather than the shared ones. They stay open, since the returned item
+            // is read and updated through them.
+            SPSite mSite = new SPSite(spSelectedList.ParentWeb.Site.ID);
             {
-                using (SPWeb web = mSite.OpenWeb(spSelectedList.ParentWeb.ID))
+                SPWeb web = mSite.OpenWeb(spSelectedList.ParentWeb.ID);
                 {
                     SPList list = web.Lists[spSelectedList.ID];
 
@@ -155,7 +156,6 @@ namespace MOSSControls
                     executionData.EndTime = DateTime.Now;
                 }
             }
-            // The returned item comes from a web that has already been disposed here.
             return result;
         }
         /// <summary>
@@ -196,6 +196,7 @@ namespace MOSSControls
                         // -1 can never equal a row count, so the first iteration always proceeds
                         // to the delete.
                         int count = -1; // make sure it does not match at 0
+                        string lastBatch = null;
                         long totalCount = 0;
                         int iterationCount = 0;
                         while (true)
@@ -212,7 +213,8 @@ namespace MOSSControls
                                 // the previous one and that number is below RowLimit, which treats
                                 // a repeat of a partial page as items the batch could not delete;
                                 // without it such items would be re-sent forever. count starts at
-                                // -1 so the first page never matches.
+                                // -1 so the first page never matches. A full page is checked below
+                                // against the previous batch.
                                 if (count == dataTable.Rows.Count && count < query.RowLimit)
                                     break;
                                 count = dataTable.Rows.Count;
@@ -242,6 +244,12 @@ namespace MOSSControls
                                 }
                                 sb.Append("</Batch>");
 
+                                // The same batch as in the previous pass means that pass deleted
+                                // none of these rows.
+                                if (sb.ToString() == lastBatch)
+                                    break;
+                                lastBatch = sb.ToString();
+
                                 if (q != null)
                                     q.Invoke(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Batch deleting ({0})...", totalCount)));
                                 if (_enableApplicationDoEvents)
@@ -268,10 +276,8 @@ namespace MOSSControls
                     }
                     finally
                     {
-                        // The web is taken from spList.ParentWeb and is disposed here even though
-                        // the list still refers to it.
-                        if (web != null)
-                            web.Dispose();
+                        // The web is taken from spList.ParentWeb and belongs to the list, which the
+                        // tree still holds, so it is not disposed here.
                     }
                 }
             }
@@ -303,7 +309,8 @@ namespace MOSSControls
             // A null or empty ids array sends nothing.
             if (ids != null && ids.Length > 0)
             {
-                using (SPWeb web = spList.ParentWeb)
+                // The web belongs to the list, which the caller still holds, so it is not disposed.
+                SPWeb web = spList.ParentWeb;
                 {
                     // SharePoint batch delete limitation, cannot execute more than 1,000 delete commands
                     int batchSize = 1000;

@@ -403,8 +403,7 @@ namespace MOSSControls
 		}
 
 		/// <summary>
-		/// Group nodes are recognised by string tags and export every child of the selected node,
-		/// not of this node. This only matches when the group node is the one selected.
+		/// Group nodes are recognised by string tags and export every child of this node.
 		/// </summary>
 		public XmlDocument Export(TreeNode node)
 		{
@@ -415,10 +414,10 @@ namespace MOSSControls
 				switch(node.Tag.ToString())
 				{
 					case "Columns Group":
-						doc = ExportColumn(node.Text);
+						doc = ExportColumn(node.Text, node);
 						return doc;
 					case "CTs Group":
-						doc = ExportContentType(node.Text);
+						doc = ExportContentType(node.Text, node);
 						return doc;
 				}
 
@@ -495,7 +494,7 @@ namespace MOSSControls
 				switch(node.Tag.ToString())
 				{
 					case "Columns Group":
-						doc = ExportColumn(node.Text);
+						doc = ExportColumn(node.Text, node);
 						return doc;
 				}
 
@@ -526,12 +525,12 @@ namespace MOSSControls
 			return doc;
 		}
 
-		protected XmlDocument ExportColumnUseSchemaXML(string groupName)
+		protected XmlDocument ExportColumnUseSchemaXML(string groupName, TreeNode groupNode)
 		{
 			XmlDocument doc = new XmlDocument();
 			StringBuilder sb = new StringBuilder();
 			sb.Append("<Elements xmlns=\"http://schemas.microsoft.com/sharepoint/\">");
-			foreach(TreeNode node in tvItems.SelectedNode.Nodes)
+			foreach(TreeNode node in groupNode.Nodes)
 			{
 				sb.Append(((SPField)node.Tag).SchemaXml);
 			}
@@ -541,16 +540,16 @@ namespace MOSSControls
 			return doc;
 		}
 
-		protected XmlDocument ExportColumn(string groupName)
+		protected XmlDocument ExportColumn(string groupName, TreeNode groupNode)
 		{
 			XmlDocument doc = CreateXMLDoc();
 			if(this.ExportColumnsUseSchemaXML)
 			{
-				doc = this.ExportColumnUseSchemaXML(groupName);
+				doc = this.ExportColumnUseSchemaXML(groupName, groupNode);
 			}
 			else
 			{
-				foreach(TreeNode node in tvItems.SelectedNode.Nodes)
+				foreach(TreeNode node in groupNode.Nodes)
 				{
 					ExportColumn((SPField)node.Tag, doc);
 				}
@@ -641,8 +640,8 @@ namespace MOSSControls
 						if(fl.LookupList != null)
 						{
 							xmlNode.SetAttribute("LookupList", fl.LookupList);
-							// This opens a web through AllWebs that is never disposed here.
-							xmlNode.SetAttribute("_LookupListName", site.AllWebs[fl.LookupWebId].Lists[new Guid(fl.LookupList)].Title);
+							using(SPWeb lookupWeb = site.AllWebs[fl.LookupWebId])
+								xmlNode.SetAttribute("_LookupListName", lookupWeb.Lists[new Guid(fl.LookupList)].Title);
 						}
 						xmlNode.SetAttribute("LookupWebId", XMLHelper.AddBrackets(fl.LookupWebId.ToString()));
 						xmlField.AppendChild(xmlNode);
@@ -706,7 +705,7 @@ namespace MOSSControls
 				switch(tvItems.SelectedNode.Tag.ToString())
 				{
 					case "CTs Group":
-						doc = ExportContentType(tvItems.SelectedNode.Text);
+						doc = ExportContentType(tvItems.SelectedNode.Text, tvItems.SelectedNode);
 						return doc;
 				}
 
@@ -717,11 +716,11 @@ namespace MOSSControls
 			return doc;
 		}
 
-		protected XmlDocument ExportContentType(string groupName)
+		protected XmlDocument ExportContentType(string groupName, TreeNode groupNode)
 		{
 			XmlDocument doc = CreateXMLDoc();
 
-			foreach(TreeNode node in tvItems.SelectedNode.Nodes)
+			foreach(TreeNode node in groupNode.Nodes)
 			{
 				ExportContentType((SPContentType)node.Tag, doc);
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using System.Data;
 using System.Data.SqlClient;
@@ -70,7 +71,7 @@ namespace MOSSControls
                     xList.SetAttribute("ServerTemplate", xSchema.DocumentElement.Attributes["ServerTemplate"].Value);
                     xList.SetAttribute("OnQuickLaunch", list.OnQuickLaunch.ToString());
                     xList.SetAttribute("ContentTypesEnabled", list.ContentTypesEnabled.ToString());
-                    xList.SetAttribute("Url", list.RootFolder.ServerRelativeUrl);
+                    xList.SetAttribute("Url", list.RootFolder.Url);
                     xList.SetAttribute("EnableFolderCreation", list.EnableFolderCreation.ToString());
                     xList.SetAttribute("EnableSyndication", list.EnableSyndication.ToString());
                     xList.SetAttribute("AllowEveryoneViewItems", list.AllowEveryoneViewItems.ToString());
@@ -240,9 +241,8 @@ namespace MOSSControls
                     if (sfd.FileName.Length > 0)
                     {
                         fileName = sfd.FileName;
-                        // The full file path, not its folder, is stored as the next starting
-                        // directory.
-                        this.OpenSaveFilePath = Path.GetFullPath(sfd.FileName);
+                        // The file's folder is stored as the next starting directory.
+                        this.OpenSaveFilePath = Path.GetDirectoryName(Path.GetFullPath(sfd.FileName));
                     }
                 }
                 return fileName;
@@ -339,7 +339,7 @@ namespace MOSSControls
                     if (ofd.FileName.Length > 0)
                     {
                         fileName = ofd.FileName;
-                        this.OpenSaveFilePath = Path.GetFullPath(ofd.FileName);
+                        this.OpenSaveFilePath = Path.GetDirectoryName(Path.GetFullPath(ofd.FileName));
                     }
                 }
                 return fileName;
@@ -446,6 +446,7 @@ namespace MOSSControls
                                                             }
                                                         }
                                                         frm.Close();
+                                                        frm.Dispose();
                                                     }
                                                     // XmlElement.OuterXml repeats the default namespace
                                                     // declaration on the element. It is stripped so that
@@ -669,7 +670,7 @@ namespace MOSSControls
                                                 if (slt != null)
                                                 {
                                                     // Lists/Title is the default URL. The exported Url
-                                                    // is the server-relative root folder path and
+                                                    // is the web-relative root folder path and
                                                     // replaces it when present.
                                                     url = string.Format("Lists/{0}", xList.Attributes["Title"].Value);
                                                     if (xList.Attributes["Url"] != null)
@@ -725,7 +726,7 @@ namespace MOSSControls
                                                     // When the element has children, the list's existing
                                                     // content types are removed before the ones named in
                                                     // the file are added.
-                                                    foreach (SPContentType mct in list.ContentTypes)
+                                                    foreach (SPContentType mct in list.ContentTypes.Cast<SPContentType>().ToList())
                                                     {
                                                         list.ContentTypes.Delete(mct.Id);
                                                     }
@@ -828,7 +829,7 @@ namespace MOSSControls
                 /// Runs with elevated privileges and opens its own site and web objects, which are
                 /// disposed on exit. In every list of the web, each lookup field whose schema List
                 /// attribute equals FieldId gets LookupList set to that same value and is saved.
-                /// Guid.Parse throws on a List attribute that is not a GUID.
+                /// A List attribute that is not a GUID, such as a user field's, is skipped.
                 /// </summary>
                 protected void UpdateList(Guid SiteId, Guid WebId, Guid FieldId)
                 {
@@ -851,7 +852,8 @@ namespace MOSSControls
                                                 fieldSchema.LoadXml(field.SchemaXml);
                                                 if (fieldSchema.DocumentElement.HasAttribute("List"))
                                                 {
-                                                    if (Guid.Parse(fieldSchema.DocumentElement.Attributes["List"].Value) == FieldId)
+                                                    Guid listId;
+                                                    if (Guid.TryParse(fieldSchema.DocumentElement.Attributes["List"].Value, out listId) && listId == FieldId)
                                                     {
                                                         SPFieldLookup lkpField = (SPFieldLookup)field;
                                                         lkpField.LookupList = fieldSchema.DocumentElement.Attributes["List"].Value;

@@ -190,10 +190,12 @@ namespace MOSSControls
             {
                 foreach (SPWeb w in web.Webs)
                 {
-                    // Each recursive call replaces executionData, so the caller receives the top
-                    // web's own new StartTime and an EndTime set after web.Delete(); the
-                    // children's deletion time is excluded from that interval.
-                    RemoveWeb(w, cascadeDelete, out executionData);
+                    // Each child reports into its own executionData, so the caller receives the
+                    // top web's StartTime and an EndTime set after web.Delete(); the children's
+                    // deletion time is included in that interval.
+                    ExecutionData childExecutionData;
+                    RemoveWeb(w, cascadeDelete, out childExecutionData);
+                    w.Dispose();
                 }
             }
 

@@ -164,6 +164,7 @@ namespace MOSSControls
                     this.btnContextMenuRemoveHandler.Visible = false;
                     this.btnContextMenuSeperatorEventHandlers.Visible = false;
                     this.btnContextMenuWorklfowAssociations.Visible = false;
+                    this.btnContextMenuSeperatorWorkflowAssociations.Visible = false;
                     this.btnContextMenuWorklfowPublishEvent.Visible = false;
                     this.btnContextMenuSearchUser.Visible = false;
                     this.btnContextMenuUserAccess.Visible = false;
@@ -413,6 +414,7 @@ namespace MOSSControls
             {
                 var frm = new DialogShowItemPropertiesForm();
                 frm.SelectedObject = this.tvItems.SelectedNode.Tag;
+                frm.Tag = this.tvItems.SelectedNode;
                 frm.AllowUpdate = this._allowUpdateProperties;
                 // Only these types get a write-back handler. Other objects can still be edited in
                 // the grid, but nothing here saves them.
@@ -427,33 +429,34 @@ namespace MOSSControls
 
         private void DialogShowItemPropertiesForm_OnSelectedObjectUpdate(object sender, DialogShowItemPropertiesForm.PropertyGridObjectUpdateEventArgs e)
         {
+            // The form is modeless, so the node it was opened for is kept in its Tag; the
+            // selection may have moved on since.
+            TreeNode node = (TreeNode)((Form)sender).Tag;
             try
             {
-                // The handler uses the currently selected node rather than the sender. This relies
-                // on the selection not changing while the properties form is open.
-                if (this.tvItems.SelectedNode.Tag is SPWorkflowAssociation)
+                if (node.Tag is SPWorkflowAssociation)
                 {
                     // A workflow association node sits two levels below its owner, under a
                     // grouping node. Parent.Parent is therefore the content type or list that owns
                     // the association.
-                    if (this.tvItems.SelectedNode.Parent.Parent.Tag is SPContentType)
+                    if (node.Parent.Parent.Tag is SPContentType)
                     {
-                        SPContentType ct = this.tvItems.SelectedNode.Parent.Parent.Tag as SPContentType;
+                        SPContentType ct = node.Parent.Parent.Tag as SPContentType;
                         ct.WorkflowAssociations.Update((SPWorkflowAssociation)e.SelectedItem);
                         if (MessageBox.Show("Update children associations?",
                                                                 "Workflow Association Update",
                                                                 MessageBoxButtons.YesNo)== DialogResult.Yes)
                             ct.UpdateWorkflowAssociationsOnChildren();
                     }
-                    else if (this.tvItems.SelectedNode.Parent.Parent.Tag is SPList)
+                    else if (node.Parent.Parent.Tag is SPList)
                     {
-                        SPList lst = this.tvItems.SelectedNode.Parent.Parent.Tag as SPList;
+                        SPList lst = node.Parent.Parent.Tag as SPList;
                         lst.WorkflowAssociations.Update((SPWorkflowAssociation)e.SelectedItem);
                     }
                 }
-                else if (this.tvItems.SelectedNode.Tag is SPContentType)
+                else if (node.Tag is SPContentType)
                 {
-                    SPContentType ct = this.tvItems.SelectedNode.Tag as SPContentType;
+                    SPContentType ct = node.Tag as SPContentType;
                     // When a form URL is changed, any existing forms-URL XML document is deleted
                     // first. That document would otherwise take precedence over the new URL
                     // properties.
@@ -498,9 +501,9 @@ namespace MOSSControls
                     else
                         ct.Update();
                 }
-                else if (this.tvItems.SelectedNode.Tag is SPField)
+                else if (node.Tag is SPField)
                 {
-                    SPField field = this.tvItems.SelectedNode.Tag as SPField;
+                    SPField field = node.Tag as SPField;
                     if (MessageBox.Show("Update fields in lists?",
                                                                 "Field Update",
                                                                 MessageBoxButtons.YesNo) == DialogResult.Yes)
@@ -508,9 +511,9 @@ namespace MOSSControls
                     else
                         field.Update();
                 }
-                else if (this.tvItems.SelectedNode.Tag is Term)
+                else if (node.Tag is Term)
                 {
-                    Term term = this.tvItems.SelectedNode.Tag as Term;
+                    Term term = node.Tag as Term;
                     // Term changes are held by the term store until CommitAll is called.
                     term.TermStore.CommitAll();
                 }
@@ -663,6 +666,7 @@ namespace MOSSControls
                     this.onStatusChanged(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle", executionData));
             }
             frm.Close();
+            frm.Dispose();
         }
 
         private void btnContextMenuEditItemById_Click(object sender, EventArgs e)
@@ -685,8 +689,10 @@ namespace MOSSControls
                 {
                     MessageBox.Show(ex.ToString());
                 }
+                frm2.Dispose();
             }
             frm.Close();
+            frm.Dispose();
         }
 
         private void btnContextMenuDeleteById_Click(object sender, EventArgs e)
@@ -719,6 +725,7 @@ namespace MOSSControls
                     this.onStatusChanged(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle", executionData));
             }
             frm.Close();
+            frm.Dispose();
         }
 
         private void btnContextMenuBatchCreate_Click(object sender, EventArgs e)

@@ -115,6 +115,9 @@ namespace MOSSControls
             // BindList decides whether the list is shown at all.
             foreach (SPList list in web.Lists)
             {
+                // The master page gallery was added by hand above.
+                if (list.BaseTemplate == SPListTemplateType.MasterPageCatalog)
+                    continue;
                 if (list.BaseType == SPBaseType.DocumentLibrary)
                     this.BindList(list, librariesNode, null);
                 else
@@ -306,9 +309,9 @@ namespace MOSSControls
         protected void BindList(SPList list, TreeNode listsNode, TreeNode existingListNode)
         {
             // && binds tighter than ||. So a non-library passes when the Lists flag is set, and
-            // every list passes whenever the Libraries flag is set.
+            // a library when the Libraries flag is set.
             if (list.BaseType != SPBaseType.DocumentLibrary && (this.MOSSObjects & MOSSObjectsEnum.Lists) == MOSSObjectsEnum.Lists || 
-                (this.MOSSObjects & MOSSObjectsEnum.Libraries) == MOSSObjectsEnum.Libraries)
+                list.BaseType == SPBaseType.DocumentLibrary && (this.MOSSObjects & MOSSObjectsEnum.Libraries) == MOSSObjectsEnum.Libraries)
             {
                 // The value "List" or "Lib" is used as the prefix of the child Tags, e.g. "Lib
                 // Columns" against "List Columns".
@@ -700,6 +703,10 @@ namespace MOSSControls
                 catch (Exception e)
                 {
                     System.Windows.Forms.MessageBox.Show(e.ToString());
+                }
+                finally
+                {
+                    web.Dispose();
                 }
             }
             return list;

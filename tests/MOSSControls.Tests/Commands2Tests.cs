@@ -379,6 +379,8 @@ namespace MOSSControls.Tests
             tv.SelectedNode = node;
             Get<ToolStripButton>(ex, "btnShowProperties").PerformClick();
             Assert.True(SetProperty(Last<DialogShowItemPropertiesForm>(), name, value));
+            // The form is modeless: the user may select another node before pressing OK.
+            tv.SelectedNode = tv.Nodes[0];
             Run(() => Get<Button>(Last<DialogShowItemPropertiesForm>(), "btnOK").PerformClick(), answers);
         }
 

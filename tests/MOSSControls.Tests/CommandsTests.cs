@@ -227,7 +227,7 @@ namespace MOSSControls.Tests
             Assert.Contains(RootWeb.ContentTypes.Cast<SPContentType>(), c => c.Name == "Copied Type");
         }
 
-        [Fact] // An exported column and an exported list import again (list template mapped by GetListTemplate)
+        [Fact] // An exported column and an exported list import again (list template mapped by GetListTemplate), the list into another web
         public void ColumnAndListRoundTrip()
         {
             TreeNode fieldNode = Group("Web Columns", "Columns Group").Nodes[0];
@@ -239,14 +239,13 @@ namespace MOSSControls.Tests
             Click(Group("Web Columns", "Columns Group"), "btnContextMenuImport", OpenFile(TempXml(doc.OuterXml)));
             Assert.True(RootWeb.Fields.ContainsField("C3Col"));
 
-            TreeNode listNode = ListNode(l => l.BaseType == SPBaseType.GenericList && !l.Hidden && l.ParentWeb.ID == RootWeb.ID);
+            TreeNode listNode = Open("SubSites", "Docs", "Lists", "Announcements");
             doc = ExportDoc(listNode);
-            Click(Child(tv.Nodes[0], "Lists"), "btnContextMenuImport", OpenFile(TempXml(doc.OuterXml)), Box());
+            Click(listNode.Parent, "btnContextMenuImport", OpenFile(TempXml(doc.OuterXml)), Box());
             Assert.StartsWith("List already exists:", boxes.Single());
-            ((XmlElement)doc.DocumentElement.ChildNodes[0]).SetAttribute("Title", "Copied List");
-            ((XmlElement)doc.DocumentElement.ChildNodes[0]).SetAttribute("Url", "/Lists/C3List");
             Click(Child(tv.Nodes[0], "Lists"), "btnContextMenuImport", OpenFile(TempXml(doc.OuterXml)));
-            Assert.Equal(((SPList)listNode.Tag).BaseTemplate, RootWeb.Lists["Copied List"].BaseTemplate);
+            Assert.Equal(((SPList)listNode.Tag).BaseTemplate, RootWeb.Lists["Announcements"].BaseTemplate);
+            Assert.Equal("/Lists/Announcements", RootWeb.Lists["Announcements"].RootFolder.ServerRelativeUrl);
         }
 
         [Fact] // "Lists" cannot be exported
@@ -265,6 +264,8 @@ namespace MOSSControls.Tests
             XmlDocument doc = ExportDoc(group.Nodes[0]);
             Assert.Equal(new[] { "Field", "Field" }, doc.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n.LocalName));
             group.Nodes[0].Checked = group.Nodes[1].Checked = false;
+            // A group node exports its own columns, whichever node is selected.
+            Assert.Equal(group.Nodes.Count, ex.Export(group).DocumentElement.ChildNodes.Count);
             tv.SelectedNode = null;
             Run(() => ex.Export(), Box());
             Assert.Equal("Please select a node in tree view.", boxes.Single());

@@ -185,6 +185,11 @@ namespace MOSSControls.Tests
             Assert.Equal(Url + "/Docs", ((SPWeb)x.Tv.Nodes[0].Tag).Url);
             Assert.Equal(new object[] { "Lists", null }, ExplorerFixture.Kids(x.Tv.Nodes[0]).Select(n => n.Tag));
             Assert.Equal(Url + "/Docs", x.Ex.URL);
+            // Libraries without lists: the web's plain lists are left out.
+            x.Ex.MOSSObjects = SPSiteExplorer.MOSSObjectsEnum.Webs | SPSiteExplorer.MOSSObjectsEnum.Libraries;
+            x.Ex.RefreshTree(Url + "/Docs");
+            Assert.Equal(new[] { "Document Libraries" }, ExplorerFixture.Kids(x.Tv.Nodes[0]).Select(n => n.Text));
+            Assert.DoesNotContain("Announcements", string.Join(",", x.Tv.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text)));
         }
 
         [Fact] // A failing refresh
