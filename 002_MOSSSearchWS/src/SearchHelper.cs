@@ -283,14 +283,16 @@ public class SearchHelper
 
         // The url must resolve to a site on the local farm. The credentials parameter is not used,
         // because the object model runs as the current process identity.
-        SPSite site = new SPSite(url);
-        SearchContext context = Microsoft.Office.Server.Search.Administration.SearchContext.GetContext(site);
-        Schema schema = new Schema(context);
-        ManagedPropertyCollection props = schema.AllManagedProperties;
-
-        foreach (ManagedProperty prop in props)
+        using (SPSite site = new SPSite(url))
         {
-            managedProperties.Add(prop.Name);
+            SearchContext context = Microsoft.Office.Server.Search.Administration.SearchContext.GetContext(site);
+            Schema schema = new Schema(context);
+            ManagedPropertyCollection props = schema.AllManagedProperties;
+
+            foreach (ManagedProperty prop in props)
+            {
+                managedProperties.Add(prop.Name);
+            }
         }
 
         // Names are sorted ordinally by the current culture so callers get a stable, alphabetical
@@ -322,16 +324,17 @@ public class SearchHelper
     {
         List<string> contentSources = new List<string>();
 
-        // As with managed properties, credentials are ignored here, and the SPSite is not
-        // disposed.
-        SPSite site = new SPSite(url);
-        SearchContext context = Microsoft.Office.Server.Search.Administration.SearchContext.GetContext(site);
-        Content content = new Content(context);
-        ContentSourceCollection sources = content.ContentSources;
-
-        foreach (ContentSource source in sources)
+        // As with managed properties, credentials are ignored here.
+        using (SPSite site = new SPSite(url))
         {
-            contentSources.Add(source.Name);
+            SearchContext context = Microsoft.Office.Server.Search.Administration.SearchContext.GetContext(site);
+            Content content = new Content(context);
+            ContentSourceCollection sources = content.ContentSources;
+
+            foreach (ContentSource source in sources)
+            {
+                contentSources.Add(source.Name);
+            }
         }
 
         contentSources.Sort();
@@ -361,13 +364,15 @@ public class SearchHelper
     {
         List<string> scopeList = new List<string>();
 
-        SPSite site = new SPSite(url);
-        SearchContext context = Microsoft.Office.Server.Search.Administration.SearchContext.GetContext(site);
-        Scopes ss = new Scopes(context);
-
-        foreach (Scope scope in ss.AllScopes)
+        using (SPSite site = new SPSite(url))
         {
-            scopeList.Add(scope.Name);
+            SearchContext context = Microsoft.Office.Server.Search.Administration.SearchContext.GetContext(site);
+            Scopes ss = new Scopes(context);
+
+            foreach (Scope scope in ss.AllScopes)
+            {
+                scopeList.Add(scope.Name);
+            }
         }
 
         scopeList.Sort();
@@ -567,8 +572,10 @@ public class SearchHelper
     {
         if (!String.IsNullOrEmpty(terms))
         {
-            // A closing parenthesis is appended unless one is present, which assumes the caller
-            // passed an opening one such as "(Title, Body". Null or empty columns are left alone.
+            // The columns are wrapped in parentheses where they lack them, so "Title, Body" and
+            // "(Title, Body" both give "(Title, Body)". Null or empty columns are left alone.
+            if (!(String.IsNullOrEmpty(containsTargetColumns) || containsTargetColumns.Trim().StartsWith("(")))
+                containsTargetColumns = "(" + containsTargetColumns;
             if (!(String.IsNullOrEmpty(containsTargetColumns) || containsTargetColumns.Trim().EndsWith(")")))
                 containsTargetColumns += ")";
 

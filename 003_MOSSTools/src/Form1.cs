@@ -34,6 +34,7 @@ namespace MOSSTools
 
 
                 SPSite siteCollection = new SPSite(SiteTextBox.Text);
+                if (spWeb != null) spWeb.Site.Dispose();
                 spWeb = siteCollection.OpenWeb();
                 SPListCollection lists = spWeb.Lists;
 
@@ -125,9 +126,9 @@ namespace MOSSTools
 
                         System.Diagnostics.Debug.WriteLine("  " + itemDoc.Versions[i].Url);
 
-                        // The target URL is built from the target list's title, and CopyFile
-                        // resolves its folder from that URL.
-                        string sUrl = spWeb.Url + "/" + spTargetList.Title + "/" + itemDoc.Versions[i].ListItem.Name;
+                        // The target URL is built from the target library's folder url, and
+                        // CopyFile resolves its folder from that URL.
+                        string sUrl = spWeb.Url + "/" + spTargetList.RootFolder.Url + "/" + itemDoc.Versions[i].ListItem.Name;
 
                         SPListItemVersion itemVersion = itemDoc.Versions[i];
 
@@ -277,6 +278,11 @@ namespace MOSSTools
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
+            }
+            finally
+            {
+                web.Dispose();
+                siteCollection.Dispose();
             }
             
 

@@ -64,16 +64,21 @@ namespace MOSSTools
             // keeps the result to the requested fields.
             queryOptions.InnerXml =
                 "<IncludeMandatoryColumns>FALSE</IncludeMandatoryColumns><DateInUtc>TRUE</DateInUtc>";
-            viewFields.InnerXml = "<FieldRef Name='ows_ID' /><FieldRef Name='ows_Title'/>";
+            viewFields.InnerXml = "<FieldRef Name='ID' /><FieldRef Name='Title'/>";
 
             //
             // Get us some listitems
             //
+            if (spWeb == null)
+            {
+                MessageBox.Show("Please, select a site and a list before proceeding.");
+                return;
+            }
+
             try
             {
                 // The list is passed by its displayed title, and the web ID from the last Get
-                // Lists run is sent as the web; spWeb is null until Get Lists has succeeded, so a
-                // click before that throws a NullReferenceException outside the SOAP catch.
+                // Lists run is sent as the web.
                 XmlNode ndListItems = listService.GetListItems(ListsComboBox.Text,
                                                                null,
                                                                query,
@@ -84,10 +89,11 @@ namespace MOSSTools
 
                 DataSet dsItems = new DataSet();
                 // Loading the rowset into a DataSet gives a parent table for the data element and
-                // a second table for its rows, which is why Tables[1] holds the items.
+                // a second table for its rows, which is why Tables[1] holds the items; a list
+                // without items gives no second table.
                 dsItems.ReadXml(new StringReader(ndListItems.OuterXml));
 
-                ResultDataGridView.DataSource = dsItems.Tables[1];
+                ResultDataGridView.DataSource = dsItems.Tables.Count > 1 ? dsItems.Tables[1] : null;
 
 
                 MessageBox.Show(ndListItems.OuterXml);
@@ -115,6 +121,7 @@ namespace MOSSTools
                 }
 
                 SPSite siteCollection = new SPSite(SiteTextBox.Text);
+                if (spWeb != null) spWeb.Site.Dispose();
                 spWeb = siteCollection.OpenWeb(); 
                 SPListCollection lists = spWeb.Lists;
 

@@ -86,6 +86,8 @@ namespace MOSSTools.Tests
         [Fact]
         public void Copy_ReplaysEveryVersionIntoTheChosenLibrary_WithColumnsAndContentTypes()
         {
+            // The target's title differs from its folder url.
+            SharePointStandIn.Farm.Document.Descendants("List").Single(l => (string)l.Attribute("Title") == "Shared Documents").SetAttributeValue("Title", "Team Files");
             using (Form1 f = Open<Form1>("http://moss.synovio.com/SiteDirectory/elnoza/"))
             {
                 Press(f, "ListsButton");
@@ -94,7 +96,7 @@ namespace MOSSTools.Tests
                 Assert.Empty(Press(f, "btnGetItem"));
             }
             SPWeb web = new SPSite("http://localhost:8088/SiteDirectory/elnoza").OpenWeb();
-            SPList source = web.Lists["Versioned Lib2"], target = web.Lists["Shared Documents"];
+            SPList source = web.Lists["Versioned Lib2"], target = web.Lists["Team Files"];
             Assert.True(target.Fields.ContainsField("ProjectCode") && target.Fields.ContainsField("Status"));
             Assert.NotNull(target.ContentTypes["Project Document"]);
             foreach (SPListItem original in source.Items)

@@ -39,6 +39,7 @@ namespace MOSSTools.Tests
             Assert.Equal(new[] { "a", "b" }, SearchHelper.ParseSearchTerms(" a  b "));
             Assert.Equal("CONTAINS((Title), '\"foo*\" \"a b\" ba* \"O''Neil*\"')", SearchHelper.AddWildCards("foo \"a b\" ba* O'Neil", "(Title"));
             Assert.Equal("CONTAINS((Title), 'x or y')", SearchHelper.AddWildCards("x or y", "(Title)"));
+            Assert.Equal("CONTAINS((Title, FileName), '\"x*\"')", SearchHelper.AddWildCards("x", "Title, FileName"));
             Assert.Equal("\"x\" or y", SearchHelper.AddWildCards("\"x\" or y", "(Title"));
             Assert.Equal("  ", SearchHelper.AddWildCards("  ", "(Title"));
             Assert.Null(SearchHelper.AddWildCards(null, "(Title"));

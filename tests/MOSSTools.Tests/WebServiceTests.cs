@@ -77,6 +77,7 @@ namespace MOSSTools.Tests
             using (ListsWebService form = new ListsWebService())
             {
                 form.Show();
+                Assert.Equal(new[] { "Please, select a site and a list before proceeding." }, Messages(() => Find<Button>(form, "btnGetListItems").PerformClick()));
                 Find<Button>(form, "ListsButton").PerformClick();
                 ComboBox lists = Find<ComboBox>(form, "ListsComboBox");
                 lists.Text = "Versioned Lib2";
@@ -86,6 +87,10 @@ namespace MOSSTools.Tests
                 Assert.Equal("1", rows.Rows[0]["ows_ID"]);
                 Assert.Equal("Plan", rows.Rows[0]["ows_Title"]);
                 Assert.StartsWith("<listitems", Assert.Single(shown));
+
+                lists.Text = "Shared Documents";
+                Assert.Contains("ItemCount=\"0\"", Assert.Single(Messages(() => Find<Button>(form, "btnGetListItems").PerformClick())));
+                Assert.Null(Find<DataGridView>(form, "ResultDataGridView").DataSource);
 
                 lists.Text = "No such list";
                 string fault = Assert.Single(Messages(() => Find<Button>(form, "btnGetListItems").PerformClick()));
