@@ -34,11 +34,11 @@ namespace MOSSControls
         TimeSpan duration = Duration;
         string text = "";
         // Over ten minutes shows minutes, under one second shows milliseconds; "#.####" gives at
-        // most four decimals, e.g. 90.5 s gives "90.5 secs".
+        // most four decimals, e.g. 90.5 s gives "90.5 secs", and "0.####" keeps zero as "0 msecs".
         if (duration.TotalSeconds > 600)
           text = string.Format("{0} mins", duration.TotalMinutes.ToString("#.####"));
         else if (duration.TotalSeconds < 1)
-          text = string.Format("{0} msecs", duration.TotalMilliseconds.ToString("#.####"));
+          text = string.Format("{0} msecs", duration.TotalMilliseconds.ToString("0.####"));
         else
           text = string.Format("{0} secs", duration.TotalSeconds.ToString("#.####"));
         return text;

@@ -51,6 +51,7 @@ namespace MOSSControls {
                             MessageBox.Show(ex.ToString());
                         }
                     }
+                    dInput.Dispose();
                 }
             }            
         }
@@ -61,28 +62,32 @@ namespace MOSSControls {
                 dialog.ShowNewFolderButton = true;
                 if (dialog.ShowDialog() == DialogResult.OK) {
                     string folderPath = dialog.SelectedPath;
-                    // A list is exported through its root folder, so the whole library is copied
-                    // with its folder structure.
-                    if (tvItems.SelectedNode.Tag is SPList) {
-                        SPList objToExport = (tvItems.SelectedNode.Tag as SPList);
-                        var saveFolder = SaveFolderFiles(objToExport.RootFolder, dialog.SelectedPath);
-                    } else if (tvItems.SelectedNode.Tag is SPFolder) {
-                        SPFolder objToExport = (tvItems.SelectedNode.Tag as SPFolder);
-                        var saveFolder = SaveFolderFiles(objToExport, dialog.SelectedPath);
-                    } else if (tvItems.SelectedNode.Tag is SPFile) {
-                        SPFile objToExport = (tvItems.SelectedNode.Tag as SPFile);
-                        var saveFolder = SaveFile(objToExport, dialog.SelectedPath);
-                    } else if (tvItems.SelectedNode.Tag is SPListItem) {
-                        // A list item's attachments are saved side by side in the chosen folder.
-                        SPListItem objToExport = (tvItems.SelectedNode.Tag as SPListItem);
-                        foreach (string fileName in objToExport.Attachments) {
-                            SaveFile(objToExport.ParentList.ParentWeb.GetFile(objToExport.Attachments.UrlPrefix + fileName), dialog.SelectedPath);
+                    try {
+                        // A list is exported through its root folder, so the whole library is copied
+                        // with its folder structure.
+                        if (tvItems.SelectedNode.Tag is SPList) {
+                            SPList objToExport = (tvItems.SelectedNode.Tag as SPList);
+                            var saveFolder = SaveFolderFiles(objToExport.RootFolder, dialog.SelectedPath);
+                        } else if (tvItems.SelectedNode.Tag is SPFolder) {
+                            SPFolder objToExport = (tvItems.SelectedNode.Tag as SPFolder);
+                            var saveFolder = SaveFolderFiles(objToExport, dialog.SelectedPath);
+                        } else if (tvItems.SelectedNode.Tag is SPFile) {
+                            SPFile objToExport = (tvItems.SelectedNode.Tag as SPFile);
+                            var saveFolder = SaveFile(objToExport, dialog.SelectedPath);
+                        } else if (tvItems.SelectedNode.Tag is SPListItem) {
+                            // A list item's attachments are saved side by side in the chosen folder.
+                            SPListItem objToExport = (tvItems.SelectedNode.Tag as SPListItem);
+                            foreach (string fileName in objToExport.Attachments) {
+                                SaveFile(objToExport.ParentList.ParentWeb.GetFile(objToExport.Attachments.UrlPrefix + fileName), dialog.SelectedPath);
+                            }
                         }
-                    }
 
-                    // Shown even when individual saves fail, since those failures are swallowed.
-                    MessageBox.Show("File(s) saved in: " + folderPath);
-                    System.Diagnostics.Process.Start("explorer.exe", folderPath); //Open explorer window
+                        // Shown only when every save succeeded; a failed save goes to the box below.
+                        MessageBox.Show("File(s) saved in: " + folderPath);
+                        System.Diagnostics.Process.Start("explorer.exe", folderPath); //Open explorer window
+                    } catch (Exception ex) {
+                        MessageBox.Show(ex.ToString());
+                    }
                 }
             }
         }
@@ -92,17 +97,15 @@ namespace MOSSControls {
             if (string.IsNullOrWhiteSpace((folderPath)))
                 folderPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
             string path = System.IO.Path.Combine(folderPath, spFile.Name);
-            try {
-                // FileMode.Create overwrites an existing local file of the same name, so two
-                // portal files with one name leave only the last written.
-                using (System.IO.FileStream fileStream = new System.IO.FileStream(path, System.IO.FileMode.Create)) {
-                    // The whole file is loaded into memory before writing, so very large files
-                    // need that much memory.
-                    byte[] binData = spFile.OpenBinary();
-                    fileStream.Write(binData, 0, binData.Length);
-                    fileStream.Close();
-                }
-            } catch (Exception) {
+            // FileMode.Create overwrites an existing local file of the same name, so two
+            // portal files with one name leave only the last written. A failed write or read
+            // is thrown to the caller.
+            using (System.IO.FileStream fileStream = new System.IO.FileStream(path, System.IO.FileMode.Create)) {
+                // The whole file is loaded into memory before writing, so very large files
+                // need that much memory.
+                byte[] binData = spFile.OpenBinary();
+                fileStream.Write(binData, 0, binData.Length);
+                fileStream.Close();
             }
 
             return path;
@@ -110,22 +113,19 @@ namespace MOSSControls {
 
         /// <summary>
         /// Recursively mirrors a portal folder into folderPath: subfolders first, each becoming a
-        /// same-named local directory, then the folder's own files. A subfolder whose copy throws
-        /// is skipped and the rest continue. Returns folderPath, not the last saved file path.
+        /// same-named local directory, then the folder's own files. The first failure stops the copy
+        /// and is thrown to the caller. Returns folderPath, not the last saved file path.
         /// </summary>
         private string SaveFolderFiles(SPFolder spFolder, string folderPath) {
             string path = "";
             foreach (SPFolder folder in spFolder.SubFolders) {
-                try {
-                    string folderPathSaveFolderFile = System.IO.Path.Combine(folderPath, folder.Name);
-                    if (!System.IO.Directory.Exists(folderPathSaveFolderFile)) {
-                        System.IO.Directory.CreateDirectory(folderPathSaveFolderFile);
-                    }
-                    // Recursion depth follows the portal folder nesting; the local path grows with
-                    // each level's name.
-                    path = SaveFolderFiles(folder, folderPathSaveFolderFile);
-                } catch (Exception) {
+                string folderPathSaveFolderFile = System.IO.Path.Combine(folderPath, folder.Name);
+                if (!System.IO.Directory.Exists(folderPathSaveFolderFile)) {
+                    System.IO.Directory.CreateDirectory(folderPathSaveFolderFile);
                 }
+                // Recursion depth follows the portal folder nesting; the local path grows with
+                // each level's name.
+                path = SaveFolderFiles(folder, folderPathSaveFolderFile);
             }
             // Files are written straight into folderPath, which must already exist; the caller's
             // chosen folder or the directory created above satisfies this.

@@ -31,13 +31,12 @@ namespace MOSSControls
             // All scan options start as false, and the user sets them in the dialog before the
             // scan runs.
             DialogInputForm SelectFolderForm = new DialogInputForm { SelectedObject = new HelperContainerPrincipalScan(false, false, false, false) };
-            SelectFolderForm.ShowDialog(this);
+            if (SelectFolderForm.ShowDialog(this) != DialogResult.OK) return;
             var helperContainerPrincipalScan = (HelperContainerPrincipalScan)SelectFolderForm.SelectedObject;
             Cursor = Cursors.WaitCursor;
             if (q != null) q(this, new StatusChangedEventArgs(txtURL.Text, "Scanning principal access ..."));
-            // The DataTable holds only strings and ints, so the grid stays usable after this web
-            // is disposed at the end of the block.
-            using (SPWeb spWeb = principal.ParentWeb)
+            // The principal's ParentWeb belongs to the tree, so it is not disposed here.
+            SPWeb spWeb = principal.ParentWeb;
             {
                 DataTable dt = CreatePrincipalPermissionsTable();
                 RetrieveWebPermissions(spWeb, principal, dt, helperContainerPrincipalScan);
@@ -59,18 +58,17 @@ namespace MOSSControls
         private void RetrievePrincipalPermissions(SPWeb spWeb, ISecurableObject securable)
         {
             DialogInputForm SelectFolderForm = new DialogInputForm { SelectedObject = new HelperContainerPrincipalScan(false, false, false, false) };
-            SelectFolderForm.ShowDialog(this);
+            if (SelectFolderForm.ShowDialog(this) != DialogResult.OK) return;
             var helperContainerPrincipalScan = (HelperContainerPrincipalScan)SelectFolderForm.SelectedObject;
             Cursor = Cursors.WaitCursor;
             if (q != null) q(this, new StatusChangedEventArgs(txtURL.Text, "Scanning principal access ..."));
-            // The principal name typed in the dialog is resolved against the web's users. If it
-            // cannot be resolved, nothing is shown.
+            // The principal name typed in the dialog is resolved against the web's users and
+            // groups. If it cannot be resolved, nothing is shown.
             var fp = SPUtility.ResolvePrincipal(spWeb, helperContainerPrincipalScan.Principal, SPPrincipalType.All, SPPrincipalSource.All, spWeb.AllUsers, false);
             if (fp != null)
             {
-               // The resolved principal is looked up in AllUsers by its id, so a group resolved by
-               // name would need to exist there too.
-               SPPrincipal principal = spWeb.AllUsers.GetByID(fp.PrincipalId);
+               // A resolved group is looked up among the site's groups, a user in AllUsers.
+               SPPrincipal principal = fp.PrincipalType == SPPrincipalType.SharePointGroup ? (SPPrincipal)spWeb.SiteGroups.GetByID(fp.PrincipalId) : spWeb.AllUsers.GetByID(fp.PrincipalId);
                DataTable dt = CreatePrincipalPermissionsTable();
                // Only list securables are scanned here. Any other securable produces an empty
                // table and the "No effective permissions" message.
@@ -102,8 +100,14 @@ namespace MOSSControls
                 foreach (SPWeb spSubWeb in spWeb.Webs)
                 {
                     web = spSubWeb;
-                    RetrieveWebPermissions(web, principal, dt, helperContainerPrincipalScan);
-                    web.Dispose();
+                    try
+                    {
+                        RetrieveWebPermissions(web, principal, dt, helperContainerPrincipalScan);
+                    }
+                    finally
+                    {
+                        web.Dispose();
+                    }
                 }
             }
         }
@@ -279,12 +283,12 @@ namespace MOSSControls
                         // each Id appears once.
                         if (!itemsId.Contains(spFeatureDefinition.Id))
                         {
-                            string idFeature = spFeatureDefinition.Id.ToString();
+                            string idFeature = spFeatureDefinition.Id.ToString() + "NOACT";
                             // The "NOACT" suffix marks farm definitions of this scope that are not
                             // activated here. The render loop tests for it to decide whether the
                             // key points to a definition or to an activated feature.
                             if (!string.IsNullOrEmpty(spFeatureDefinition.DisplayName)) idFeature = string.Copy(spFeatureDefinition.DisplayName) + "NOACT";
-                            if (items.Contains(idFeature)) idFeature = string.Format("{0}~~~{1}", idFeature, spFeatureDefinition.Id.ToString());
+                            if (items.Contains(idFeature)) idFeature = string.Format("{0}~~~{1}NOACT", idFeature, spFeatureDefinition.Id.ToString());
 
                             items.Add(idFeature);
                             dicIdFeature.Add(idFeature, spFeatureDefinition.Id);
@@ -444,7 +448,8 @@ namespace MOSSControls
             spItemNode.SelectedImageIndex = 0;
 
             TreeNode spFileNode;
-            using (SPWeb spWeb = folder.ParentWeb)
+            // The folder's ParentWeb belongs to the tree, so it is not disposed here.
+            SPWeb spWeb = folder.ParentWeb;
             {
                 // The "Files" node is added only under document libraries.
                 if (spWeb.Lists[folder.ParentListId].BaseType == SPBaseType.DocumentLibrary)
@@ -524,8 +529,8 @@ namespace MOSSControls
                 String navTitle = spTerm.Name;
 
                 // Navigation terms are labelled "Name [nav title - target url]", built from their
-                // local navigation properties.
-                if(spTerm.LocalCustomProperties.ContainsKey("_Sys_Nav_Title")) navTitle = string.Format("{0} [{1} - {2}]", spTerm.Name, spTerm.LocalCustomProperties["_Sys_Nav_Title"], spTerm.LocalCustomProperties["_Sys_Nav_TargetUrl"]);
+                // local navigation properties; a term without a target url leaves it empty.
+                if(spTerm.LocalCustomProperties.ContainsKey("_Sys_Nav_Title")) navTitle = string.Format("{0} [{1} - {2}]", spTerm.Name, spTerm.LocalCustomProperties["_Sys_Nav_Title"], spTerm.LocalCustomProperties.ContainsKey("_Sys_Nav_TargetUrl") ? spTerm.LocalCustomProperties["_Sys_Nav_TargetUrl"] : "");
                 // The term Id is used as the node key, so the node can later be found by its GUID
                 // string.
                 spNode = parentNode.Nodes.Add(spTerm.Id.ToString(), navTitle);

@@ -40,12 +40,11 @@ namespace MOSSControls
 
                         string strItems = ((HelperContainerItemsSearch)frm1.SelectedObject).Ids;
 
-                        // A comma anywhere wins over new lines, so mixed input such as "1,2\n3"
-                        // splits only on commas and "2\n3" becomes one entry that fails to parse.
-                        // A single ID with no delimiter at all is rejected.
+                        // With a comma the list splits on commas and new lines alike, so mixed input
+                        // such as "1,2\n3" gives three entries. A single ID needs no delimiter.
                         if (strItems.IndexOf(",") > -1)
                         {
-                            strItemsIDs = strItems.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                            strItemsIDs = strItems.Split(new char[] { ',', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                         }
                         else if (strItems.IndexOf("\n") > -1)
                         {
@@ -53,18 +52,19 @@ namespace MOSSControls
                         }
                         else
                         {
-                            MessageBox.Show("Invalid delimiter, use comma / new line.");
-                            frm1.Close();
-                            return;
+                            strItemsIDs = new string[] { strItems };
                         }
 
                         IDs = new int[strItemsIDs.Length];
                         for (int i=0; i <strItemsIDs.Length; i++)
                         {
-                            // Entries that fail to parse stay 0 in IDs, so a value like "abc" or "
-                            // 7" with stray characters is passed on as item ID 0 rather than
-                            // skipped or reported.
-                            int.TryParse(strItemsIDs[i], out IDs[i]);
+                            // An entry that is not an item ID is reported and nothing is deleted.
+                            if (!int.TryParse(strItemsIDs[i], out IDs[i]))
+                            {
+                                MessageBox.Show("Invalid item Id: " + strItemsIDs[i]);
+                                frm1.Close();
+                                return;
+                            }
                         }
 
                         frm1.Hide();
@@ -665,8 +665,8 @@ namespace MOSSControls
                 {
                     SPList list = (SPList)this.tvItems.SelectedNode.Tag;
 
-                    // The using block disposes the list's ParentWeb once permissions are read.
-                    using (SPWeb web = list.ParentWeb)
+                    // The list's ParentWeb belongs to the tree, so it is not disposed here.
+                    SPWeb web = list.ParentWeb;
                     {
                         RetrievePrincipalPermissions(web, list);
                     }

@@ -81,6 +81,7 @@ namespace MOSSControls
     /// </summary>
     public static DataTable FillDataTable(string fileName)
     {
+      StreamReader sr = null;
       try
       {
         DataTable entries = new DataTable("Entries");
@@ -96,7 +97,7 @@ namespace MOSSControls
 
         // ReadWrite sharing lets a log that is still being written to be opened.
         FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-        StreamReader sr = new StreamReader(fs);
+        sr = new StreamReader(fs);
         // Skips the header line; it throws if the file is empty.
         sr.ReadLine().Split('\t');
         string line;
@@ -159,14 +160,17 @@ namespace MOSSControls
           Application.DoEvents();
         }
 
-        if (sr != null)
-          sr.Dispose();
-
         return entries;
       }
       catch (Exception ex)
       {
         throw ex;
+      }
+      finally
+      {
+        // Closes the file also when reading it throws.
+        if (sr != null)
+          sr.Dispose();
       }
     }
 

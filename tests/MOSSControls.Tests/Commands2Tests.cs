@@ -89,6 +89,12 @@ namespace MOSSControls.Tests
             string list = Directory.CreateDirectory(Path.Combine(dir, "list")).FullName;
             Click(Open("Lists", "Customers"), "btnContextMenuDownloadFile", Folder(list), Box());
             Assert.Equal("Contoso contract", File.ReadAllText(Path.Combine(list, "Attachments", "1", "contract.pdf")));
+
+            // A file that cannot be written (a folder has its name) is reported, not taken as saved.
+            string blocked = Directory.CreateDirectory(Path.Combine(dir, "blocked", "Archive", "2008", "Older.txt")).FullName;
+            Click(Open(Documents), "btnContextMenuDownloadFile", Folder(Path.Combine(dir, "blocked")), Box());
+            Assert.Contains(blocked, boxes.Last());
+            Assert.DoesNotContain("File(s) saved in:", boxes.Last());
             Directory.Delete(dir, true);
         }
 
@@ -302,6 +308,15 @@ namespace MOSSControls.Tests
                 Assert.Contains(grid.Grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells["RoleDefinition"].Value == "Contribute");
                 Assert.False(grid.Grid.Columns["ObjectTypeOrder"].Visible);
             }
+
+            // Cancel in the scan dialog scans nothing.
+            Click(user, "btnContextMenuUserAccess", f => f.DialogResult = DialogResult.Cancel);
+            Assert.Empty(Application.OpenForms.OfType<GridForm>());
+
+            // On a list the name typed may be a group's.
+            Click(Open("Lists", "Customers"), "btnContextMenuUserAccess", Input<HelperContainerPrincipalScan>(p => p.Principal = "Portal Members"));
+            using (GridForm grid = Last<GridForm>())
+                Assert.Contains(grid.Grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells["RoleDefinition"].Value == "Contribute");
         }
 
         [Fact]

@@ -461,16 +461,16 @@ namespace MOSSControls.Tests
             Assert.StartsWith("Items saved [2 of 2]", boxes[5]);
         }
 
-        [Fact] // Delete by new-line ids, and by a CAML query
+        [Fact] // Delete by a single id, by new-line ids, and by a CAML query
         public void BatchDelete()
         {
             TreeNode node = GenericList();
             SPList list = (SPList)node.Tag;
             List<int> ids = Ids(list);
-            Click(node, "btnContextMenuBatchDelete", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[0] + "\n" + ids[1]));
+            Click(node, "btnContextMenuBatchDelete", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[0].ToString()));
+            Assert.Equal(ids.Skip(1), Ids(list));
+            Click(node, "btnContextMenuBatchDelete", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[1] + "\n"));
             Assert.Equal(ids.Skip(2), Ids(list));
-            Click(node, "btnContextMenuBatchDelete", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[2].ToString()), Box());
-            Assert.Equal("Invalid delimiter, use comma / new line.", boxes[2]);
             string title = list.GetItemById(ids[2]).Title;
             Click(node, "btnContextMenuBatchDelete", Box(DialogResult.No), f =>
             {

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Taxonomy;
@@ -122,6 +123,33 @@ namespace MOSSControls.Tests
             TreeNode jobs = x.Open(site, "Job Definitions");
             Assert.Equal("Recycle Bin - [job-recycle-bin]", jobs.Nodes[0].Text);
             Assert.IsAssignableFrom<SPJobDefinition>(jobs.Nodes[0].Tag);
+        }
+
+        [Fact]
+        public void FeatureAndTermWithoutSomeNames_AreListed()
+        {
+            XElement farm = SharePointStandIn.Farm.Document.Root;
+            Guid unnamed = Guid.NewGuid(), repeated = Guid.NewGuid();
+            farm.Descendants("FeatureDefinitions").Single().Add(
+                new XElement("FeatureDefinition", new XAttribute("Id", unnamed), new XAttribute("Scope", "Site")),
+                new XElement("FeatureDefinition", new XAttribute("Id", repeated), new XAttribute("DisplayName", "Reporting"), new XAttribute("Scope", "Site")));
+            farm.Descendants("TermSet").First().Add(new XElement("Term", new XAttribute("Id", Guid.NewGuid()), new XAttribute("Name", "Contact"),
+                new XElement("CustomProperty", new XAttribute("Name", "_Sys_Nav_Title"), new XAttribute("Value", "Contact Us"))));
+            try
+            {
+                // Definitions not activated here, without a name or with a name another has, are listed in green.
+                TreeNode features = x.Open(x.Tv.Nodes[1], "Site Features");
+                TreeNode[] added = X.Kids(features).Where(n => n.Tag is SPFeatureDefinition && (((SPFeatureDefinition)n.Tag).Id == unnamed || ((SPFeatureDefinition)n.Tag).Id == repeated)).ToArray();
+                Assert.Equal(2, added.Length);
+                Assert.All(added, n => Assert.Equal(Color.Green, n.ForeColor));
+
+                // A navigation term with a title and no target url.
+                Assert.Contains("Contact [Contact Us - ]", Texts(x.Open(x.Tv.Nodes[0], "Taxonomy").Nodes[0]));
+            }
+            finally
+            {
+                SharePointStandIn.Farm.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "farm.xml"));
+            }
         }
 
         [Fact]

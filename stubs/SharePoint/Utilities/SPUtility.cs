@@ -12,12 +12,15 @@ namespace Microsoft.SharePoint.Utilities
 
     public partial class SPPrincipalInfo
     {
-        internal SPPrincipalInfo(int principalId)
+        internal SPPrincipalInfo(int principalId, SPPrincipalType principalType)
         {
             PrincipalId = principalId;
+            PrincipalType = principalType;
         }
 
         public int PrincipalId { get; private set; }
+
+        public SPPrincipalType PrincipalType { get; private set; }
     }
 
     public static partial class SPUtility
@@ -29,12 +32,12 @@ namespace Microsoft.SharePoint.Utilities
             if ((scopes & SPPrincipalType.User) != 0)
             {
                 SPUser user = (usersContainer ?? web.SiteUsers).FirstOrDefault(u => string.Equals(u.LoginName, input, StringComparison.OrdinalIgnoreCase) || string.Equals(u.Name, input, StringComparison.OrdinalIgnoreCase));
-                if (user != null) return new SPPrincipalInfo(user.ID);
+                if (user != null) return new SPPrincipalInfo(user.ID, SPPrincipalType.User);
             }
             if ((scopes & SPPrincipalType.SharePointGroup) != 0)
             {
                 SPGroup group = web.SiteGroups.FirstOrDefault(g => string.Equals(g.Name, input, StringComparison.OrdinalIgnoreCase));
-                if (group != null) return new SPPrincipalInfo(group.ID);
+                if (group != null) return new SPPrincipalInfo(group.ID, SPPrincipalType.SharePointGroup);
             }
             return null;
         }
