@@ -758,24 +758,25 @@ namespace MOSSControls
                     {
                         string ids = ((HelperContainerItemsSearch)frm2.SelectedObject).Ids;
                         string[] idSplits;
-                        // A comma takes precedence as the delimiter. Newlines are used only when
-                        // the input has no comma at all. Input with neither delimiter, including a
-                        // single Id, is rejected.
-                        if (ids.IndexOf(",") > -1) idSplits = ids.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        // With a comma the list splits on commas and new lines alike, so mixed input
+                        // such as "1,2\n3" gives three entries. A single Id needs no delimiter.
+                        if (ids.IndexOf(",") > -1) idSplits = ids.Split(new char[] { ',', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                         else if (ids.IndexOf("\n") > -1) idSplits = ids.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
                         else
                         {
-                            MessageBox.Show("Invalid delimiter, use comma / new line.");
-                            frm2.Close();
-                            return;
+                            idSplits = new string[] { ids };
                         }
-                        // Entries that fail to parse leave 0 in their slot. The array length
-                        // always equals the number of non-empty split parts.
+                        // An entry that is not an item Id is reported and nothing is updated. The
+                        // array length always equals the number of non-empty split parts.
                         int[] idArray = new int[idSplits.Length];
                         for (int i = 0; i < idSplits.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(idSplits[i]))
-                                int.TryParse(idSplits[i].Trim(), out idArray[i]);
+                            if (!string.IsNullOrEmpty(idSplits[i]) && !int.TryParse(idSplits[i].Trim(), out idArray[i]))
+                            {
+                                MessageBox.Show("Invalid item Id: " + idSplits[i]);
+                                frm2.Close();
+                                return;
+                            }
                         }
 
                         frm2.Hide();

@@ -443,7 +443,7 @@ namespace MOSSControls.Tests
             };
         }
 
-        [Fact] // Update by ids (comma or new line), the delimiter check, and update by CAML
+        [Fact] // Update by ids (comma or new line), by a single id, and by CAML
         public void BatchUpdate()
         {
             TreeNode node = GenericList();
@@ -451,15 +451,15 @@ namespace MOSSControls.Tests
             List<int> ids = Ids(list);
             Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[0] + "," + ids[1]), SetTitle("Updated a"), Box());
             Assert.Equal(new[] { ids[0], ids[1] }, list.Items.Cast<SPListItem>().Where(i => i.Title == "Updated a").Select(i => i.ID));
-            Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[2].ToString()), Box());
-            Assert.Equal("Invalid delimiter, use comma / new line.", boxes[3]);
+            Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.Yes), Input<HelperContainerItemsSearch>(h => h.Ids = ids[2].ToString()), SetTitle("Updated a"), Box());
+            Assert.Equal(3, list.Items.Cast<SPListItem>().Count(i => i.Title == "Updated a"));
             Click(node, "btnContextMenuBatchUpdate", Box(DialogResult.No), f =>
             {
                 Find<TextBox>(f, "txtQuery").Text = "<Where><Eq><FieldRef Name='Title'/><Value Type='Text'>Updated a</Value></Eq></Where>";
                 SetTitle("Updated b")(f);
             }, Box());
-            Assert.Equal(2, list.Items.Cast<SPListItem>().Count(i => i.Title == "Updated b"));
-            Assert.StartsWith("Items saved [2 of 2]", boxes[5]);
+            Assert.Equal(3, list.Items.Cast<SPListItem>().Count(i => i.Title == "Updated b"));
+            Assert.StartsWith("Items saved [3 of 3]", boxes[5]);
         }
 
         [Fact] // Delete by a single id, by new-line ids, and by a CAML query
