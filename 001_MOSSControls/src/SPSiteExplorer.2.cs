@@ -651,10 +651,9 @@ namespace MOSSControls
                         eventHandler.Assembly = dlg.AssemblyFullName;
                     eventHandler.Class = dlg.SelectedClassName;
 
-                    // If Sequence is not a valid number, TryParse sets sequence to 0 rather than
-                    // keeping 10000.
+                    // If Sequence is not a valid number, the default 10000 is kept.
                     int sequence = 10000;
-                    int.TryParse(dlg.Sequence, out sequence);
+                    if (!int.TryParse(dlg.Sequence, out sequence)) sequence = 10000;
                     eventHandler.SequenceNumber = sequence;
 
                     eventHandler.Update();
@@ -673,7 +672,7 @@ namespace MOSSControls
                     eventHandler.Assembly = dlg.SelectedClassType.Assembly.FullName;
                     eventHandler.Class = dlg.SelectedClassName;
                     int sequence = 10000;
-                    int.TryParse(dlg.Sequence, out sequence);
+                    if (!int.TryParse(dlg.Sequence, out sequence)) sequence = 10000;
                     eventHandler.SequenceNumber = sequence;
 
                     eventHandler.Update();
@@ -695,7 +694,7 @@ namespace MOSSControls
                     eventHandler.Assembly = dlg.SelectedClassType.Assembly.FullName;
                     eventHandler.Class = dlg.SelectedClassName;
                     int sequence = 10000;
-                    int.TryParse(dlg.Sequence, out sequence);
+                    if (!int.TryParse(dlg.Sequence, out sequence)) sequence = 10000;
                     eventHandler.SequenceNumber = sequence;
 
                     eventHandler.Update();
