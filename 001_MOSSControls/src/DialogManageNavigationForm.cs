@@ -224,6 +224,7 @@ namespace MOSSControls
     protected void BindSiteNavigation(string expandNodeToKey)
     {
       BindSiteNavigation(expandNodeToKey, false, null);
+      BindTaxonomyNavigation();
     }
 
     /// <summary>
@@ -353,6 +354,7 @@ namespace MOSSControls
       newNode.Properties["UrlQueryString"] = "";
       newNode.Properties["UrlFragment"] = "";
       newNode.Properties["Audience"] = audience;
+      newNode.Properties["Target"] = target;
 
       // An empty nodeType falls back to "AuthoredLinkPlain". A heading always ends up as
       // "Heading", whatever nodeType was passed.
@@ -363,7 +365,6 @@ namespace MOSSControls
       {
         // A heading with no url is flagged BlankUrl "True".
         newNode.Properties["BlankUrl"] = string.IsNullOrEmpty(url) ? "True" : "False";
-        newNode.Properties["Target"] = target;
         newNode.Properties["vti_navsequencechild"] = "true"; //Marks as dynamic node
         newNode.Properties["Description"] = "";
 
@@ -515,7 +516,7 @@ namespace MOSSControls
           MessageBox.Show(ex.ToString());
         }
       }
-      f.Close();
+      f.Dispose();
 
       return nodeEdited;
     }
@@ -562,7 +563,7 @@ namespace MOSSControls
 
               navNode.Update();
             }
-            f.Close();
+            f.Dispose();
 
             // Refresh the tree
             BindSiteNavigation(navNode.Id.ToString());
@@ -591,6 +592,7 @@ namespace MOSSControls
     protected void Export(string nodeKeyToExport)
     {
       XmlDocument doc = BindSiteNavigation(null, true, nodeKeyToExport);
+      BindTaxonomyNavigation();
       if (doc != null)
       {
         // The file is written next to the executable as navigation.xml, overwriting any earlier
@@ -613,6 +615,9 @@ namespace MOSSControls
         try
         {
           doc.Load(d.FileName);
+          // A menu key keeps only that menu's element, as Export writes only that menu.
+          for (int i = doc.DocumentElement.ChildNodes.Count - 1; i >= 0; i--)
+            if (!string.IsNullOrEmpty(nodeKeyToImport) && doc.DocumentElement.ChildNodes[i].Name != nodeKeyToImport) doc.DocumentElement.RemoveChild(doc.DocumentElement.ChildNodes[i]);
           // The root element is passed with no key, so only its children are handled. QuickLaunch
           // and TopNavigationBar children are sent to the matching menu collection.
           Import(doc.DocumentElement, null, null);
@@ -626,8 +631,8 @@ namespace MOSSControls
 
     protected void Import(XmlElement element, string navigationKey, SPNavigationNodeCollection nodes)
     {
-      // Runs for every element in the recursion, so each level works against a freshly opened web.
-      RefreshSPWeb();
+      // Runs for the root element only, so the whole import works against one freshly opened web.
+      if (navigationKey == null) RefreshSPWeb();
 
       try
       {

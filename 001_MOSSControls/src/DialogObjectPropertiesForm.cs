@@ -42,10 +42,12 @@ namespace MOSSControls
 							case "Int32":
 								// Text typed into the grid for an Int32 property arrives as a
 								// string, so it is parsed back to int; for example "42" becomes
-								// 42. Text that is not a number throws FormatException.
-								if (_value.GetType().Name != _valueType)
+								// 42. Text that is not a number stays text, so the grid can show
+								// it; OK reports it instead of saving it.
+								int number;
+								if (_value.GetType().Name != _valueType && int.TryParse(_value.ToString(), out number))
 								{
-									return int.Parse(_value.ToString());
+									return number;
 								}
 								return _value;
 							default:
@@ -175,8 +177,8 @@ namespace MOSSControls
 						DictionaryEntry currProp = (DictionaryEntry)properties;
 
 						// The value's runtime type name becomes ValueType; a null property value
-						// would throw here.
-						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value.GetType().Name));
+						// is shown as a String, the type of rows the user adds.
+						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value != null ? currProp.Value.GetType().Name : "String"));
 					}
 				}
 				else if (_selectedObject is SPList)
@@ -186,7 +188,7 @@ namespace MOSSControls
 					{
 						DictionaryEntry currProp = (DictionaryEntry)properties;
 
-						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value.GetType().Name));
+						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value != null ? currProp.Value.GetType().Name : "String"));
 					}
 				}
 				else if (_selectedObject is SPFolder)
@@ -196,7 +198,7 @@ namespace MOSSControls
 					{
 						DictionaryEntry currProp = (DictionaryEntry)properties;
 
-						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value.GetType().Name));
+						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value != null ? currProp.Value.GetType().Name : "String"));
 					}
 				}
 				// The list is sorted by Key and the Action column is made read-only. Binding
@@ -210,37 +212,47 @@ namespace MOSSControls
 		}
 		/// <summary>
 		/// Each changed entry is written straight to the server in grid order; NoAction rows are
-		/// skipped. A failure part way through leaves the earlier entries already saved.
+		/// skipped. An entry that fails is reported with its key and the later entries are still
+		/// written.
 		/// </summary>
 		protected void UpdateProperties(IList<PropertyWrapper> properties)
 		{
 			foreach (PropertyWrapper currProp in properties)
 			{
-				switch (currProp.Action)
+				try
 				{
-					// Hashtable.Add throws if the key already exists, for example when a new row
-					// repeats an existing key.
-					case PropertyActionsEnum.Added:
-						this.ItemProperties.Add(currProp.Key, currProp.Value);
-						UpdateItem();
-						break;
+					if (currProp.Action != PropertyActionsEnum.Deleted && (currProp.ValueType == "Int32" || currProp.ValueType == "Integer") && currProp.Value is string)
+						throw new FormatException("\"" + currProp.Value + "\" is not a number.");
+					switch (currProp.Action)
+					{
+						// Hashtable.Add throws if the key already exists, for example when a new row
+						// repeats an existing key.
+						case PropertyActionsEnum.Added:
+							this.ItemProperties.Add(currProp.Key, currProp.Value);
+							UpdateItem();
+							break;
 
-					// The value is set to null before the key is removed, and the object is
-					// updated after each change.
-					case PropertyActionsEnum.Deleted:
-						this.ItemProperties[currProp.Key] = null;
-						this.ItemProperties.Remove(currProp.Key);
-						UpdateItem();
-						break;
+						// The value is set to null before the key is removed, and the object is
+						// updated after each change.
+						case PropertyActionsEnum.Deleted:
+							this.ItemProperties[currProp.Key] = null;
+							this.ItemProperties.Remove(currProp.Key);
+							UpdateItem();
+							break;
 
-					// A null value is stored as an empty string instead of null.
-					case PropertyActionsEnum.Edited:
-						if (currProp.Value != null)
-							this.ItemProperties[currProp.Key] = currProp.Value;
-						else
-							this.ItemProperties[currProp.Key] = "";
-						UpdateItem();
-						break;
+						// A null value is stored as an empty string instead of null.
+						case PropertyActionsEnum.Edited:
+							if (currProp.Value != null)
+								this.ItemProperties[currProp.Key] = currProp.Value;
+							else
+								this.ItemProperties[currProp.Key] = "";
+							UpdateItem();
+							break;
+					}
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(string.Format("{0}: {1}", currProp.Key, ex.Message));
 				}
 			}
 		}

@@ -270,7 +270,11 @@ namespace MOSSControls.Tests
             Assert.True(F<ToolStripMenuItem>(dlg, "mnuContextImport").Available);
             for (int run = 0; run < 2; run++)
             {
-                Assert.Empty(Menu("mnuContextImport", pick));
+                foreach (TreeNode menu in new[] { nav.Nodes[0], nav.Nodes[1] })
+                {
+                    RightClick(menu);
+                    Assert.Empty(Menu("mnuContextImport", pick));
+                }
                 Assert.Equal(new[] { "Documents", "Site Directory", "Recycle Bin", "Projects" }, Titles(QL));
                 Assert.Equal(new[] { "Docs", "elnoza", "Imported" }, Titles(QL[0].Children));
                 Assert.Equal(new[] { "Plan" }, Titles(QL[3].Children));

@@ -29,15 +29,17 @@ namespace MOSSControls.Tests
             fx.Dispose();
         }
 
-        /// <summary>Right-clicks node, clicks "Property Bag", runs grid on the dialog, then presses button.</summary>
+        /// <summary>Right-clicks node, clicks "Property Bag", runs grid on the dialog, then presses button; returns the messages.</summary>
         List<string> Bag(TreeNode node, Action<DataGridView> grid, string button = "btnOK")
         {
             Call(fx.Ex, "tvItems_NodeMouseClick", fx.Tv, new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0));
-            return Modal(() => fx.Tv.ContextMenuStrip.Items["btnContextMenuProperties"].PerformClick(), null, f =>
+            var said = new List<string>();
+            said.AddRange(Modal(() => fx.Tv.ContextMenuStrip.Items["btnContextMenuProperties"].PerformClick(), null, f =>
             {
                 grid(F<DataGridView>(f, "grdResults"));
-                F<Button>(f, button).PerformClick();
-            });
+                said.AddRange(Modal(() => F<Button>(f, button).PerformClick(), null, _ => { }));
+            }));
+            return said;
         }
 
         static DataGridViewRow Row(DataGridView g, string key) { return g.Rows.Cast<DataGridViewRow>().First(r => key.Equals(r.Cells["Key"].Value)); }
@@ -70,8 +72,10 @@ namespace MOSSControls.Tests
         {
             fx.Connect();
             SPWeb web = (SPWeb)fx.Tv.Nodes[0].Tag;
+            web.AllProperties["portal_note"] = null;
             Assert.Empty(Bag(fx.Tv.Nodes[0], g =>
             {
+                Assert.Equal("String", Row(g, "portal_note").Cells["ValueType"].Value);
                 Assert.Equal(web.AllProperties.Keys.Cast<string>().OrderBy(k => k), g.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => (string)r.Cells["Key"].Value));
                 Assert.Equal("Int32", Row(g, "portal_version").Cells["ValueType"].Value);
                 Assert.Equal("DateTime", Row(g, "portal_reviewed").Cells["ValueType"].Value);
@@ -98,6 +102,30 @@ namespace MOSSControls.Tests
             }));
             Assert.Equal(42, web.AllProperties["portal_version"]);
             Assert.Equal("Administrator", web.AllProperties["portal_owner"]);
+        }
+
+        [Fact]
+        public void Web_BadRowsAreReportedAndTheOthersWritten()
+        {
+            fx.Connect();
+            SPWeb web = (SPWeb)fx.Tv.Nodes[0].Tag;
+            object version = web.AllProperties["portal_version"];
+            List<string> said = Bag(fx.Tv.Nodes[0], g =>
+            {
+                Assert.True(Edit(g, Row(g, "portal_version"), "Value", "many"));
+                foreach (string[] kv in new[] { new[] { "portal_owner", "Nobody" }, new[] { "owner", "Sales" } })
+                {
+                    DataGridViewRow row = NewRow(g);
+                    Assert.True(Edit(g, row, "Key", kv[0]));
+                    Assert.True(Edit(g, row, "Value", kv[1]));
+                }
+            });
+            Assert.Equal(2, said.Count);
+            Assert.StartsWith("portal_version: ", said[0]);
+            Assert.StartsWith("portal_owner: ", said[1]);
+            Assert.Equal(version, web.AllProperties["portal_version"]);
+            Assert.Equal("Administrator", web.AllProperties["portal_owner"]);
+            Assert.Equal("Sales", web.AllProperties["owner"]);
         }
 
         [Fact]
