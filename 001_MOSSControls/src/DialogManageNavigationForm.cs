@@ -616,8 +616,9 @@ namespace MOSSControls
         {
           doc.Load(d.FileName);
           // A menu key keeps only that menu's element, as Export writes only that menu.
-          for (int i = doc.DocumentElement.ChildNodes.Count - 1; i >= 0; i--)
-            if (!string.IsNullOrEmpty(nodeKeyToImport) && doc.DocumentElement.ChildNodes[i].Name != nodeKeyToImport) doc.DocumentElement.RemoveChild(doc.DocumentElement.ChildNodes[i]);
+          if (!string.IsNullOrEmpty(nodeKeyToImport))
+            for (int i = doc.DocumentElement.ChildNodes.Count - 1; i >= 0; i--)
+              if (doc.DocumentElement.ChildNodes[i].Name != nodeKeyToImport) doc.DocumentElement.RemoveChild(doc.DocumentElement.ChildNodes[i]);
           // The root element is passed with no key, so only its children are handled. QuickLaunch
           // and TopNavigationBar children are sent to the matching menu collection.
           Import(doc.DocumentElement, null, null);
