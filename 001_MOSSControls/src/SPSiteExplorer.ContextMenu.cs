@@ -109,8 +109,8 @@ namespace MOSSControls
                 // matched nothing, and then neither status event fires.
                 if (IDs != null && IDs.Length > 0)
                 {
-                    if (q != null)
-                        q(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
+                    if (onStatusChanged != null)
+                        onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
 
                     ExecutionData executionData = null;
                     try
@@ -134,8 +134,8 @@ namespace MOSSControls
 
                     // The "Idle" event carries executionData so listeners can show timing; it is
                     // still null here if RemoveListItemsBatch threw before assigning it.
-                    if (q != null)
-                        q(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle", executionData));
+                    if (onStatusChanged != null)
+                        onStatusChanged(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle", executionData));
                 }
             }
         }
@@ -285,8 +285,8 @@ namespace MOSSControls
                     // second, separate confirmation made after the first delete has already run.
                     if (MessageBox.Show("Delete all from second stage recycle bin?", "", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
-                        if (q != null)
-                            q(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
+                        if (onStatusChanged != null)
+                            onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
 
                         web.RecycleBin.DeleteAll();
 
@@ -302,8 +302,8 @@ namespace MOSSControls
                 {
                     // Runs in finally, so "Idle" is also raised when the user answers No, even
                     // though "Deleting ..." was never raised then.
-                    if (q != null)
-                        q(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle"));
+                    if (onStatusChanged != null)
+                        onStatusChanged(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle"));
                 }
             }
         }
@@ -318,8 +318,8 @@ namespace MOSSControls
                 {
                     if (MessageBox.Show("Move all to second stage recycle bin?", "", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
-                        if (q != null)
-                            q(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
+                        if (onStatusChanged != null)
+                            onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
 
                         web.RecycleBin.MoveAllToSecondStage();
 
@@ -333,8 +333,8 @@ namespace MOSSControls
                 }
                 finally
                 {
-                    if (q != null)
-                        q(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle"));
+                    if (onStatusChanged != null)
+                        onStatusChanged(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle"));
                 }
             }
         }
@@ -343,15 +343,15 @@ namespace MOSSControls
         {
             if (this.tvItems.SelectedNode != null && this.tvItems.SelectedNode.Tag != null && this.tvItems.SelectedNode.Tag is SPList)
             {
-                if (q != null)
-                    q(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
+                if (onStatusChanged != null)
+                    onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Deleting ..."));
 
                 // No try/catch here, so an exception from DeleteAllListItems escapes the handler
                 // and the "Idle" event is skipped.
                 DeleteAllListItems((SPList)this.tvItems.SelectedNode.Tag);
 
-                if (q != null)
-                    q(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle"));
+                if (onStatusChanged != null)
+                    onStatusChanged(this, new StatusChangedEventArgs(this.txtURL.Text, "Idle"));
             }
         }
 
@@ -393,8 +393,8 @@ namespace MOSSControls
                 {
                     this.Cursor = Cursors.WaitCursor;
 
-                    if (q != null)
-                        q(this, new StatusChangedEventArgs(txtURL.Text, "Executing job ..."));
+                    if (onStatusChanged != null)
+                        onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Executing job ..."));
 
                     RunJobDefinition((SPJobDefinition)this.tvItems.SelectedNode.Tag);
                 }
@@ -405,8 +405,8 @@ namespace MOSSControls
                 finally
                 {
                     this.Cursor = Cursors.Default;
-                    if (q != null)
-                        q(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
+                    if (onStatusChanged != null)
+                        onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
                 }
             }
         }
@@ -583,8 +583,8 @@ namespace MOSSControls
             {
                 this.Cursor = Cursors.WaitCursor;
 
-                if (this.h != null)
-                    this.h(this, new SiteExplorerEventArgs(""));
+                if (this.onRefreshing != null)
+                    this.onRefreshing(this, new SiteExplorerEventArgs(""));
 
                 // DoEvents keeps the UI painting during long enumerations, but only when that
                 // option is enabled, as it lets other events run mid-load.
@@ -625,8 +625,8 @@ namespace MOSSControls
                         Application.DoEvents();
                 }
 
-                if (this.i != null)
-                    this.i(this, new SiteExplorerEventArgs(""));
+                if (this.onRefreshed != null)
+                    this.onRefreshed(this, new SiteExplorerEventArgs(""));
             }
             catch (Exception ex)
             {
@@ -681,8 +681,8 @@ namespace MOSSControls
                 this.Cursor = Cursors.Default;
                 // The finally block always raises "Idle" and resets the cursor, even though this
                 // handler never sets them.
-                if (q != null)
-                    q(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
+                if (onStatusChanged != null)
+                    onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
             }
         }
 
@@ -704,8 +704,8 @@ namespace MOSSControls
             finally
             {
                 this.Cursor = Cursors.Default;
-                if (q != null)
-                    q(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
+                if (onStatusChanged != null)
+                    onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
             }
         }
 

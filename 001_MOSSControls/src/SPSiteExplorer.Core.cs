@@ -51,13 +51,6 @@ namespace MOSSControls
         public event EventHandler<SiteExplorerEventArgs> onRefreshed;
         public event EventHandler<ContentTypeEventArgs> onExploreContentType;
         public event TreeNodeMouseClickEventHandler tvItemsAfterSelect;
-
-        // Short names some partials use for the events above: status, result documents to show,
-        // and the start and end of a tree rebuild (RefreshTree raises no status; its callers do).
-        private EventHandler<StatusChangedEventArgs> q { get { return this.onStatusChanged; } }
-        private EventHandler<ImportExportEventArgs> o { get { return this.onPreviewExported; } }
-        private EventHandler<SiteExplorerEventArgs> h { get { return this.onRefreshing; } }
-        private EventHandler<SiteExplorerEventArgs> i { get { return this.onRefreshed; } }
         #endregion
 
         public SPSiteExplorer()
@@ -134,8 +127,8 @@ namespace MOSSControls
         /// </summary>
         public void RefreshTree(string url)
         {
-            if (this.h != null)
-                this.h(this, new SiteExplorerEventArgs(url));
+            if (this.onRefreshing != null)
+                this.onRefreshing(this, new SiteExplorerEventArgs(url));
 
             this.txtURL.Text = url;
             this.DisposeObjects();
@@ -188,8 +181,8 @@ namespace MOSSControls
             root.Nodes.Clear();
             this.tvItems.Nodes.AddRange(nodes);
 
-            if (this.i != null)
-                this.i(this, new SiteExplorerEventArgs(url));
+            if (this.onRefreshed != null)
+                this.onRefreshed(this, new SiteExplorerEventArgs(url));
         }
 
         private void AddContainerNode(TreeNode parent, string tag, int imageIndex)

@@ -79,7 +79,7 @@ namespace MOSSControls
 				// otherwise hit.
 				query.QueryThrottleMode = SPQueryThrottleOption.Override;
 
-				if(q != null) q(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Quering ...")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Quering ...")));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				DataTable table = web.GetSiteData(query);
@@ -95,7 +95,7 @@ namespace MOSSControls
 				Dictionary<string, long> webIdSizes = new Dictionary<string, long>();
 				Dictionary<string, long> listIdSizes = new Dictionary<string, long>();
 
-				if(q != null) q(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Query complete, calculating [Rows: {0}] ...", table.Rows.Count)));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Query complete, calculating [Rows: {0}] ...", table.Rows.Count)));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				// Rows come from GetSiteData in whatever order it returns them; the dictionaries
@@ -137,11 +137,11 @@ namespace MOSSControls
 
 					// Status is raised only on every second row to cut down on event traffic.
 					// DoEvents still runs on every row.
-					if((q != null) && (count % 2 == 0)) q(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Query complete, calculating [{0} of {1}] ...", count, table.Rows.Count)));
+					if((onStatusChanged != null) && (count % 2 == 0)) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Query complete, calculating [{0} of {1}] ...", count, table.Rows.Count)));
 					if(_enableApplicationDoEvents) Application.DoEvents();
 				}
 
-				if(q != null) q(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Grouping ...")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Grouping ...")));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				DataTable _table = new DataTable();
@@ -226,7 +226,7 @@ namespace MOSSControls
 				_row["Size"] = totalSize;
 				_table.Rows.Add(_row);
 
-				if(q != null) q(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Idle")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Idle")));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				_table.AcceptChanges();
@@ -291,7 +291,7 @@ namespace MOSSControls
 
 			try
 			{
-				if(q != null) q(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Refreshing ...")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Refreshing ...")));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				if(item is SPSite)
@@ -339,8 +339,8 @@ namespace MOSSControls
 					BindTaxonomy(web, node);
 				}
 
-				if(q != null)
-					q(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
+				if(onStatusChanged != null)
+					onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 			}
 			catch(Exception e)

@@ -250,8 +250,8 @@ namespace MOSSControls
                                     break;
                                 lastBatch = sb.ToString();
 
-                                if (q != null)
-                                    q.Invoke(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Batch deleting ({0})...", totalCount)));
+                                if (onStatusChanged != null)
+                                    onStatusChanged.Invoke(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Batch deleting ({0})...", totalCount)));
                                 if (_enableApplicationDoEvents)
                                     Application.DoEvents();
 
@@ -288,12 +288,12 @@ namespace MOSSControls
             finally
             {
                 // Always runs, so the status returns to "Idle" whether the user declined, the
-                // delete failed or it finished; o receives xml even when it was never loaded.
-                if (q != null)
-                    q.Invoke(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
+                // delete failed or it finished; onPreviewExported receives xml even when it was never loaded.
+                if (onStatusChanged != null)
+                    onStatusChanged.Invoke(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
 
-                if (o != null)
-                    o.Invoke(this, new ImportExportEventArgs(txtURL.Text, xml));
+                if (onPreviewExported != null)
+                    onPreviewExported.Invoke(this, new ImportExportEventArgs(txtURL.Text, xml));
             }
             // Runs after every call, including when the user answered No.
             RefreshTree();
@@ -354,8 +354,8 @@ namespace MOSSControls
                         }
                         sb.Append("</Batch>");
 
-                        if (q != null)
-                            q.Invoke(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Batch deleting ({0} of {1})...", index, ids.Length)));
+                        if (onStatusChanged != null)
+                            onStatusChanged.Invoke(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Batch deleting ({0} of {1})...", index, ids.Length)));
                         if (_enableApplicationDoEvents)
                             Application.DoEvents();
 

@@ -34,7 +34,7 @@ namespace MOSSControls
             if (SelectFolderForm.ShowDialog(this) != DialogResult.OK) return;
             var helperContainerPrincipalScan = (HelperContainerPrincipalScan)SelectFolderForm.SelectedObject;
             Cursor = Cursors.WaitCursor;
-            if (q != null) q(this, new StatusChangedEventArgs(txtURL.Text, "Scanning principal access ..."));
+            if (onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Scanning principal access ..."));
             // The principal's ParentWeb belongs to the tree, so it is not disposed here.
             SPWeb spWeb = principal.ParentWeb;
             {
@@ -61,7 +61,7 @@ namespace MOSSControls
             if (SelectFolderForm.ShowDialog(this) != DialogResult.OK) return;
             var helperContainerPrincipalScan = (HelperContainerPrincipalScan)SelectFolderForm.SelectedObject;
             Cursor = Cursors.WaitCursor;
-            if (q != null) q(this, new StatusChangedEventArgs(txtURL.Text, "Scanning principal access ..."));
+            if (onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Scanning principal access ..."));
             // The principal name typed in the dialog is resolved against the web's users and
             // groups. If it cannot be resolved, nothing is shown.
             var fp = SPUtility.ResolvePrincipal(spWeb, helperContainerPrincipalScan.Principal, SPPrincipalType.All, SPPrincipalSource.All, spWeb.AllUsers, false);
@@ -88,7 +88,7 @@ namespace MOSSControls
         }
         private void RetrieveWebPermissions(SPWeb spWeb, SPPrincipal principal, DataTable dt, HelperContainerPrincipalScan helperContainerPrincipalScan)
         {
-            if (q != null) q(this, new StatusChangedEventArgs(txtURL.Text, $"Scanning principal access [{spWeb.Title}] ..."));
+            if (onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, $"Scanning principal access [{spWeb.Title}] ..."));
             RetrieveSecurablePermissions(spWeb, principal, dt, true, spWeb.Name, spWeb.Url, spWeb.ID.ToString(), "Web");
 
             RetrieveListsPermissions(spWeb.Lists, principal, dt, helperContainerPrincipalScan);
