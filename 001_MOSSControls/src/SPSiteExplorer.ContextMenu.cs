@@ -32,13 +32,13 @@ namespace MOSSControls
 
                 if (MessageBox.Show("Use item Ids to batch delete (comma / new line delimited list), otherwise execute CAML query?", "", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
-                    DialogInputForm frm1 = new DialogInputForm();
-                    frm1.SelectedObject = new HelperContainerItemsSearch();
-                    if (frm1.ShowDialog(this) == DialogResult.OK)
+                    DialogInputForm idsForm = new DialogInputForm();
+                    idsForm.SelectedObject = new HelperContainerItemsSearch();
+                    if (idsForm.ShowDialog(this) == DialogResult.OK)
                     {
                         string[] strItemsIDs = null;
 
-                        string strItems = ((HelperContainerItemsSearch)frm1.SelectedObject).Ids;
+                        string strItems = ((HelperContainerItemsSearch)idsForm.SelectedObject).Ids;
 
                         // With a comma the list splits on commas and new lines alike, so mixed input
                         // such as "1,2\n3" gives three entries. A single ID needs no delimiter.
@@ -62,31 +62,31 @@ namespace MOSSControls
                             if (!int.TryParse(strItemsIDs[i], out IDs[i]))
                             {
                                 MessageBox.Show("Invalid item Id: " + strItemsIDs[i]);
-                                frm1.Close();
+                                idsForm.Close();
                                 return;
                             }
                         }
 
-                        frm1.Hide();
+                        idsForm.Hide();
                     }
 
-                    frm1.Close();
+                    idsForm.Close();
                 }
                 else
                 {
-                    DialogCAMLQueryForm frm2 = new DialogCAMLQueryForm();
-                    frm2.ExecuteQuery = false;
-                    frm2.SPLists.Add(this.tvItems.SelectedNode.Tag as SPList);
+                    DialogCAMLQueryForm queryForm = new DialogCAMLQueryForm();
+                    queryForm.ExecuteQuery = false;
+                    queryForm.SPLists.Add(this.tvItems.SelectedNode.Tag as SPList);
 
-                    frm2.QueryType = DialogCAMLQueryForm.QueryTypeEnum.SPQuery;
+                    queryForm.QueryType = DialogCAMLQueryForm.QueryTypeEnum.SPQuery;
 
-                    if (frm2.ShowDialog(this) == DialogResult.OK)
+                    if (queryForm.ShowDialog(this) == DialogResult.OK)
                     {
                         SPQuery q = new SPQuery();
-                        q.Query = frm2.Query;
+                        q.Query = queryForm.Query;
                         // Scope=Recursive makes the query reach items inside subfolders; with an
                         // empty attribute only the list's root folder is searched.
-                        q.ViewAttributes = (frm2.IsRecursiveQuery) ? @"Scope=""Recursive""" : "";
+                        q.ViewAttributes = (queryForm.IsRecursiveQuery) ? @"Scope=""Recursive""" : "";
                         SPListItemCollection spItems = (this.tvItems.SelectedNode.Tag as SPList).GetItems(q);
 
                         if (spItems.Count > 0)

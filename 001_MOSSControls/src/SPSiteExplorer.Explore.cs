@@ -571,8 +571,8 @@ namespace MOSSControls
                             }
                             else if (e.Node.Parent.Tag is SPWeb)
                             {
-                                SPWeb wwa5 = (SPWeb)e.Node.Parent.Tag;
-                                this.BindUserAlerts(wwa5.Alerts, e.Node);
+                                SPWeb alertsWeb = (SPWeb)e.Node.Parent.Tag;
+                                this.BindUserAlerts(alertsWeb.Alerts, e.Node);
                             }
                             break;
                         case "Properties":

@@ -678,18 +678,18 @@ namespace MOSSControls
                 int itemID = ((HelperContainerBase)frm.SelectedObject).Id;
                 Guid itemGuid = ((HelperContainerBase)frm.SelectedObject).UniqueId;
                 frm.Hide();
-                var frm2 = new DialogEditItemForm();
+                var editForm = new DialogEditItemForm();
                 try
                 {
                     ExecutionData executionData = null;
-                    frm2.Item = this.GetRefreshedListItem((SPList)this.tvItems.SelectedNode.Tag, itemID, itemGuid, out executionData);
-                    frm2.ShowDialog(this);
+                    editForm.Item = this.GetRefreshedListItem((SPList)this.tvItems.SelectedNode.Tag, itemID, itemGuid, out executionData);
+                    editForm.ShowDialog(this);
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.ToString());
                 }
-                frm2.Dispose();
+                editForm.Dispose();
             }
             frm.Close();
             frm.Dispose();
@@ -752,11 +752,11 @@ namespace MOSSControls
                 frm.IsBatchUpdate = true;
                 if (MessageBox.Show("Use item Ids to batch update (comma / new line delimited list), otherwise execute CAML query?", "", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
-                    DialogInputForm frm2 = new DialogInputForm();
-                    frm2.SelectedObject = new HelperContainerItemsSearch(null);
-                    if (frm2.ShowDialog(this) == DialogResult.OK)
+                    DialogInputForm idsForm = new DialogInputForm();
+                    idsForm.SelectedObject = new HelperContainerItemsSearch(null);
+                    if (idsForm.ShowDialog(this) == DialogResult.OK)
                     {
-                        string ids = ((HelperContainerItemsSearch)frm2.SelectedObject).Ids;
+                        string ids = ((HelperContainerItemsSearch)idsForm.SelectedObject).Ids;
                         string[] idSplits;
                         // With a comma the list splits on commas and new lines alike, so mixed input
                         // such as "1,2\n3" gives three entries. A single Id needs no delimiter.
@@ -774,15 +774,15 @@ namespace MOSSControls
                             if (!string.IsNullOrEmpty(idSplits[i]) && !int.TryParse(idSplits[i].Trim(), out idArray[i]))
                             {
                                 MessageBox.Show("Invalid item Id: " + idSplits[i]);
-                                frm2.Close();
+                                idsForm.Close();
                                 return;
                             }
                         }
 
-                        frm2.Hide();
+                        idsForm.Hide();
                         frm.Ids = idArray;
                     }
-                    frm2.Close();
+                    idsForm.Close();
                 }
                 // If the user chooses CAML or cancels the Id entry, Ids stays unset, and the edit
                 // form opens without an Id list.
