@@ -13,7 +13,6 @@ namespace MOSSControls
     using Microsoft.SharePoint.WebPartPages;
     using Microsoft.SharePoint.Publishing;
     using WrapperClasses;
-    using Assets;
     using Microsoft.SharePoint.Taxonomy;
 
     public partial class SPSiteExplorer : System.Windows.Forms.UserControl

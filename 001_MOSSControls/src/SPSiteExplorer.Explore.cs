@@ -15,8 +15,6 @@ namespace MOSSControls
     using Microsoft.SharePoint.Workflow;
     using Microsoft.SharePoint.WorkflowServices;
     using System.DirectoryServices;
-    using CustomObjects;
-    using XmlExplorer.Forms;
 
     public partial class SPSiteExplorer : UserControl, IDisposable
     {

@@ -11,8 +11,6 @@ using Microsoft.SharePoint.WebPartPages;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
-using BT=Microsoft.SharePoint.Taxonomy;
-using String=System.String;
 using System.Configuration.Provider;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Security;
@@ -21,7 +19,6 @@ using System.Security.Permissions;
 using Microsoft.SharePoint.Client.Search.Query;
 using Microsoft.SharePoint.Workflow.Specialized;
 using System.Web.UI.WebControls.WebParts;
-using ObmeToWebParts;
 
 namespace MOSSControls
 {

@@ -20,7 +20,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Navigation;
 using Microsoft.Office.Workflow.Tasks;
-using XlMessageBoxStyle = System.Windows.Forms.MessageBoxOptions;
 
 namespace MOSSControls
 {

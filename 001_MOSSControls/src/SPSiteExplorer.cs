@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using MOSSControls.Components;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using System.Diagnostics;
