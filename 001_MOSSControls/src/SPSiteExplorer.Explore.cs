@@ -64,7 +64,7 @@ namespace MOSSControls
                         case "Lib Event Handlers":
                             if (e.Node.Nodes.Count > 0) e.Node.Nodes.Clear();
                             SPDocumentLibrary hdlib = (SPDocumentLibrary)e.Node.Parent.Tag;
-                            foreach (SPEventReceiverDefinition evt in ((SPList)hdlib).EventReceivers)
+                            foreach (SPEventReceiverDefinition evt in hdlib.EventReceivers)
                             {
                                 TreeNode item = e.Node.Nodes.Add(string.Format("{0} [{1} - {2}]", evt.Class, evt.Type, evt.SequenceNumber.ToString()));
                                 item.Tag = evt;
@@ -75,7 +75,7 @@ namespace MOSSControls
                         case "Lib Content Types":
                             if (e.Node.Nodes.Count > 0) e.Node.Nodes.Clear();
                             SPDocumentLibrary cntlib = (SPDocumentLibrary)e.Node.Parent.Tag;
-                            foreach (SPContentType ctype in ((SPList)cntlib).ContentTypes)
+                            foreach (SPContentType ctype in cntlib.ContentTypes)
                             {
                                 TreeNode item = e.Node.Nodes.Add(ctype.Name);
                                 item.Tag = ctype;
@@ -86,7 +86,7 @@ namespace MOSSControls
                         case "Lib Columns":
                             if (e.Node.Nodes.Count > 0) e.Node.Nodes.Clear();
                             SPDocumentLibrary cololib = (SPDocumentLibrary)e.Node.Parent.Tag;
-                            foreach (SPField colist in ((SPList)cololib).Fields)
+                            foreach (SPField colist in cololib.Fields)
                             {
                                 TreeNode item = e.Node.Nodes.Add(string.Format("{0} [{1}]", colist.Title, colist.StaticName));
                                 item.Tag = colist;
@@ -104,8 +104,8 @@ namespace MOSSControls
                             // source also records its folder in flib.
                             if (e.Node.Parent.Tag is SPDocumentLibrary)
                             {
-                                SPDocumentLibrary file = (SPDocumentLibrary)e.Node.Parent.Tag;
-                                itemslib = ((SPList)file).Items;
+                                SPDocumentLibrary filesLib = (SPDocumentLibrary)e.Node.Parent.Tag;
+                                itemslib = filesLib.Items;
                             }
                             else if (e.Node.Parent.Tag is SPFolder)
                             {
@@ -116,8 +116,8 @@ namespace MOSSControls
                             else if (e.Node.Parent.Parent.Tag is SPDocumentLibrary)
                             {
                                 SPDocumentLibrary fld = (SPDocumentLibrary)e.Node.Parent.Parent.Tag;
-                                itemslib = this.GetFolderItems(((SPList)fld).RootFolder);
-                                flib = ((SPList)fld).RootFolder;
+                                itemslib = this.GetFolderItems(fld.RootFolder);
+                                flib = fld.RootFolder;
                             }
                             // Only items backed by a file are shown. Each file gets three
                             // placeholder children whose Tags are "File Event Handlers", "File
@@ -430,7 +430,7 @@ namespace MOSSControls
                             if (e.Node.Parent.Tag is SPListItem)
                                 item4V = (SPListItem)e.Node.Parent.Tag;
                             else
-                                item4V = (SPListItem)((SPFile)e.Node.Parent.Tag).Item;
+                                item4V = ((SPFile)e.Node.Parent.Tag).Item;
 
                             foreach (SPListItemVersion itemversion in item4V.Versions)
                             {
@@ -451,7 +451,7 @@ namespace MOSSControls
                             if (e.Node.Parent.Tag is SPListItem)
                                 item4W = (SPListItem)e.Node.Parent.Tag;
                             else
-                                item4W = (SPListItem)((SPFile)e.Node.Parent.Tag).Item;
+                                item4W = ((SPFile)e.Node.Parent.Tag).Item;
 
                             foreach (SPWorkflow itemworkflow in item4W.Workflows)
                             {

@@ -79,7 +79,7 @@ namespace MOSSControls
 				// otherwise hit.
 				query.QueryThrottleMode = SPQueryThrottleOption.Override;
 
-				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Quering ...")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Quering ..."));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				DataTable table = web.GetSiteData(query);
@@ -141,7 +141,7 @@ namespace MOSSControls
 					if(_enableApplicationDoEvents) Application.DoEvents();
 				}
 
-				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Grouping ...")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Grouping ..."));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				DataTable _table = new DataTable();
@@ -226,7 +226,7 @@ namespace MOSSControls
 				_row["Size"] = totalSize;
 				_table.Rows.Add(_row);
 
-				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Idle")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Idle"));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				_table.AcceptChanges();
@@ -243,7 +243,7 @@ namespace MOSSControls
 					fForm.Show(this);
 				}
 				else
-					MessageBox.Show(string.Format("Can't calculate files size"));
+					MessageBox.Show("Can't calculate files size");
 			}
 			catch(Exception e)
 			{
@@ -291,7 +291,7 @@ namespace MOSSControls
 
 			try
 			{
-				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, string.Format("Refreshing ...")));
+				if(onStatusChanged != null) onStatusChanged(this, new StatusChangedEventArgs(txtURL.Text, "Refreshing ..."));
 				if(_enableApplicationDoEvents) Application.DoEvents();
 
 				if(item is SPSite)
