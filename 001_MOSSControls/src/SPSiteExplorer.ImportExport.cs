@@ -811,10 +811,10 @@ namespace MOSSControls
                                     q.Parameters.AddWithValue("@Definition", definition ?? string.Empty);
                                     // Content type IDs are stored as binary, so the bytes read
                                     // back are bound as VarBinary to match the same row.
-                                    SqlParameter q_pContentTypeId = q.Parameters.Add("@ContentTypeId", SqlDbType.VarBinary);
-                                    q_pContentTypeId.Value = contentTypeIdByteArray;
+                                    SqlParameter contentTypeIdParameter = q.Parameters.Add("@ContentTypeId", SqlDbType.VarBinary);
+                                    contentTypeIdParameter.Value = contentTypeIdByteArray;
 
-                                    int rows = q.ExecuteNonQuery();
+                                    q.ExecuteNonQuery();
                                 }
                             }
                         }

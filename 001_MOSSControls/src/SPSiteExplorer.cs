@@ -830,12 +830,12 @@ namespace MOSSControls
                         {
                             // Each content type node always gets Columns and Workflow Associations
                             // children. Event Handlers is optional.
-                            TreeNode contentTypesNode2 = groupNode.Nodes.Add(kvp.Value);
-                            contentTypesNode2.Tag = rootWeb.AvailableContentTypes[kvp.Value];
-                            contentTypesNode2.ImageIndex = 8;
-                            contentTypesNode2.SelectedImageIndex = 8;
+                            TreeNode contentTypeNode = groupNode.Nodes.Add(kvp.Value);
+                            contentTypeNode.Tag = rootWeb.AvailableContentTypes[kvp.Value];
+                            contentTypeNode.ImageIndex = 8;
+                            contentTypeNode.SelectedImageIndex = 8;
 
-                            TreeNode ct = contentTypesNode2.Nodes.Add("Columns");
+                            TreeNode ct = contentTypeNode.Nodes.Add("Columns");
                             ct.Tag = "ContentType Columns";
                             ct.ImageIndex = 0;
                             ct.SelectedImageIndex = 0;
@@ -843,14 +843,14 @@ namespace MOSSControls
                             #region Event Handlers
                             if (addEventHandler)
                             {
-                                ct = contentTypesNode2.Nodes.Add("Event Handlers");
+                                ct = contentTypeNode.Nodes.Add("Event Handlers");
                                 ct.Tag = "ContentType Event Handlers";
                                 ct.ImageIndex = 0;
                                 ct.SelectedImageIndex = 0;
                             }
                             #endregion Event Handlers
 
-                            ct = contentTypesNode2.Nodes.Add("Workflow Associations");
+                            ct = contentTypeNode.Nodes.Add("Workflow Associations");
                             ct.Tag = "ContentType Workflow Associations";
                             ct.ImageIndex = 0;
                             ct.SelectedImageIndex = 0;
