@@ -4,7 +4,7 @@ using System.Data;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.SharePoint;
-using WrapperClasses;
+using MOSSControls.WrapperClasses;
 
 namespace MOSSControls
 {

@@ -1,6 +1,6 @@
 using Microsoft.SharePoint;
 
-namespace WrapperClasses
+namespace MOSSControls.WrapperClasses
 {
     /// <summary>
     /// A web column offered by the CAML dialog; Nullable adds Nullable='TRUE' to its view field,

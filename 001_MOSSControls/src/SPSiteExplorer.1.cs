@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Windows.Forms;
 using Microsoft.SharePoint;
-using WrapperClasses;
+using MOSSControls.WrapperClasses;
 
 namespace MOSSControls
 {

@@ -9,7 +9,7 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using System.Diagnostics;
 using System.Xml.Xsl;
-using WrapperClasses;
+using MOSSControls.WrapperClasses;
 
 namespace MOSSControls
 {
