@@ -113,7 +113,7 @@ namespace MOSSControls
             record = line.Split('\t');
             if (record != null && record.Length > 0)
             {
-              DateTime dummy = new DateTime();
+              DateTime timestamp = new DateTime();
 
               bool isLineCarried = false;
               // A trailing "*" on the timestamp marks a line that continues the message of the
@@ -125,9 +125,9 @@ namespace MOSSControls
               }
 
               // Lines whose first field is not a US-format date are dropped without a message.
-              if (DateTime.TryParse(record[0], usCulture, DateTimeStyles.None, out dummy))
+              if (DateTime.TryParse(record[0], usCulture, DateTimeStyles.None, out timestamp))
               {
-                record[0] = dummy.ToString();
+                record[0] = timestamp.ToString();
                 if (isLineCarried)
                 {
                   try
