@@ -86,11 +86,11 @@ namespace MOSSControls
             SPListItemCollection items = null;
             try
             {
-                SPQuery q = new SPQuery();
-                q.Query = query;
-                q.ViewFields = viewFields;
-                q.ViewAttributes = recursive ? "Scope=\"Recursive\"" : "";
-                items = list.GetItems(q);
+                SPQuery spQuery = new SPQuery();
+                spQuery.Query = query;
+                spQuery.ViewFields = viewFields;
+                spQuery.ViewAttributes = recursive ? "Scope=\"Recursive\"" : "";
+                items = list.GetItems(spQuery);
                 // The query runs when the items are first read; read them here so a bad query fails here.
                 int count = items.Count;
             }
@@ -119,14 +119,14 @@ namespace MOSSControls
             DateTime start = DateTime.Now;
             foreach (SPWeb web in _spWebs)
             {
-                SPSiteDataQuery q = new SPSiteDataQuery();
-                q.Query = this.Query;
-                q.ViewFields = this.ViewFields;
-                q.Lists = "<Lists BaseType=\"0\" />";
-                q.Webs = this.IsRecursiveQuery ? "<Webs Scope=\"Recursive\" />" : "";
+                SPSiteDataQuery query = new SPSiteDataQuery();
+                query.Query = this.Query;
+                query.ViewFields = this.ViewFields;
+                query.Lists = "<Lists BaseType=\"0\" />";
+                query.Webs = this.IsRecursiveQuery ? "<Webs Scope=\"Recursive\" />" : "";
                 try
                 {
-                    table.Merge(web.GetSiteData(q));
+                    table.Merge(web.GetSiteData(query));
                 }
                 catch (Exception ex)
                 {

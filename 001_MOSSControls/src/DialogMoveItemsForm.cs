@@ -67,9 +67,9 @@ namespace MOSSControls
             }
             else
             {
-                SPQuery q = new SPQuery();
-                q.Folder = _folder;
-                foreach (SPListItem item in _list.GetItems(q))
+                SPQuery query = new SPQuery();
+                query.Folder = _folder;
+                foreach (SPListItem item in _list.GetItems(query))
                 {
                     _sources.Add(item);
                     this.clbItems.Items.Add(string.Format("{0} [{1}]", item.Title, item.ID), _isBatchUpdate);
