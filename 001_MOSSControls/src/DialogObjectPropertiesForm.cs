@@ -172,10 +172,8 @@ namespace MOSSControls
 				if (_selectedObject is SPWeb)
 				{
 					SPWeb currWeb = (SPWeb)_selectedObject;
-					foreach (var properties in currWeb.AllProperties)
+					foreach (DictionaryEntry currProp in currWeb.AllProperties)
 					{
-						DictionaryEntry currProp = (DictionaryEntry)properties;
-
 						// The value's runtime type name becomes ValueType; a null property value
 						// is shown as a String, the type of rows the user adds.
 						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value != null ? currProp.Value.GetType().Name : "String"));
@@ -184,20 +182,16 @@ namespace MOSSControls
 				else if (_selectedObject is SPList)
 				{
 					SPList currList = (SPList)_selectedObject;
-					foreach (var properties in currList.RootFolder.Properties)
+					foreach (DictionaryEntry currProp in currList.RootFolder.Properties)
 					{
-						DictionaryEntry currProp = (DictionaryEntry)properties;
-
 						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value != null ? currProp.Value.GetType().Name : "String"));
 					}
 				}
 				else if (_selectedObject is SPFolder)
 				{
 					SPFolder currFolder = (SPFolder)_selectedObject;
-					foreach (var properties in currFolder.Properties)
+					foreach (DictionaryEntry currProp in currFolder.Properties)
 					{
-						DictionaryEntry currProp = (DictionaryEntry)properties;
-
 						bindingSource.Add(new PropertyWrapper(currProp.Key.ToString(), currProp.Value, currProp.Value != null ? currProp.Value.GetType().Name : "String"));
 					}
 				}
