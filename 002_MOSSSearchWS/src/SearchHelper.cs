@@ -367,9 +367,9 @@ public class SearchHelper
         using (SPSite site = new SPSite(url))
         {
             SearchContext context = Microsoft.Office.Server.Search.Administration.SearchContext.GetContext(site);
-            Scopes ss = new Scopes(context);
+            Scopes searchScopes = new Scopes(context);
 
-            foreach (Scope scope in ss.AllScopes)
+            foreach (Scope scope in searchScopes.AllScopes)
             {
                 scopeList.Add(scope.Name);
             }
@@ -444,9 +444,7 @@ public class SearchHelper
             else
                 query.QueryText = sql;
 
-            ResultTableCollection results = new SearchExecutor().ExecuteQuery(query);
-
-            return results;
+            return new SearchExecutor().ExecuteQuery(query);
         }
     }
 
@@ -587,7 +585,7 @@ public class SearchHelper
                     // Words already ending in * or a quote, such as quoted phrases, are left
                     // untouched. Others become prefix terms, for example foo gives "foo*".
                     if (!(words[x].EndsWith("*") || words[x].EndsWith("\"")))
-                        words[x] = String.Format("{0}{1}*{0}", "\"", words[x]);
+                        words[x] = String.Format("{0}{1}*{0}", DOUBLE_QUOTES, words[x]);
                 }
                 // ParseSearchTerms can return an empty array for input made only of spaces, and
                 // then the terms are returned unchanged.
