@@ -46,12 +46,12 @@ namespace MOSSTools
                 ListsComboBox.DisplayMember = "Title";
                 ListsComboBox.ValueMember = "ID";
 
-                foreach (SPList splist in lists)
+                foreach (SPList library in lists)
                 {
-                    if (splist.BaseType == SPBaseType.DocumentLibrary)
+                    if (library.BaseType == SPBaseType.DocumentLibrary)
                     {
-                        ListsComboBox.Items.Add(splist);
-                        cmbTargetList.Items.Add(splist);
+                        ListsComboBox.Items.Add(library);
+                        cmbTargetList.Items.Add(library);
                     }
                 }
                 
@@ -142,21 +142,21 @@ namespace MOSSTools
                         {
                             // The same user and date are passed as both creator and modifier, so
                             // the copy records who made that version and when.
-                            SPFile copy = CopyFile(fileVersion.OpenBinary(), sUrl,
-                                                   itemVersion.CreatedBy.User,
-                                                   itemVersion.CreatedBy.User,
-                                                   itemVersion.Created,
-                                                   itemVersion.Created);
+                            CopyFile(fileVersion.OpenBinary(), sUrl,
+                                     itemVersion.CreatedBy.User,
+                                     itemVersion.CreatedBy.User,
+                                     itemVersion.Created,
+                                     itemVersion.Created);
                         }
                         else
                         {
                             if (i == 0)
                             {
-                                SPFile copy = CopyFile(itemDoc.File.OpenBinary(), sUrl,
-                                                       itemVersion.CreatedBy.User,
-                                                       itemVersion.CreatedBy.User,
-                                                       itemVersion.Created,
-                                                       itemVersion.Created);
+                                CopyFile(itemDoc.File.OpenBinary(), sUrl,
+                                         itemVersion.CreatedBy.User,
+                                         itemVersion.CreatedBy.User,
+                                         itemVersion.Created,
+                                         itemVersion.Created);
                             }
                             else
                             {
@@ -180,12 +180,10 @@ namespace MOSSTools
         {
             SPFolder folder = spWeb.GetFolder(urlOfFile.Substring(0, urlOfFile.LastIndexOf('/') + 1));
 
-            SPFile file = folder.Files.Add(urlOfFile,
-                                           bytes,
-                                           CreatedBy, ModifiedBy,
-                                           Created, Modified);
-
-            return file;
+            return folder.Files.Add(urlOfFile,
+                                    bytes,
+                                    CreatedBy, ModifiedBy,
+                                    Created, Modified);
         }
 
         private void SyncCustomFields(SPList spSourceList, SPList spTargetList)
@@ -229,11 +227,11 @@ namespace MOSSTools
         /// <summary>
         /// Linear scan by name; an empty list yields false.
         /// </summary>
-        private bool IsContentTypeInList(SPList spList, SPContentType spContentType) 
+        private bool IsContentTypeInList(SPList list, SPContentType spContentType) 
         {
             bool bFound = false;
 
-            foreach (SPContentType ct in spList.ContentTypes)
+            foreach (SPContentType ct in list.ContentTypes)
             {
                 if (ct.Name == spContentType.Name)
                 {
@@ -253,7 +251,7 @@ namespace MOSSTools
         private void button1_Click(object sender, EventArgs e)
         {
 
-            Microsoft.Office.Workflow.Utility.Contact xx;
+            Microsoft.Office.Workflow.Utility.Contact contact;
 
             SPSite siteCollection = new SPSite("http://moss.synovio.com");
             SPWeb web = siteCollection.OpenWeb("Docs");
@@ -267,7 +265,7 @@ namespace MOSSTools
                 // SystemUpdate(false) saves without changing Modified/Editor and without creating
                 // a new version.
                 item.SystemUpdate(false);
-                xx = Microsoft.Office.Workflow.Utility.Contact.FromName( "SYNOVIO\\test2", web);
+                contact = Microsoft.Office.Workflow.Utility.Contact.FromName( "SYNOVIO\\test2", web);
 
                 if (web.AllUsers["SYNOVIO\\user1"] != null)
                 {
