@@ -81,12 +81,12 @@ namespace MOSSControls
 
                     if (queryForm.ShowDialog(this) == DialogResult.OK)
                     {
-                        SPQuery q = new SPQuery();
-                        q.Query = queryForm.Query;
+                        SPQuery query = new SPQuery();
+                        query.Query = queryForm.Query;
                         // Scope=Recursive makes the query reach items inside subfolders; with an
                         // empty attribute only the list's root folder is searched.
-                        q.ViewAttributes = (queryForm.IsRecursiveQuery) ? @"Scope=""Recursive""" : "";
-                        SPListItemCollection spItems = (this.tvItems.SelectedNode.Tag as SPList).GetItems(q);
+                        query.ViewAttributes = (queryForm.IsRecursiveQuery) ? @"Scope=""Recursive""" : "";
+                        SPListItemCollection spItems = (this.tvItems.SelectedNode.Tag as SPList).GetItems(query);
 
                         if (spItems.Count > 0)
                         {

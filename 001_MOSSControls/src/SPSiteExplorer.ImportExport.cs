@@ -793,28 +793,28 @@ namespace MOSSControls
                 {
                     try
                     {
-                        using (SqlConnection c = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["MOSS_SQL"].ConnectionString))
+                        using (SqlConnection connection = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["MOSS_SQL"].ConnectionString))
                         {
-                            c.Open();
-                            using (SqlCommand q = new SqlCommand())
+                            connection.Open();
+                            using (SqlCommand command = new SqlCommand())
                             {
-                                q.Connection = c;
+                                command.Connection = connection;
 
-                                q.CommandText = "select ContentTypeId from ContentTypes where Definition like @DefinitionPattern";
+                                command.CommandText = "select ContentTypeId from ContentTypes where Definition like @DefinitionPattern";
                                 // The ID is passed as a parameter, so the pattern is never spliced
                                 // into the SQL text.
-                                q.Parameters.AddWithValue("@DefinitionPattern", string.Format("%ID=\"{0}\"%", XMLHelper.AddBrackets(field.Id.ToString())));
-                                byte[] contentTypeIdByteArray = (byte[])q.ExecuteScalar();
+                                command.Parameters.AddWithValue("@DefinitionPattern", string.Format("%ID=\"{0}\"%", XMLHelper.AddBrackets(field.Id.ToString())));
+                                byte[] contentTypeIdByteArray = (byte[])command.ExecuteScalar();
                                 if (contentTypeIdByteArray != null && contentTypeIdByteArray.Length > 0)
                                 {
-                                    q.CommandText = "update ContentTypes set Definition = @Definition where ContentTypeId = @ContentTypeId";
-                                    q.Parameters.AddWithValue("@Definition", definition ?? string.Empty);
+                                    command.CommandText = "update ContentTypes set Definition = @Definition where ContentTypeId = @ContentTypeId";
+                                    command.Parameters.AddWithValue("@Definition", definition ?? string.Empty);
                                     // Content type IDs are stored as binary, so the bytes read
                                     // back are bound as VarBinary to match the same row.
-                                    SqlParameter contentTypeIdParameter = q.Parameters.Add("@ContentTypeId", SqlDbType.VarBinary);
+                                    SqlParameter contentTypeIdParameter = command.Parameters.Add("@ContentTypeId", SqlDbType.VarBinary);
                                     contentTypeIdParameter.Value = contentTypeIdByteArray;
 
-                                    q.ExecuteNonQuery();
+                                    command.ExecuteNonQuery();
                                 }
                             }
                         }
