@@ -36,7 +36,7 @@ namespace MOSSTools
             this.ListLabel = new System.Windows.Forms.Label();
             this.ListsComboBox = new System.Windows.Forms.ComboBox();
             this.ResultDataGridView = new System.Windows.Forms.DataGridView();
-            this.btnGetItem = new System.Windows.Forms.Button();
+            this.btnCopy = new System.Windows.Forms.Button();
             this.cmbTargetList = new System.Windows.Forms.ComboBox();
             this.label1 = new System.Windows.Forms.Label();
             this.chkSyncCustomFields = new System.Windows.Forms.CheckBox();
@@ -101,15 +101,15 @@ namespace MOSSTools
             this.ResultDataGridView.Size = new System.Drawing.Size(445, 255);
             this.ResultDataGridView.TabIndex = 12;
             // 
-            // btnGetItem
+            // btnCopy
             // 
-            this.btnGetItem.Location = new System.Drawing.Point(78, 166);
-            this.btnGetItem.Name = "btnGetItem";
-            this.btnGetItem.Size = new System.Drawing.Size(303, 23);
-            this.btnGetItem.TabIndex = 13;
-            this.btnGetItem.Text = "Copy";
-            this.btnGetItem.UseVisualStyleBackColor = true;
-            this.btnGetItem.Click += new System.EventHandler(this.btnGetItem_Click);
+            this.btnCopy.Location = new System.Drawing.Point(78, 166);
+            this.btnCopy.Name = "btnCopy";
+            this.btnCopy.Size = new System.Drawing.Size(303, 23);
+            this.btnCopy.TabIndex = 13;
+            this.btnCopy.Text = "Copy";
+            this.btnCopy.UseVisualStyleBackColor = true;
+            this.btnCopy.Click += new System.EventHandler(this.btnCopy_Click);
             // 
             // cmbTargetList
             // 
@@ -172,7 +172,7 @@ namespace MOSSTools
             this.Controls.Add(this.chkSyncCustomFields);
             this.Controls.Add(this.cmbTargetList);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.btnGetItem);
+            this.Controls.Add(this.btnCopy);
             this.Controls.Add(this.ResultDataGridView);
             this.Controls.Add(this.ListsComboBox);
             this.Controls.Add(this.ListLabel);
@@ -195,7 +195,7 @@ namespace MOSSTools
         private System.Windows.Forms.Label ListLabel;
         private System.Windows.Forms.ComboBox ListsComboBox;
         private System.Windows.Forms.DataGridView ResultDataGridView;
-        private System.Windows.Forms.Button btnGetItem;
+        private System.Windows.Forms.Button btnCopy;
         private System.Windows.Forms.ComboBox cmbTargetList;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.CheckBox chkSyncCustomFields;

@@ -68,7 +68,7 @@ namespace MOSSTools
             this.spList = (SPList)ListsComboBox.SelectedItem;
         }
 
-        private void btnGetItem_Click(object sender, EventArgs e)
+        private void btnCopy_Click(object sender, EventArgs e)
         {
             try
             {

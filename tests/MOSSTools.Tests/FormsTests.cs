@@ -93,7 +93,7 @@ namespace MOSSTools.Tests
                 Press(f, "ListsButton");
                 Get<ComboBox>(f, "ListsComboBox").SelectedIndex = 0;
                 Get<ComboBox>(f, "cmbTargetList").SelectedIndex = 1;
-                Assert.Empty(Press(f, "btnGetItem"));
+                Assert.Empty(Press(f, "btnCopy"));
             }
             SPWeb web = new SPSite("http://localhost:8088/SiteDirectory/elnoza").OpenWeb();
             SPList source = web.Lists["Versioned Lib2"], target = web.Lists["Team Files"];
@@ -115,12 +115,12 @@ namespace MOSSTools.Tests
         {
             using (Form1 f = Open<Form1>("http://moss.synovio.com/SiteDirectory/elnoza/"))
             {
-                Assert.Equal(new[] { "Please, select a site and a list before proceeding." }, Press(f, "btnGetItem"));
+                Assert.Equal(new[] { "Please, select a site and a list before proceeding." }, Press(f, "btnCopy"));
                 Press(f, "ListsButton");
                 Get<ComboBox>(f, "ListsComboBox").SelectedIndex = 0;
-                Assert.Equal(new[] { "Please, select a site and a list before proceeding." }, Press(f, "btnGetItem"));
+                Assert.Equal(new[] { "Please, select a site and a list before proceeding." }, Press(f, "btnCopy"));
                 Get<ComboBox>(f, "cmbTargetList").SelectedIndex = 0;
-                Assert.Equal(new[] { "Target and source lists must be the different." }, Press(f, "btnGetItem"));
+                Assert.Equal(new[] { "Target and source lists must be the different." }, Press(f, "btnCopy"));
             }
             Assert.Equal(0, new SPSite("http://localhost:8088/SiteDirectory/elnoza").OpenWeb().Lists["Shared Documents"].ItemCount);
         }
