@@ -257,13 +257,13 @@ namespace MOSSControls
                             }
                             else if (e.Node.Parent.Tag is SPFolder)
                             {
-                                SPFolder used = e.Node.Parent.Tag as SPFolder;
-                                items = this.GetFolderItems(used);
+                                SPFolder parentFolder = e.Node.Parent.Tag as SPFolder;
+                                items = this.GetFolderItems(parentFolder);
                             }
                             else if (e.Node.Parent.Parent.Tag is SPList)
                             {
-                                SPList used = e.Node.Parent.Parent.Tag as SPList;
-                                items = this.GetFolderItems(used.RootFolder);
+                                SPList parentList = e.Node.Parent.Parent.Tag as SPList;
+                                items = this.GetFolderItems(parentList.RootFolder);
                             }
                             this.BindListItems(e.Node.Nodes, items);
                             break;
@@ -564,8 +564,8 @@ namespace MOSSControls
                             // web. Any other parent leaves the node empty.
                             if (e.Node.Parent.Tag is SPUser)
                             {
-                                SPUser used = (SPUser)e.Node.Parent.Tag;
-                                this.BindUserAlerts(used.Alerts, e.Node);
+                                SPUser user = (SPUser)e.Node.Parent.Tag;
+                                this.BindUserAlerts(user.Alerts, e.Node);
                             }
                             else if (e.Node.Parent.Tag is SPWeb)
                             {
