@@ -5,8 +5,8 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.ComponentModel;  // Componentmodel
-using System.ComponentModel.Design;  // Design
+using System.ComponentModel;
+using System.ComponentModel.Design;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Navigation;
